@@ -1,0 +1,18 @@
+using System;
+using BeldeLix.Console.Util;
+using System.Windows.Forms;
+using BeldeLix.Console.Resources.Configuration;
+using BeldeLix.Console.Comm.Ressources;
+
+namespace BeldeLix.Console.Solution
+{
+    public delegate void UserTask();
+
+    internal enum TaskState
+    {
+        notStarted = 0,
+        processing = 1,
+        completed = 2,
+        aborted = 3
+    }
+}
