@@ -268,7 +268,7 @@ namespace BeldeLix.Console.Comm
     public bool UseApache(IAdxComponent applicationComponant)
     {
       string parameterValue = this.GetParameterValue("application.http.useapache", (IAdxComponent) applicationComponant);
-      if (string.IsNullOrEmpty(parameterValue) && applicationComponant.Status == CAdxComponentStatus.CST_STATUS_NOK)
+      if (string.IsNullOrEmpty(parameterValue) && applicationComponant.Status == CAdxComponentStatus.NOK)
         return false;
       return parameterValue != null && parameterValue.Equals("true", StringComparison.InvariantCultureIgnoreCase) || string.IsNullOrEmpty(parameterValue);
     }
@@ -295,7 +295,7 @@ namespace BeldeLix.Console.Comm
       return this.AdxSolution.ComponentDatabase.ServerName;
     }
 
-    public string GetSqlInstanceString(string dbServerName, string sqlInstanceName, bool forceUseServerFullName)
+    public string GetSqlInstanceString(string dbServerName, string sqlInstanceName, bool forceUseServerFullName = false)
     {
       string sqlInstanceString = ".";
       string instanceName = string.IsNullOrEmpty(sqlInstanceName) ? "MSSQLSERVER" : sqlInstanceName;
@@ -1821,6 +1821,7 @@ namespace BeldeLix.Console.Comm
       NONE,
       ERROR,
       WARNING,
+      MinorError,
     }
   }
 }

@@ -512,7 +512,7 @@ namespace BeldeLix.Console.Solution
             IAdxComponent compApp = psolAdx.ComponentApplication;
             IText text = ResourceHelper.GetText(pcfgConfig);
 
-            if (compApp.Status != CAdxComponentStatus.CST_COMPONENT_IDLE)
+            if (compApp.Status != CAdxComponentStatus.IDLE)
             {
                 _moduleSolutionScopePane.Console.SetStatusText(text.GetText("msgLoadFolders"));
 
@@ -1152,7 +1152,7 @@ namespace BeldeLix.Console.Solution
             }
 
             // Start with Linux server ( after install ), check 'Install service'
-            if (helper != null && helper.IsLinuxRuntimePlatform() && paramName == "runtime.adxd.installservice" && pComponent.Status == CAdxComponentStatus.CST_COMPONENT_IDLE)
+            if (helper != null && helper.IsLinuxRuntimePlatform() && paramName == "runtime.adxd.installservice" && pComponent.Status == CAdxComponentStatus.IDLE)
             {
                 node.SelectSingleNode("./default").InnerText = Boolean.TrueString;
                 pComponent.Set("runtime.adxd.installservice", true.ToString());
@@ -2050,7 +2050,7 @@ namespace BeldeLix.Console.Solution
                     SolutionHelper.IsItSymbolicLinkPath(strPath, sadfsqCli, out pathTargetLib);
                     if (pathTargetLib.IndexOf(@"itssymlink") >= 0)
                     {
-                        SolutionHelper.GetSymbolicLink(strPath, sadfsqCli, ref pathTargetLib);
+                        SolutionHelper.GetSymbolicLink(strPath, sadfsqCli, out pathTargetLib);
                         strDef += "<option value=\"" + pathTargetLib + "\"><"
                                         + _textHelper.GetLang().ToLower() + ">" + pathTargetLib + "</"
                                         + _textHelper.GetLang().ToLower() + "></option>";
@@ -3112,7 +3112,7 @@ namespace BeldeLix.Console.Solution
                         if (_forcesolution != null)
                             _forcesolution = _forcesolution.ToUpper();
                         // Je verifie si Component non disponible mais forcer la solution en cas
-                        if (compInstTarget.Status != CAdxComponentStatus.CST_COMPONENT_IDLE)
+                        if (compInstTarget.Status != CAdxComponentStatus.IDLE)
                         {
                             if (_forcesolution == "TRUE" || _forcesolution == "ON" || _forcesolution == "YES")
                                 TraceHelper.Warning("Application component is not IDLE !  Componant " + compInsFromSource.Name + " ");
@@ -3125,7 +3125,7 @@ namespace BeldeLix.Console.Solution
                         adxSolution.ComponentApplication = compInstTarget;
                         break;
                     case "RUNTIME":
-                        if (compInstTarget.Status != CAdxComponentStatus.CST_COMPONENT_IDLE)
+                        if (compInstTarget.Status != CAdxComponentStatus.IDLE)
                         {
                             TraceHelper.Fatal("Runtime component is not IDLE !  Componant " + compInsFromSource.Name);
                             return (int)ActionCheckStatus.ACTSTAT_RUNTIME_NOT_IDLE;

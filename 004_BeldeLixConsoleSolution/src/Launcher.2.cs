@@ -437,14 +437,14 @@ namespace BeldeLix.Console.Solution {
             // Retrieve released solution (avoid changes not saved)
             IAdxSolution relsol = LoadSolutionFromHost();
             // Check application component not already configured
-            if (relsol.ComponentApplication.Status != CAdxComponentStatus.NotConfigured)
+            if (relsol.ComponentApplication.Status != CAdxComponentStatus.IDLE)
             {
                 ExitWithMessage(70, "Application component is already configured. No action needed.");
                 return;
             }
             // Check runtime is configured
             var rt = relsol.DefaultMainRuntimeComponent;
-            if (rt?.Status == CAdxComponentStatus.NotConfigured)
+            if (rt?.Status == CAdxComponentStatus.IDLE)
             {
                 ExitWithMessage(70, "Runtime component NOT configured. Please configure the MAIN Runtime first.");
                 return;

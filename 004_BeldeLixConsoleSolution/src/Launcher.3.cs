@@ -1,6 +1,5 @@
 using log4net;
 
-using BeldeLix.Console.AdxClient;
 using BeldeLix.Console.AdxComponents;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
@@ -730,9 +729,9 @@ namespace BeldeLix.Console.Solution
             }
 
 
-            if (runtimeComponentSln.Status != CAdxComponentStatus.CONFIGURED ||
-                existingSolution.ComponentDatabase.Status != CAdxComponentStatus.CONFIGURED ||
-                existingSolution.ComponentApplication.Status != CAdxComponentStatus.CONFIGURED)
+            if (runtimeComponentSln.Status != CAdxComponentStatus.ACTIVE ||
+                existingSolution.ComponentDatabase.Status != CAdxComponentStatus.ACTIVE ||
+                existingSolution.ComponentApplication.Status != CAdxComponentStatus.ACTIVE)
             {
                 ExitWithMessage(ExitCode.ConfigError, string.Format(
                     "Solution must be configured : RuntimeMain={0}  Database={1}  Application={2}",

@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using BeldeLix.Console.Comm;
-using BeldeLix.Console.Server;
 using BeldeLix.Console.Resources;
 using BeldeLix.Console.Resources.Configuration;
 using BeldeLix.Console.AdxComponents;
@@ -212,7 +211,7 @@ namespace BeldeLix.Console.Solution
             PromptHelper.ShowPromptInfo("Choose the new Runtime to add : ");
 
             //only display the runtime COnfigred or missing the adxd
-            var installedRuntimes = PromptHelperLauncher.GetListComponents(runtimeList, "RUNTIME", CAdxComponentStatus.CST_COMPONENT_STATUS_MISSING_ADXD);
+            var installedRuntimes = PromptHelperLauncher.GetListComponents(runtimeList, "RUNTIME", CAdxComponentStatus.MISSING_ADXD);
             List<string> listRuntime = new List<string>();
 
             foreach (IAdxComponent runtime in installedRuntimes)
@@ -655,9 +654,9 @@ namespace BeldeLix.Console.Solution
                     // When the named runtime is not found, the default runtime is kept.
                     runtimeServer = this.openedSolution.GetComponentRuntimeMain(processFromRuntimeName, processFromRuntimeServername) ?? runtimeServer;
                 }
-                if (runtimeServer.Status != CAdxComponentStatus.CST_COMPONENT_STATUS_CONFIGURED ||
-                    this.openedSolution.ComponentDatabase.Status != CAdxComponentStatus.CST_COMPONENT_STATUS_CONFIGURED ||
-                    this.openedSolution.ComponentApplication.Status != CAdxComponentStatus.CST_COMPONENT_STATUS_CONFIGURED)
+                if (runtimeServer.Status != CAdxComponentStatus.ACTIVE ||
+                    this.openedSolution.ComponentDatabase.Status != CAdxComponentStatus.ACTIVE ||
+                    this.openedSolution.ComponentApplication.Status != CAdxComponentStatus.ACTIVE)
                 {
                     this.ExitWithMessage(26, String.Format("Solution must be configured : RuntimeMain={0}  Database={1}  Application={2}", runtimeServer.Status, this.openedSolution.ComponentDatabase.Status, this.openedSolution.ComponentApplication.Status));
                     return;

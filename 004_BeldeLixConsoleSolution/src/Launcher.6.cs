@@ -439,7 +439,7 @@ namespace BeldeLix.Console.Solution
 
             PromptHelper.ShowPromptInfo("Choose the Application component to use : ");
             List<IAdxComponent> applicationComponentsList = PromptHelperLauncher.GetListComponents(adxInstall,
-                        "APPLICATION", CAdxComponentStatus.OK);
+                        "APPLICATION", CAdxComponentStatus.IDLE);
             PromptHelperLauncher.WriteTable(new string[] { "Name", "Family", "Type", "Version", "Path", "Status" });
             var lstApplicationComponentsName = new List<string>();
             foreach (IAdxComponent component in applicationComponentsList)
@@ -463,7 +463,7 @@ namespace BeldeLix.Console.Solution
 
             PromptHelper.ShowPromptInfo("Choose the MainRuntime component to use : ");
             List<IAdxComponent> runtimeComponentslist = PromptHelperLauncher.GetListComponents(adxInstall,
-                        "RUNTIME", CAdxComponentStatus.OK);
+                        "RUNTIME", CAdxComponentStatus.IDLE);
             var lstRuntimeComponentsName = new List<string>();
             foreach (IAdxComponent component in runtimeComponentslist)
             {

@@ -10,7 +10,6 @@ using System.Threading;
 
 using BeldeLix.Console.Resources;
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.Comm.Server;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.AdxComponents;
 using BeldeLix.Console.Comm.Client;
@@ -302,7 +301,7 @@ namespace BeldeLix.Console.Solution
 
                 // Export needs the chosen runtime, the database and the application all ACTIVE.
                 // The message lists all three states so the user can see which one is missing.
-                if ((runtimeMainComponent.Status != CAdxComponentStatus.ACS_ACTIVE) || (solution.ComponentDatabase.Status != CAdxComponentStatus.ACS_ACTIVE) || (solution.ComponentApplication.Status != CAdxComponentStatus.ACS_ACTIVE))
+                if ((runtimeMainComponent.Status != CAdxComponentStatus.ACTIVE) || (solution.ComponentDatabase.Status != CAdxComponentStatus.ACTIVE) || (solution.ComponentApplication.Status != CAdxComponentStatus.ACTIVE))
                 {
                     string footer = string.Format("Solution must be configured : RuntimeMain={0}  Database={1}  Application={2}", runtimeMainComponent.Status, solution.ComponentDatabase.Status, solution.ComponentApplication.Status);
                     base.ExitWithMessage((int)EReturnStatus.ERET_SYSTEM_ERROR, footer);
@@ -581,7 +580,7 @@ namespace BeldeLix.Console.Solution
                     targetRuntimeMainComponent = openedSolution.GetComponentRuntimeMain(importOptions.Runtime, importOptions.RuntimeServername) ?? targetRuntimeMainComponent;
                 }
 
-                if ((targetRuntimeMainComponent.Status != CAdxComponentStatus.ACS_ACTIVE) || (openedSolution.ComponentDatabase.Status != CAdxComponentStatus.ACS_ACTIVE) || (openedSolution.ComponentApplication.Status != CAdxComponentStatus.ACS_ACTIVE))
+                if ((targetRuntimeMainComponent.Status != CAdxComponentStatus.ACTIVE) || (openedSolution.ComponentDatabase.Status != CAdxComponentStatus.ACTIVE) || (openedSolution.ComponentApplication.Status != CAdxComponentStatus.ACTIVE))
                 {
                     string footer = string.Format("Solution must be configured : RuntimeMain={0}  Database={1}  Application={2}", targetRuntimeMainComponent.Status, openedSolution.ComponentDatabase.Status, openedSolution.ComponentApplication.Status);
                     this.ExitWithMessage((int)EReturnStatus.ERET_SYSTEM_ERROR, footer);

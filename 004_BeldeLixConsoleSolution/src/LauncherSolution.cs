@@ -150,7 +150,7 @@ namespace BeldeLix.Console.Solution
             _adxComponentDatabase.Type = "SQLSERVER";
             _adxComponentDatabase.ServerName = dbServerName;
             _adxComponentDatabase.Version = compApplication.Version;
-            _adxComponentDatabase.Status = CAdxComponentStatus.NotPublished;
+            _adxComponentDatabase.Status = CAdxComponentStatus.NOT_PUBLISHED;
             _adxComponentDatabase.Add("component.database.path", pathDatabaseFiles);
             _adxComponentDatabase.Add("component.database.platform", platformType);
             _adxComponentDatabase.Add("component.database.manualconf", bool.TrueString);
@@ -183,7 +183,7 @@ namespace BeldeLix.Console.Solution
             adxComponentDatabase.Type = "AZUREPOOL";
             adxComponentDatabase.ServerName = dbServerName.ToLower();
             adxComponentDatabase.Version = compApplication.Version;
-            adxComponentDatabase.Status = CAdxComponentStatus.NotPublished;
+            adxComponentDatabase.Status = CAdxComponentStatus.NOT_PUBLISHED;
             adxComponentDatabase.Add("component.database.elasticpoolname", elasticPoolName);
             adxComponentDatabase.Add("component.database.path", pathDatabaseFiles);
             adxComponentDatabase.Add("component.database.platform", platformType);
@@ -220,7 +220,7 @@ namespace BeldeLix.Console.Solution
             adxComponentDatabase.Type = "POSTGRESQL";
             adxComponentDatabase.ServerName = tempServerName.ToLower();
             adxComponentDatabase.Add("database.lornetro.sqlport", dbPort);
-            adxComponentDatabase.Status = CAdxComponentStatus.NotPublished;
+            adxComponentDatabase.Status = CAdxComponentStatus.NOT_PUBLISHED;
             adxComponentDatabase.Add("component.database.platform", platformType);
             adxComponentDatabase.Add("component.database.manualconf", bool.TrueString);
             adxComponentDatabase.Add("component.database.version", "R090");

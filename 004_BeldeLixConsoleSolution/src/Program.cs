@@ -439,17 +439,17 @@ namespace BeldeLix.Console.Solution
                 PromptHelper.ShowPromptInfo(string.Format("{0}. Change folder password", 15));
                 PromptHelper.ShowPromptInfo(string.Format("{0}. View/Edit parameters", 16));
 
-                if (showAdvancedFeatures || this.openedSolution.ComponentDatabase.Status == CAdxComponentStatus.STATUS_NEW)
+                if (showAdvancedFeatures || this.openedSolution.ComponentDatabase.Status == CAdxComponentStatus.IDLE)
                 {
                     PromptHelper.ShowPromptInfo(string.Format("{0}. Configure database", 18));
                 }
 
-                if (this.openedSolution.ComponentDatabase.Status == CAdxComponentStatus.STATUS_NEW)
+                if (this.openedSolution.ComponentDatabase.Status == CAdxComponentStatus.IDLE)
                 {
                     PromptHelper.ShowPromptWarning("Your DATABASE is NOT configured");
                 }
 
-                if (showAdvancedFeatures || this.openedSolution.DefaultMainRuntimeComponent == null || this.openedSolution.DefaultMainRuntimeComponent.Status == CAdxComponentStatus.STATUS_NEW
+                if (showAdvancedFeatures || this.openedSolution.DefaultMainRuntimeComponent == null || this.openedSolution.DefaultMainRuntimeComponent.Status == CAdxComponentStatus.IDLE
                     || this.openedSolution.DefaultMainRuntimeComponent.Status == CAdxComponentStatus.STATUS_NOT_SET
                     || solutionHelper.IsUpdateMode(null))
                 {
@@ -460,7 +460,7 @@ namespace BeldeLix.Console.Solution
                 {
                     PromptHelper.ShowPromptWarning("No RUNTIME configured");
                 }
-                else if (this.openedSolution.DefaultMainRuntimeComponent.Status == CAdxComponentStatus.STATUS_NEW)
+                else if (this.openedSolution.DefaultMainRuntimeComponent.Status == CAdxComponentStatus.IDLE)
                 {
                     PromptHelper.ShowPromptWarning("Your RUNTIME is NOT configured");
                 }
@@ -469,12 +469,12 @@ namespace BeldeLix.Console.Solution
                     PromptHelper.ShowPromptWarning("Your RUNTIME needs an UPDATE");
                 }
 
-                if (showAdvancedFeatures || this.openedSolution.ComponentApplication.Status == CAdxComponentStatus.STATUS_NEW || this.openedSolution.ComponentApplication.Status == CAdxComponentStatus.STATUS_NOT_SET ||  solutionHelper.IsUpdateMode(this.openedSolution.ComponentApplication))
+                if (showAdvancedFeatures || this.openedSolution.ComponentApplication.Status == CAdxComponentStatus.IDLE || this.openedSolution.ComponentApplication.Status == CAdxComponentStatus.STATUS_NOT_SET ||  solutionHelper.IsUpdateMode(this.openedSolution.ComponentApplication))
                 {
                     PromptHelper.ShowPromptInfo(string.Format("{0}. Configure application", 20));
                 }
 
-                if (this.openedSolution.ComponentApplication.Status == CAdxComponentStatus.STATUS_NEW)
+                if (this.openedSolution.ComponentApplication.Status == CAdxComponentStatus.IDLE)
                 {
                     PromptHelper.ShowPromptWarning("Your APPLICATION is NOT configured");
                 }
@@ -529,7 +529,7 @@ namespace BeldeLix.Console.Solution
                 string trace = null;
                 string error = null;
                 SolutionHelper sh = new SolutionHelper(openedSolution, null, this._cfgConfig);
-                var resultCheckPassword = sh.CheckPassword(foldername, password, ref trace, ref error);
+                var resultCheckPassword = sh.CheckPassword(foldername, password, out trace, out error);
                 if (resultCheckPassword != AdxServer.CST_RESPONSE_OK || trace != "" || error != "")
                 {
                     string traceErrorCheckPassword = "";

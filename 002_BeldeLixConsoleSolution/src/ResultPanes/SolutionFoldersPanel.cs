@@ -323,9 +323,9 @@ namespace BeldeLix.Console.Solution.ResultPanes
       SetActionToolBar(new ToolStripItem[0], _actionToolBar);
       this.SelectedRuntime = base.GetDefaultRuntime();
 
-      if(_adxSolution.ComponentApplication.Status != CAdxComponentStatus.Configured ||
-        _adxSolution.ComponentDatabase.Status != CAdxComponentStatus.Configured ||
-        this.SelectedRuntime.Status != CAdxComponentStatus.Configured)
+      if(_adxSolution.ComponentApplication.Status != CAdxComponentStatus.ACTIVE ||
+        _adxSolution.ComponentDatabase.Status != CAdxComponentStatus.ACTIVE ||
+        this.SelectedRuntime.Status != CAdxComponentStatus.ACTIVE)
       {
         System.Windows.Forms.MessageBox.Show(_txtHelper.GetText("msgSolutionNeedConfig"), _txtHelper.GetText("msgLoadFolders"), MessageBoxButtons.OK, MessageBoxIcon.Error);
         return false;
@@ -460,9 +460,9 @@ namespace BeldeLix.Console.Solution.ResultPanes
         return;
       }
 
-      if(_adxSolution.ComponentApplication.Status == CAdxComponentStatus.Configured &&
-        _adxSolution.ComponentDatabase.Status == CAdxComponentStatus.Configured &&
-        this.SelectedRuntime.Status == CAdxComponentStatus.Configured)
+      if(_adxSolution.ComponentApplication.Status == CAdxComponentStatus.ACTIVE &&
+        _adxSolution.ComponentDatabase.Status == CAdxComponentStatus.ACTIVE &&
+        this.SelectedRuntime.Status == CAdxComponentStatus.ACTIVE)
       {
         var frmImport = new Frm_ImportFolder(this._adxSolution, this.SelectedRuntime, this._solutionCtrl, this._scopePane.Console, this._cfgConfig);      
 
@@ -643,9 +643,9 @@ namespace BeldeLix.Console.Solution.ResultPanes
         return;
       }
 
-      if (this._adxSolution.ComponentApplication.Status == CAdxComponentStatus.Configured &&
-        this._adxSolution.ComponentDatabase.Status == CAdxComponentStatus.Configured &&
-        this.SelectedRuntime.Status == CAdxComponentStatus.Configured)
+      if (this._adxSolution.ComponentApplication.Status == CAdxComponentStatus.ACTIVE &&
+        this._adxSolution.ComponentDatabase.Status == CAdxComponentStatus.ACTIVE &&
+        this.SelectedRuntime.Status == CAdxComponentStatus.ACTIVE)
       {
         ApplicationConfigurator folderConfigurator;
         FolderConfigurator copyFolderConfigurator;
@@ -810,9 +810,9 @@ namespace BeldeLix.Console.Solution.ResultPanes
         return;
       }
 
-      if(_adxSolution.ComponentApplication.Status == CAdxComponentStatus.Configured &&
-        _adxSolution.ComponentDatabase.Status == CAdxComponentStatus.Configured &&
-        process.Status == CAdxComponentStatus.Configured &&
+      if(_adxSolution.ComponentApplication.Status == CAdxComponentStatus.ACTIVE &&
+        _adxSolution.ComponentDatabase.Status == CAdxComponentStatus.ACTIVE &&
+        process.Status == CAdxComponentStatus.ACTIVE &&
         wizard1.GetSelectedFolder(true) != null)
       {
         string folder = wizard1.GetSelectedFolder(true);
@@ -1022,9 +1022,9 @@ namespace BeldeLix.Console.Solution.ResultPanes
         return;
       }
 
-      if (this._adxSolution.ComponentApplication.Status == CAdxComponentStatus.Configured &&
-        this._adxSolution.ComponentDatabase.Status == CAdxComponentStatus.Configured &&
-        this.SelectedRuntime.Status == CAdxComponentStatus.Configured)
+      if (this._adxSolution.ComponentApplication.Status == CAdxComponentStatus.ACTIVE &&
+        this._adxSolution.ComponentDatabase.Status == CAdxComponentStatus.ACTIVE &&
+        this.SelectedRuntime.Status == CAdxComponentStatus.ACTIVE)
       {
         if (wizard1.GetSelectedFolder(true) != null)
         {
@@ -1189,9 +1189,9 @@ namespace BeldeLix.Console.Solution.ResultPanes
         MessageBox.Show(this._txtHelper.GetText("errLoadFolders"), this._txtHelper.GetText("msgLoadFolders"), MessageBoxButtons.OK, MessageBoxIcon.Error);
         return;
       }
-      if (this._adxSolution.ComponentApplication.Status == CAdxComponentStatus.Configured &&
-        this._adxSolution.ComponentDatabase.Status == CAdxComponentStatus.Configured &&
-        this.SelectedRuntime.Status == CAdxComponentStatus.Configured)
+      if (this._adxSolution.ComponentApplication.Status == CAdxComponentStatus.ACTIVE &&
+        this._adxSolution.ComponentDatabase.Status == CAdxComponentStatus.ACTIVE &&
+        this.SelectedRuntime.Status == CAdxComponentStatus.ACTIVE)
       {
         if (wizard1.GetSelectedFolder(true) != null)
         {
