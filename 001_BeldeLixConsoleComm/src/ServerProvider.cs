@@ -47,7 +47,7 @@ namespace BeldeLix.Console.Comm
         }
 
         /// <summary>Names of the hosts whose accounts were registered in this session.</summary>
-        public static ICollection<string> GetCachedServerNameList(Config pConfig)
+        public static List<string> GetCachedServerNameList(Config pConfig)
         {
             lock (_tblServers)
             {

@@ -4,8 +4,6 @@ using System.IO;
 using log4net;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
-using BeldeLix.Console.Log;
-using BeldeLix.Console.Modules.Configuration;
 using BeldeLix.Console.Resources.Configuration;
 using BeldeLix.Console.Solution;
 using BeldeLix.Console.Traces;

@@ -4,13 +4,9 @@ using System.IO;
 using System.Security.Cryptography;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
-using BeldeLix.Console.Modules;
-using BeldeLix.Console.Modules.Collections;
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.Resources.Localization;
 using BeldeLix.Console.AdxComponents;
 using System.Diagnostics;
-using BeldeLix.Console.Patch;
 using BeldeLix.Console.Traces;
 
 namespace BeldeLix.Console.Solution.Configurators

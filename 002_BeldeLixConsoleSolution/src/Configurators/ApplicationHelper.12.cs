@@ -199,7 +199,7 @@ namespace BeldeLix.Console.Solution.Configurators
 
             string LocalTempScriptPath = GetLocalTempScriptPath();
 
-            SolutionHelper.ErrorLevel code = SolutionHelper.ErrorLevel.None;
+            SolutionHelper.ErrorLevel code = SolutionHelper.ErrorLevel.NONE;
 
             string fnTxt = GetFilPlatFileName(FoldernameToImport);
             string localFropPath = Convert.ToString(LocalTempScriptPath + Config.LocalPlatformSep + fnTxt);
@@ -279,7 +279,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     SolutionHelper.ErrorLevel code_tmp = LaunchValfilImportNT(wFldDir, remoteLog, solutionHelper, wFldDir_Import, ref locfilename, filesSimultaneous, groupName, modeleated);
                     // Once code is Error it is never overwritten. A Warning can be replaced by a
                     // later Warning or by an Error. A None result never clears an earlier state.
-                    if (code_tmp != SolutionHelper.ErrorLevel.None && code != SolutionHelper.ErrorLevel.Error) code = code_tmp;
+                    if (code_tmp != SolutionHelper.ErrorLevel.NONE && code != SolutionHelper.ErrorLevel.ERROR) code = code_tmp;
 
                     // modeleated counts launched groups. It is passed to GetGroupName so that each
                     // group gets its own index.
@@ -290,7 +290,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 }
                 // This is checked after every file, so the loop stops right after the group that
                 // failed, and CurrentCursor counts files up to and including filerec.
-                if (code == SolutionHelper.ErrorLevel.Error) // stop if error
+                if (code == SolutionHelper.ErrorLevel.ERROR) // stop if error
                 {
                     TraceHelper.Error("Database loading encountered some errors: process stopped: " + code + " - Last table: " + filerec);
                     break;
@@ -302,7 +302,7 @@ namespace BeldeLix.Console.Solution.Configurators
             var nbPercent = CurrentCursor * 100 / Total_Cursor;
             TraceHelper.Info(string.Format("{0:0000}/{1:0000} tables loaded - {2:00}%  - End of database load. (LibAdm.RunValfilImportFolderNT)", CurrentCursor, Total_Cursor, nbPercent));
 
-            if (code == SolutionHelper.ErrorLevel.Error)
+            if (code == SolutionHelper.ErrorLevel.ERROR)
             {
                 return "ERR_VALFIL";
             }
@@ -506,9 +506,9 @@ namespace BeldeLix.Console.Solution.Configurators
 
                 SetTableSpaceLogging("Logging");
 
-                if (code == SolutionHelper.ErrorLevel.Error)
+                if (code == SolutionHelper.ErrorLevel.ERROR)
                     return "ERR_CHECK_VALFILS";
-                else if (code == SolutionHelper.ErrorLevel.Warning)
+                else if (code == SolutionHelper.ErrorLevel.WARNING)
                     return "WNG_CHECK_VALFILS";
 
                 return Comm.Client.AdxServer.CST_RESPONSE_OK;

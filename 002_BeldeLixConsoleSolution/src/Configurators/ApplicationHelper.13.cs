@@ -214,7 +214,7 @@ namespace BeldeLix.Console.Solution.Configurators
 
         private SolutionHelper.ErrorLevel LaunchValfilImportNT(string wRepFilplat, string dumpLogFile, SolutionHelper solutionHelper, string wFldDirImport, ref string strBcpPath, List<string> tableList, string groupName, int groupNumber)
         {
-            SolutionHelper.ErrorLevel result = SolutionHelper.ErrorLevel.ErrorlevelSuccess;
+            SolutionHelper.ErrorLevel result = SolutionHelper.ErrorLevel.NONE;
 
             AdxAdmSolution.AdxSadfsqCli.SetLongTimeout();
 
@@ -278,7 +278,7 @@ namespace BeldeLix.Console.Solution.Configurators
             if (strParse != AdxServer.CST_RESPONSE_OK || !string.IsNullOrEmpty(strResult2))
             {
                 TraceHelper.Warning("Error while loading " + (!string.IsNullOrEmpty(groupName) ? " group " + groupName + " : " : string.Empty) + string.Join(", ", tableList) + " table(s) in database : " + strParse + ". (LibAdm.LaunchValfilImportNT)" + "\r\n" + strResult2);
-                result = SolutionHelper.ErrorLevel.ErrorlevelError;
+                result = SolutionHelper.ErrorLevel.ERROR;
                 // After a timeout or no reply, both timeouts are reset to their defaults before
                 // the next group.
                 if (strParse == "ERR_TIMEOUT" || strParse == "ERR_NO_REPLY")
@@ -290,13 +290,13 @@ namespace BeldeLix.Console.Solution.Configurators
                 // still load.
                 if (MultiThreadsMode /* Valfil V12 63.9 */)
                 {
-                    result = SolutionHelper.ErrorLevel.ErrorlevelWarning;
+                    result = SolutionHelper.ErrorLevel.WARNING;
                 }
                 else // Valfil V11 6.4
                 {
                     strParse = CheckValFilTrace(tableTraceFilename);
                     if (strParse == AdxServer.CST_RESPONSE_OK && strParse.StartsWith("ERR_"))
-                        result = SolutionHelper.ErrorLevel.ErrorlevelWarning;
+                        result = SolutionHelper.ErrorLevel.WARNING;
                 }
             }
             else
@@ -310,7 +310,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     {
                         TraceHelper.Warning("Warning ! Following group or table could NOT be loaded into database : " + groupName + ". (LibAdm.RunValfilImportFolderNT)");
                         if (strParse.StartsWith("ERR_"))
-                            result = SolutionHelper.ErrorLevel.ErrorlevelWarning;
+                            result = SolutionHelper.ErrorLevel.WARNING;
                         AdxAdmSolution.AdxSadfsqCli.SetLongTimeout();
                     }
                 }
@@ -332,7 +332,7 @@ namespace BeldeLix.Console.Solution.Configurators
                                 TraceHelper.Warning("Some error(s) have been detected while importing data with bcp (" + strBcpPath + "). ");
                                 TraceHelper.Warning("Be careful, version of the bcp utility (" + strBcpPath + ") used to read the format file must be the same than Bcp which created the .dmp file.");
                                 TraceHelper.Warning("Please check your password for user " + solutionHelper.GetSqlServerLogin() + " too. ");
-                                return SolutionHelper.ErrorLevel.ErrorlevelWarning;
+                                return SolutionHelper.ErrorLevel.WARNING;
                             }
                             break;
                     }

@@ -459,7 +459,7 @@ namespace BeldeLix.Console.Solution.Configurators
             // restores it.
             AdxAdmSolution.AdxSadfsqCli.SetLongTimeout();
 
-            var bErr = SolutionHelper.ErrorLevel.NoError;
+            var bErr = SolutionHelper.ErrorLevel.NONE;
 
             var filPlatName = this.GetFilPlatFileName(FoldernameToImport);
 
@@ -494,7 +494,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     var resValfil = this.LaunchValfilImportUnix(repFolderTemp, wSolutionHelper, pathFilplat, tablesListGroup, sqlActionFilename, groupNumber);
                     // Once bErr is Error, a later group's Warning never downgrades it. Any
                     // non-NoError group result is kept otherwise.
-                    if (resValfil != SolutionHelper.ErrorLevel.NoError && bErr != SolutionHelper.ErrorLevel.Error)
+                    if (resValfil != SolutionHelper.ErrorLevel.NONE && bErr != SolutionHelper.ErrorLevel.ERROR)
                     {
                         bErr = resValfil;
                     }
@@ -504,7 +504,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     tablesListGroup = new List<string>();
                 }
 
-                if (bErr == SolutionHelper.ErrorLevel.Error)
+                if (bErr == SolutionHelper.ErrorLevel.ERROR)
                 {
                     this.TraceHelper.Error(string.Format("Database loading encountered some errors: process stopped: {0} - Last table: {1}",bErr, tableItem));
                     // On PostgreSQL a failed group is logged, the error is reset, and the
@@ -513,7 +513,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     if (this.DbType?.ToUpper() == "POSTGRESQL")
                     {
                         this.TraceHelper.Error(string.Format("{0} - TODO: POSTGRESQL => We ignore the {1} on POSTGRESQL for the moment (RunValfilImportFolderUnix)", bErr, bErr));
-                        bErr = SolutionHelper.ErrorLevel.NoError;
+                        bErr = SolutionHelper.ErrorLevel.NONE;
                         continue;
                     }
                     else
@@ -528,7 +528,7 @@ namespace BeldeLix.Console.Solution.Configurators
             var pourcentValue = nbTables > 0 ? nbTablesCount * 100 / nbTables : 0;
             this.TraceHelper.Info(string.Format("{0:0000}/{1:0000} tables loaded - {2:00}%  - End of database load. (LibAdm.RunValfilImportFolderUnix)", nbTablesCount, nbTables, pourcentValue));
 
-            if (bErr == SolutionHelper.ErrorLevel.Error)
+            if (bErr == SolutionHelper.ErrorLevel.ERROR)
             {
                 if (this.DbType?.ToUpper() == "POSTGRESQL")
                 {
@@ -577,12 +577,12 @@ namespace BeldeLix.Console.Solution.Configurators
                         // it as it was.
                         if (wRunResult.StartsWith("WNG_"))
                         {
-                            bErr = SolutionHelper.ErrorLevel.Warning;
+                            bErr = SolutionHelper.ErrorLevel.WARNING;
                         }
                         else if (wRunResult.StartsWith("ERR_"))
                         {
                             //RunValfilImportFolderUnixFromDump should log the Trace Errors ...
-                            bErr = SolutionHelper.ErrorLevel.Error;
+                            bErr = SolutionHelper.ErrorLevel.ERROR;
                             this.TraceHelper.Error("Error while performing RunValfilImportFolderUnixFromDump: " + wRunResult + ". (LibAdm.RunValfilImportFolderUnix)");
                         }
                     }
@@ -595,7 +595,7 @@ namespace BeldeLix.Console.Solution.Configurators
             AdxAdmSolution.AdxSadfsqCli.SetDefaultTimeout();
             SetTableSpaceLogging("Logging");
 
-            if (bErr == SolutionHelper.ErrorLevel.Error)
+            if (bErr == SolutionHelper.ErrorLevel.ERROR)
             {
                 if (this.DbType?.ToUpper() == "POSTGRESQL")
                 {
@@ -610,7 +610,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 }
             }
 
-            if (bErr == SolutionHelper.ErrorLevel.Warning)
+            if (bErr == SolutionHelper.ErrorLevel.WARNING)
             {
                 return "WNG_CHECK_VALFILS";
             }
@@ -750,7 +750,7 @@ namespace BeldeLix.Console.Solution.Configurators
         /// The folder name is lower-cased, so folder "ABC" with ".sh" gives "_adxabcseq.sh". A null
         /// folder name gives "_adxseq" plus the extension.
         /// </summary>
-        private string GetSequenceFilename(string folderName, string extension)
+        private string GetSequenceFilename(string folderName, string extension = null)
         {
             return "_adx" + folderName?.ToLower() + "seq" + (!string.IsNullOrEmpty(extension) ? extension : "");
         }

@@ -7,10 +7,6 @@ using System.Linq;
 using System.Text;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
-using BeldeLix.Console.Comm.DataBase;
-using BeldeLix.Console.Comm.IServices;
-using BeldeLix.Console.Comm.Logging.Formatting;
-using BeldeLix.Console.Crypto;
 using BeldeLix.Console.Resources;
 using BeldeLix.Console.Resources.Configuration;
 using BeldeLix.Console.Solution.Configurators;
@@ -30,7 +26,7 @@ namespace BeldeLix.Console.Solution.Configurators
 			SolutionHelper solutionHelper,
 			string wFldDirImport, List<string> tableList, string groupName, int groupNumber)
 		{
-			var errorLevel = SolutionHelper.ErrorLevel.NoError;
+			var errorLevel = SolutionHelper.ErrorLevel.NONE;
 			// With one table and no group, the trace is named after the table, the same name the
 			// generated script uses for its output file.
 			if (string.IsNullOrEmpty(groupName) && tableList.Count == 1)
@@ -81,7 +77,7 @@ namespace BeldeLix.Console.Solution.Configurators
 					// to Warning. A trace whose check starts with "ERR_" raises it to MinorError.
 					if (result2 != AdxServer.CST_RESPONSE_OK || valfilSize > 0)
 					{
-						errorLevel = SolutionHelper.ErrorLevel.Warning;
+						errorLevel = SolutionHelper.ErrorLevel.WARNING;
 						TraceHelper.Warning("Warning ! Following group or table could not be loaded into database : " + groupName +
 								    ". (LibAdm.RunValfilImportFolderUnix)");
 

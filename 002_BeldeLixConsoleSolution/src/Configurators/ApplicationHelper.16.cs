@@ -6,9 +6,7 @@ using System.IO;
 using System.Threading;
 
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.AdxProperties;
 using BeldeLix.Console.Comm;
-using BeldeLix.Console.Proxy;
 using BeldeLix.Console.AdxComponents;
 
 using BeldeLix.Console.Comm.Client;
@@ -493,7 +491,7 @@ namespace BeldeLix.Console.Solution.Configurators
             using (AdxClient adxClient = new AdxClient(ParentFldNameMain, LornetroUser, LornetroPasswd, language, srv, Cfg))
             {
                 // Outside console run mode the client is put in silent mode.
-                if (Trace.RunMode != Trace.RunningMode.Console)
+                if (Trace.RunMode != Trace.RunningMode.CONSOLE)
                 {
                     adxClient.SilentMode = true;
                 }

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using AdxAdmSolution;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
-using BeldeLix.Console.Configurators;
 using BeldeLix.Console.Resources.Configuration;
 using BeldeLix.Console.Traces;
 
@@ -26,15 +24,15 @@ namespace BeldeLix.Console.Solution.Configurators
         /// </summary>
         private string CheckValFilTrace(string remoteFile)
         {
-            AdxSadfsqCli.SetDefaultTimeout();
+            AdxAdmSolution.AdxSadfsqCli.SetDefaultTimeout();
             ulong traceFileSize;
-            string res = AdxSadfsqCli.GetFileSize(remoteFile, out traceFileSize);
+            string res = AdxAdmSolution.AdxSadfsqCli.GetFileSize(remoteFile, out traceFileSize);
             // The size query gets one retry after a five-second pause. If both attempts fail, the
             // trace is reported as a warning, not an error.
             if (res != AdxServer.CST_RESPONSE_OK)  //probably bypassed by antivirus
             {
                 System.Threading.Thread.Sleep(5000);
-                res = AdxSadfsqCli.GetFileSize(remoteFile, out traceFileSize);
+                res = AdxAdmSolution.AdxSadfsqCli.GetFileSize(remoteFile, out traceFileSize);
                 if (res != AdxServer.CST_RESPONSE_OK)  //probably bypassed by antivirus
                 {
                     TraceHelper.Warning("Error while checking valfil traces in '" + remoteFile + "' : " + res + ". (LibAdm.CheckValFilTrace)");
@@ -47,7 +45,7 @@ namespace BeldeLix.Console.Solution.Configurators
             if (traceFileSize > 0)
             {
                 byte[] binaryContent;
-                res = AdxSadfsqCli.GetFile(remoteFile, out binaryContent);
+                res = AdxAdmSolution.AdxSadfsqCli.GetFile(remoteFile, out binaryContent);
 
                 if (res != AdxServer.CST_RESPONSE_OK)
                 {
@@ -92,7 +90,7 @@ namespace BeldeLix.Console.Solution.Configurators
             // from the saved .fde and .dat files, then a -d run. After the rebuild the .srf and
             // .fde must exist and the .dat must be gone. After the -d run the .srf and .fde must
             // be gone. Any broken rule returns ERR_VALFIL_TEST.
-            AdxSadfsqCli.SetDefaultTimeout();
+            AdxAdmSolution.AdxSadfsqCli.SetDefaultTimeout();
             string slash = "\\";
             if (RuntimePlatform?.ToUpper() == "UNIX")
             {
@@ -164,7 +162,7 @@ namespace BeldeLix.Console.Solution.Configurators
             string error = null;
             // The result of this first run never stops the method. It is only retried as sudoer on
             // a Unix permission error, and its output is only searched for a login failure.
-            String resRun = AdxSadfsqCli.RunCmd(commandLine, out strOut, out error);
+            String resRun = AdxAdmSolution.AdxSadfsqCli.RunCmd(commandLine, out strOut, out error);
 
             if (resRun != AdxServer.CST_RESPONSE_OK)
             {
@@ -209,9 +207,9 @@ namespace BeldeLix.Console.Solution.Configurators
 
                 // A missing adxora, adxodbc or adxpgs file only produces warnings that give the
                 // command to create it. The check continues.
-                if (AdxSadfsqCli.IsFileExist(adxodbcPath) != AdxServer.CST_RESPONSE_OK)
+                if (AdxAdmSolution.AdxSadfsqCli.IsFileExist(adxodbcPath) != AdxServer.CST_RESPONSE_OK)
                 {
-                    TraceHelper.Warning("Warning : file '" + adxodbcPath + "' is missing on server " + AdxSadfsqCli.GetHostName() + ". ");
+                    TraceHelper.Warning("Warning : file '" + adxodbcPath + "' is missing on server " + AdxAdmSolution.AdxSadfsqCli.GetHostName() + ". ");
                     TraceHelper.Warning("Please generate this file manually with the command :");
                     TraceHelper.Warning(adxodbcPath + " -b [database - Ex: " + DatabaseName + "] -u [folder - Ex:" + folderName + "] -p password [folder password]");
                     TraceHelper.Warning("-");
@@ -224,16 +222,16 @@ namespace BeldeLix.Console.Solution.Configurators
 
             // Removing the previous .srf and .fde means the existence checks after the rebuild see
             // files written by this run, not leftovers.
-            String resLocal = AdxSadfsqCli.IsFileExist(filPath + table + ".srf");
+            String resLocal = AdxAdmSolution.AdxSadfsqCli.IsFileExist(filPath + table + ".srf");
             if (resLocal == AdxServer.CST_RESPONSE_OK)
             {
-                AdxSadfsqCli.DelFile(filPath + table + ".srf");
+                AdxAdmSolution.AdxSadfsqCli.DelFile(filPath + table + ".srf");
             }
 
-            resLocal = AdxSadfsqCli.IsFileExist(filPath + table + ".fde");
+            resLocal = AdxAdmSolution.AdxSadfsqCli.IsFileExist(filPath + table + ".fde");
             if (resLocal == AdxServer.CST_RESPONSE_OK)
             {
-                AdxSadfsqCli.DelFile(filPath + table + ".fde");
+                AdxAdmSolution.AdxSadfsqCli.DelFile(filPath + table + ".fde");
             }
 
             //copydata
@@ -308,12 +306,12 @@ namespace BeldeLix.Console.Solution.Configurators
 
             //Excecute command line   
 
-            AdxSadfsqCli.SetLongTimeout();
+            AdxAdmSolution.AdxSadfsqCli.SetLongTimeout();
             // The rebuild runs with the long timeout, and the default is restored right after so
             // later calls keep the short one. In debug mode valfil gets -h in place of -s. Its
             // output goes to _valfiltest.tra in the save directory, which is read back below.
-            resLocal = AdxSadfsqCli.RunCmd(commandLine, out strOut, out error);
-            AdxSadfsqCli.SetDefaultTimeout();
+            resLocal = AdxAdmSolution.AdxSadfsqCli.RunCmd(commandLine, out strOut, out error);
+            AdxAdmSolution.AdxSadfsqCli.SetDefaultTimeout();
 
             if (Config.GDEBUG)
             {
@@ -332,9 +330,9 @@ namespace BeldeLix.Console.Solution.Configurators
                         // The sudo retry replaces resLocal, strOut and error, so the check below
                         // judges only the retried run.
                         TraceHelper.Warning("Retrying as sudoer (" + AdxAdmAdxInstall.AdxSadfsqCli.GetExecutionUser() + ")...");
-                        AdxSadfsqCli.SetLongTimeout();
+                        AdxAdmSolution.AdxSadfsqCli.SetLongTimeout();
                         resLocal = AdxAdmSolution.AdxSadfsqCli.RunUnixCmd(commandLine, true, out strOut, out error);
-                        AdxSadfsqCli.SetDefaultTimeout();
+                        AdxAdmSolution.AdxSadfsqCli.SetDefaultTimeout();
                     }
                 }
 
@@ -354,7 +352,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     if (error?.IndexOf("libpq.so.5") >= 0)
                     {
                         TraceHelper.Warning("It seems that PostgreSQL client library is not installed. " + Config.LocalPlatformBr +
-                                                 " Please launch the command 'sudo yum install postgresql-libs' on your server " + AdxSadfsqCli.GetHostName() + ".");
+                                                 " Please launch the command 'sudo yum install postgresql-libs' on your server " + AdxAdmSolution.AdxSadfsqCli.GetHostName() + ".");
                     }
 
                     return "ERR_VALFIL_TEST";
@@ -370,14 +368,14 @@ namespace BeldeLix.Console.Solution.Configurators
             }
 
 
-            resLocal = AdxSadfsqCli.IsFileExist(filPath + table + ".srf");
+            resLocal = AdxAdmSolution.AdxSadfsqCli.IsFileExist(filPath + table + ".srf");
             if (resLocal != AdxServer.CST_RESPONSE_OK)
             {
                 TraceHelper.Error("Error while checking valfil test on " + table + " : " + resLocal + ". (LibAdm.CheckValfilCommon) " + table + ".srf not Found !");
                 return "ERR_VALFIL_TEST";
             }
 
-            resLocal = AdxSadfsqCli.IsFileExist(filPath + table + ".fde");
+            resLocal = AdxAdmSolution.AdxSadfsqCli.IsFileExist(filPath + table + ".fde");
             if (resLocal != AdxServer.CST_RESPONSE_OK)
             {
                 TraceHelper.Info("Error while checking valfil test on " + table + " : " + resLocal + ". (LibAdm.CheckValfilCommon) " + table + ".fde not Found !");
@@ -385,7 +383,7 @@ namespace BeldeLix.Console.Solution.Configurators
             }
 
             // After the rebuild a .dat still present in FIL is treated as a failure.
-            resLocal = AdxSadfsqCli.IsFileExist(filPath + table + ".dat");
+            resLocal = AdxAdmSolution.AdxSadfsqCli.IsFileExist(filPath + table + ".dat");
             if (resLocal == AdxServer.CST_RESPONSE_OK)
             {
                 TraceHelper.Info("Error while checking valfil test on " + table + ". (LibAdm.CheckValfilCommon) " + table + ".dat still exist !");
@@ -411,7 +409,7 @@ namespace BeldeLix.Console.Solution.Configurators
 
             //valfil(_ORA, _ODBC), valfil 
 
-            resLocal = AdxSadfsqCli.RunCmd(commandLine, out strOut, out error);
+            resLocal = AdxAdmSolution.AdxSadfsqCli.RunCmd(commandLine, out strOut, out error);
             // Same failure rule and Unix sudo retry as the rebuild run, but without the long
             // timeout.
             if (resLocal != AdxServer.CST_RESPONSE_OK || !string.IsNullOrEmpty(error))
@@ -444,14 +442,14 @@ namespace BeldeLix.Console.Solution.Configurators
 
             // After valfil -d the .srf and .fde must no longer exist in FIL, so finding either one
             // is a failure.
-            resLocal = AdxSadfsqCli.IsFileExist(filPath + table + ".srf");
+            resLocal = AdxAdmSolution.AdxSadfsqCli.IsFileExist(filPath + table + ".srf");
             if (resLocal == AdxServer.CST_RESPONSE_OK)
             {
                 TraceHelper.Error("Error while checking valfil -d test on " + table + ". (LibAdm.CheckValfilCommon) " + table + ".srf not Found !");
                 return "ERR_VALFIL_TEST";
             }
 
-            resLocal = AdxSadfsqCli.IsFileExist(filPath + table + ".fde");
+            resLocal = AdxAdmSolution.AdxSadfsqCli.IsFileExist(filPath + table + ".fde");
             if (resLocal == AdxServer.CST_RESPONSE_OK)
             {
                 TraceHelper.Error("Error while checking valfil -d test on " + table + ". (LibAdm.CheckValfilCommon) " + table + ".fde not Found !");

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Xml;
-using CommonConsole;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
-using BeldeLix.Console.Comm.Exec;
 using BeldeLix.Console.Resources;
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.Resources.Xml;
-using BeldeLix.Console.Resources.Control;
 using BeldeLix.Console.Traces;
 
 namespace BeldeLix.Console.Solution.Configurators

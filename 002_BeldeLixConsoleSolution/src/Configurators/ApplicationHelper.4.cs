@@ -11,7 +11,7 @@ namespace BeldeLix.Console.Solution.Configurators
     /// <summary>
     /// Class to create tables and base
     /// </summary>
-    public class ApplicationHelper : ConfiguratorHelper
+    public partial class ApplicationHelper : ConfiguratorHelper
     {
         private string _MainFldName;
 

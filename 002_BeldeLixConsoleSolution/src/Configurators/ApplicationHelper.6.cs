@@ -221,7 +221,7 @@ namespace BeldeLix.Console.Solution.Configurators
       if (tableLstSrf.Count == 0 || tableLstFie.Count != tableLstSrf.Count)
       {
         TraceHelper.Info("Generate .pgs files in folder " + filPlatParentDir + ".");
-        string strResult = CreateSrfFilesPowerShell(filPlatParentDir, ".pgs");
+        string strResult = CreateSrfFilesPowerShell(filPlatParentDir, ".pgs", null);
         TraceHelper.Info(strResult);
         string filPlatSysParentDir = RemoteMainFolderdDir + pfSep + "FILPLATSYS";
         TraceHelper.Info("Generate .pgs files in folder " + filPlatSysParentDir);

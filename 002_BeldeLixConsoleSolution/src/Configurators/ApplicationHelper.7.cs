@@ -7,25 +7,10 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using log4net;
 
-using BeldeLix.Console.CommonControls;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
-using BeldeLix.Console.CommDll.ADMI;
-using BeldeLix.Console.Modules;
-using BeldeLix.Console.Modules.Contants;
-using BeldeLix.Console.Modules.Data;
-using BeldeLix.Console.Modules.Session;
-using BeldeLix.Console.Modules.Session.Solution;
 using BeldeLix.Console.Resources;
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.Resources.Session;
-using BeldeLix.Console.Resources.Strings;
-using BeldeLix.Console.Resources.UI;
-using BeldeLix.Console.Resources.Xml;
-using BeldeLix.Console.ConfTestPlugInNT;
-using BeldeLix.Console.ConfCtxPlugIn;
-using BeldeLix.Console.CodeMigDefPlugInNT;
-using BeldeLix.Console.CatalogsDpyRsePlugIn;
 using BeldeLix.Console.Traces;
 
 namespace BeldeLix.Console.Solution.Configurators

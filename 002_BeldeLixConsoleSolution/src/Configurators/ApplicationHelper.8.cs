@@ -22,7 +22,6 @@ using static System.Windows.Forms.VisualStyles.VisualStyleElement.TrackBar;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 using static BeldeLix.Console.Comm.Client.AdxServer;
 using System.Windows.Forms;
-using com.sage.x3.postman;
 
 namespace BeldeLix.Console.Solution.Configurators
 {
@@ -592,9 +591,9 @@ namespace BeldeLix.Console.Solution.Configurators
                 string RuntimeFolderServerName = XmlComposantRuntime.SelectSingleNode("module/component.runtime.servername").InnerText;
                 FolderRuntimeServer = ServerProvider.GetServer(RuntimeFolderServerName, Cfg);
 
-                // The positions are fixed: the /MAIN and /DROP flags, then host, port, the user
-                // twice, the runtime name and the solution name.
-                string[] startingParams = new string[8] { "/MAIN", "/DROP", FolderRuntimeServer.GetHostName(), FolderRuntimeServer.GetPort(), FolderRuntimeServer.GetUser(), FolderRuntimeServer.GetUser(), X3RuntimeName, SolutionName };
+                // The positions are fixed: the /MAIN and /DROP flags, then host, port, the user and
+                // password, the runtime name and the solution name.
+                string[] startingParams = new string[8] { "/MAIN", "/DROP", FolderRuntimeServer.GetHostName(), FolderRuntimeServer.GetPort(), FolderRuntimeServer.GetUser(), FolderRuntimeServer.GetPwd(), X3RuntimeName, SolutionName };
                 LibRuntimeServer = new RuntimeConfigurator(AdxSolution, XmlComposantRuntime, XmlComposantApplication, startingParams, Ctrl, Cfg);
                 // The handler is attached before LaunchConfigurator so its traces are forwarded
                 // while it runs.

@@ -6,9 +6,7 @@ using System.Linq;
 using System.Xml.XPath;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
-using BeldeLix.Console.Modules;
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.Resources.Strings;
 using BeldeLix.Console.Traces;
 using Strings = BeldeLix.Console.Comm.Strings;
 

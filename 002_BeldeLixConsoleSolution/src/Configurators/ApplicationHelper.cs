@@ -2,21 +2,10 @@ using BeldeLix.Console.ModulesCommons;
 using BeldeLix.Console.AdxComponents;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
-using BeldeLix.Console.Datas;
-using BeldeLix.Console.Java;
 using BeldeLix.Console.Resources;
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.Resources.Lib;
-using BeldeLix.Console.Resources.Messaging;
-using BeldeLix.Console.Resources.Messaging.Publisher;
-using BeldeLix.Console.Resources.Messaging.Subscriber;
-using BeldeLix.Console.Resources.ModuleCommons;
-using BeldeLix.Console.Values;
 using BeldeLix.Console.Traces;
 using BeldeLix.Console.Solution.Configurators;
-using BeldeLix.Console.Solution.DbUpgrade;
-using BeldeLix.Console.Solution.Installers;
-using BeldeLix.Console.Solution.Migration;
 using System;
 using System.Xml;
 using System.Text;
@@ -24,9 +13,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.ComponentModel;
-using BYS=Syracuse.Sdata;
-using sage = com.sage.x3.shared.x3clients_juliet;
-using Java = java;
 
 namespace BeldeLix.Console.Solution.Configurators {
 	public partial class ApplicationHelper : ConfiguratorHelper {
@@ -39,7 +25,6 @@ namespace BeldeLix.Console.Solution.Configurators {
 		private string[] _lstStepState;
 		private string[] _lstStepText;
 		private string _product;
-		private string _MainFldName;
 		private bool userAlreadyExists = false;
 		private int groupedBy = 0;
 
@@ -100,7 +85,6 @@ namespace BeldeLix.Console.Solution.Configurators {
 		public string DosCop { get; set; }
 
 		public bool DbManualConf { get; set; }
-		public string DbVersion { get; set; }
 
 		public MonitoredMemoryTrace TraceHelper { get; private set; }
 
@@ -126,13 +110,11 @@ namespace BeldeLix.Console.Solution.Configurators {
 		public bool BValfil { get; set; }
 
 
-		public string SqlInstance { get; set; }
 
 
 
 		public string RuntimeServer { get; set; }
 
-		public string DatabaseServer { get; set; }
 
 		public string RuntimePlatform { get; set; }
 
@@ -180,7 +162,6 @@ namespace BeldeLix.Console.Solution.Configurators {
 
 			}
 		}
-		public string SqlInternalPwd { get; set; }
 		public string DatabaseName { get; set; }
 		public string FolderdName { get; set; }
 		public string FldType { get; set; }
@@ -203,7 +184,6 @@ namespace BeldeLix.Console.Solution.Configurators {
 		public string ApacheDir { get; set; }
 		public string ImpOraSizDat { get; set; }
 		public string ImpOraSizIdx { get; set; }
-		public string SqlOtherFileGroup { get; set; }
 		public string AdxStatus { get; set; }
 		public IAdxAdmin AdxAdmAdxRuntime { get; set; }
 
@@ -711,10 +691,10 @@ namespace BeldeLix.Console.Solution.Configurators {
 			string wLocInstStatus;
 			if (BUpdate) {
 				wLocInstStatus = "update";
-				wLocModule.Status = CAdxComponentStatus.Update;
+				wLocModule.Status = CAdxComponentStatus.UPDATE;
 			} else {
 				wLocInstStatus = "idle";
-				wLocModule.Status = CAdxComponentStatus.Idle;
+				wLocModule.Status = CAdxComponentStatus.IDLE;
 			}
 			TraceHelper.Info("Application configuration failed : main runtime installation status will be reset To '" + wLocInstStatus + "'. (LibAdm. RollbackMain)");
 			string wRep = Ctrl.SaveSolutionXmlAndJson(AdxSolution, Cfg);

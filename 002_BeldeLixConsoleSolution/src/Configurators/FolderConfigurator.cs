@@ -688,7 +688,7 @@ namespace BeldeLix.Console.Solution.Configurators {
       }
 
       _traceHelper.Info(_txtHelper.GetText("msgEndExtractTablesUx"));
-      return result;
+      return "ok";
     }
 
     private string ExtractTablesPowerShell
@@ -1094,7 +1094,7 @@ namespace BeldeLix.Console.Solution.Configurators {
         } else {
           command.Append("Call " + solutionPath + fileSep + "bin" + fileSep + "env.bat" + strBreakRow);
         }
-        command.Append("\r\n");
+        command.Append(strBreakRow);
 
 
 
@@ -1103,7 +1103,7 @@ namespace BeldeLix.Console.Solution.Configurators {
         string postgresqlProxyOrAuroraEndPoint = solutionHelper.GetPSQLString();
         string postgresqlProxyPort = _adxSolutionSrc.ComponentDatabase.GetStringValue("database.lornetro.sqlport");
         string dbName = _adxSolutionSrc.ComponentDatabase.GetStringValue("database.lornetro.sqlbase");
-        var dbPassword = _adxSolutionSrc.ComponentDatabase.GetStringValue("database.software.sqlinternalpwd");
+        var dbPassword = DecryptPasswd(_adxSolutionSrc.ComponentDatabase.GetStringValue("database.software.sqlinternalpwd"));
 
         if (platForm == "UNIX") {
           command.Append($"export PGPASSWORD={dbPassword}" + strBreakRow);

@@ -10,12 +10,10 @@ using BeldeLix.Console.Comm.Client;
 using BeldeLix.Console.ModulesCommons;
 using BeldeLix.Console.Resources;
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.Solution.Helpers;
-using BeldeLix.Console.Solution.Interface;
 using System.Security.Principal;
 using System.Security.Permissions;
-using BeldeLix.Console.Resources.Csl;
 using System.Security.Policy;
+using ApiConst = BeldeLix.Console.Comm.Client.AdxServer;
 
 namespace BeldeLix.Console.Solution.Configurators
 {
@@ -652,7 +650,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     else if (result.IndexOf("itssymlink", System.StringComparison.InvariantCultureIgnoreCase) >= 0)
                     {
 
-                        wRtn = BeldeLix.Console.Comm.SolutionHelper.GetSymbolicLink(wAppliPath, AdxAdmAdxInstall.AdxSadfsqCli, ref result);
+                        wRtn = BeldeLix.Console.Comm.SolutionHelper.GetSymbolicLink(wAppliPath, AdxAdmAdxInstall.AdxSadfsqCli, out result);
                         TraceHelper.Info(wAppliPath + " is a symbolic link to " + result);
 
                         AdxSolution.ComponentApplication.SetOrAdd("component.application.uncpath", result);

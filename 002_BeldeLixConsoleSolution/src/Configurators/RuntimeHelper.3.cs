@@ -458,7 +458,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 }
                 else
                 {
-                    clientDbVersion = ParseHelper.GetVersionFromString(retCmdVersion, this.TraceHelper);
+                    clientDbVersion = ParseHelper.GetVersionFromString(retCmdVersion, null);
                     this.DatabaseMajorVersion = clientDbVersion.Major;
                     this.DatabaseMinorVersion = clientDbVersion.Minor;
 

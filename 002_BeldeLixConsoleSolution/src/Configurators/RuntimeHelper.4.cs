@@ -7,15 +7,8 @@ using System.Windows.Forms;
 using log4net;
 using log4net.Config;
 using Newtonsoft.Json.Linq;
-using CommonSolution = BeldeLix.Console.Resources.Configuration.CommonSolution;
 using ConfigCST = BeldeLix.Console.Resources.Configuration.ConfigCST;
-using Functions = BeldeLix.Console.Comm.Controls.Functions;
-using LibAdx = BeldeLix.Console.Comm.Controls.LibAdx;
 using Strings = BeldeLix.Console.Comm.Strings;
-using TraceHelper = BeldeLix.Console.Comm.Controls.TraceHelper;
-using TraceForm = BeldeLix.Console.Comm.Controls.TraceForm;
-using ProductHelper = BeldeLix.Console.Resources.Configuration.ProductHelper;
-using Model = BeldeLix.Console.Solution.Solutions.Model;
 using Config = BeldeLix.Console.Resources.Configuration.Config;
 using ResourceHelper = BeldeLix.Console.Resources.ResourceHelper;
 using XmlDocument = System.Xml.XmlDocument;
@@ -30,17 +23,8 @@ using SolutionHelper = BeldeLix.Console.Comm.SolutionHelper;
 ////
 namespace BeldeLix.Console.Solution.Configurators
 {
-    public class RuntimeHelper : ConfiguratorHelper
+    public partial class RuntimeHelper : ConfiguratorHelper
     {
-        // Runtime
-        public const string CST_MODULE_RUNTIME_USEADXSDC_ENABLED_KEY = @"config.{0}.configuration.runtime.adxsdc";
-        public const string CST_MODULE_RUNTIME_ADXNOAR_ENABLED_KEY = @"config.{0}.configuration.runtime.adxnoar";
-
-        public string AdxServer { get; set; }
-
-        public int DatabaseMajorVersion { get; set; }
-
-        public string FolderDir { get; set; }
 
         private void GenerateCommonProfileUnix(SolutionHelper solutionHelper, string odbcDirectory, string runtimePath, StreamWriter ftxt)
         {

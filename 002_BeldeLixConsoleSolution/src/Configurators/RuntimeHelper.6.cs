@@ -1,6 +1,4 @@
 using BeldeLix.Console.AdxComponents;
-using BeldeLix.Console.Commons;
-using BeldeLix.Console.Commons.Helpers;
 using BeldeLix.Console.Comm.Client;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Resources.Configuration;

@@ -18,6 +18,7 @@ namespace BeldeLix.Console.Solution.Configurators
         public const string CST_MODULE_RUNTIME_FORCEUSEDBLINK_ENABLED_KEY = "config.{0}.configuration.runtime.forceusedblink";
         public const string CST_MODULE_RUNTIME_USEADXSDC_ENABLED_KEY = "config.{0}.configuration.runtime.adxsdc";
         public const string CST_MODULE_RUNTIME_ADXNOAR_ENABLED_KEY = "config.{0}.configuration.runtime.adxnoar";
+        public const string CST_RUNTIME_FULL = CAdxComponentType.FULL;
 
         private int _nCurrStep;
         private string[] _lstStepState;
@@ -162,10 +163,10 @@ namespace BeldeLix.Console.Solution.Configurators
             IAdxComponent appComponent = GetAdxInstComponent(adxInst, XmlComposantApplication);
             if (appComponent != null)
             {
-                if (appComponent.Status == CAdxComponentStatus.CAdxComponentStatusInstalled)
+                if (appComponent.Status == CAdxComponentStatus.IDLE)
                 {
                     appComponent.FromXml(XmlComposantApplication);
-                    appComponent.Status = CAdxComponentStatus.CAdxComponentStatusInstalled;
+                    appComponent.Status = CAdxComponentStatus.IDLE;
                 }
             }
 
@@ -192,7 +193,7 @@ namespace BeldeLix.Console.Solution.Configurators
             s.FromXml(XmlComposantRuntime);
             if (update)
             {
-                s.Status = CAdxComponentStatus.CAdxComponentStatusUpdated;
+                s.Status = CAdxComponentStatus.UPDATE;
             }
 
             result = AdxAdmAdxInstall.SetAdxInstall(adxInst);
@@ -375,7 +376,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 TraceHelper.Debug("Updating runtime component " + XmlComposantRuntime.DocumentElement.GetAttribute("name") + " in solution.xml.");
 
                 AdxSolution.UpdateRuntimeComponent(XmlComposantRuntime);
-                if (AdxSolution.ComponentApplication.Status == CAdxComponentStatus.CAdxComponentStatusInstalled)
+                if (AdxSolution.ComponentApplication.Status == CAdxComponentStatus.IDLE)
                 {
                     AdxSolution.UpdateApplicationComponent(XmlComposantApplication);
                 }

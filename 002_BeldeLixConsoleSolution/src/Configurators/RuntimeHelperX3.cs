@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
-using BeldeLix.Console.ModulesCommons.ModuleCtrl;
+using static BeldeLix.Console.ModulesCommons.ModuleCtrl;
 using BeldeLix.Console.Resources.Configuration;
 using Strings = BeldeLix.Console.Comm.Strings;
 
@@ -118,7 +118,15 @@ namespace BeldeLix.Console.Solution.Configurators
                         fileStream.WriteByte((byte)sourceFileStream.ReadByte());
                     }
                     sourceFileStream.Close();
-                    splashInfo = new com.lornetro.x3.comm.client.lornetro.CSplashInfos(com.lornetro.tracecli.CTracerNull.getInstance(), true, (byte[])fileStream.GetBuffer());
+                    try
+                    {
+                        splashInfo = new com.lornetro.x3.comm.client.lornetro.CSplashInfos(com.lornetro.tracecli.CTracerNull.getInstance(), true, (byte[])fileStream.GetBuffer());
+                    }
+                    catch (Exception e)
+                    {
+                        TraceHelper.Warning("Serial file refused : " + e.Message + ". (LibAdm.GenSerial)");
+                        return "WNG_CANT_SETUP_SERIAL";
+                    }
                     // Création du répertoire de serialisation
                     cmd = "ae_mkdir \"" + X3ProgFilesTmp + fileSeparator + ".serialisation\"";
                     result = AdxAdmAdxInstall.AdxSadfsqCli.RunCmd(cmd, out _, out strError);
