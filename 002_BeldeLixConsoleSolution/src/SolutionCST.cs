@@ -6,6 +6,12 @@ namespace BeldeLix.Console.Solution
     /// <remarks>A key holding {0} is formatted with the config name by Config.GetModuleParameter.</remarks>
     public static class SolutionCST
     {
+        // Name of the module's settings (Config.GetConfig)
+        public const string CST_MODULE_CONFIG_NAME = "solution";
+
+        // The console's own list of solutions, in the settings folder
+        public const string CST_DEFAULT_SOLUTION_LIST_FILE = "ListSolutions.xml";
+
         // Keys of the settings
         public const string CST_MODULE_SOLUTION_NOCOMPRESSION_KEY = "config.{0}.solution.folder.nocompression";
         public const string CST_MODULE_SOLUTION_COMPRESSIONLEVEL_KEY = "config.{0}.solution.folder.compressionlevel";

@@ -16,10 +16,8 @@ using System.Xml;
 using System.Collections;
 using System.Text.RegularExpressions;
 using System.Globalization;
-using System.Windows;
 using System.Collections.Generic;
 using System.Reflection;
-using BeldeLix.Console.ModulesCommons.ResultPanes;
 
 namespace BeldeLix.Console.Solution
 {
@@ -537,7 +535,7 @@ namespace BeldeLix.Console.Solution
                             // Erreur dans la lecture du fichier Folders.xml
                             string errTmp = string.Format(text.GetText("errLoadFolders"), compApp?.GetStringValue("component.application.path"), compApp?.ServerName);
                             _cfgConfig.MODULETRACE.Error(errTmp);
-                            if (Trace.RunMode == Trace.RunningMode.CST_RUN_NORMAL)
+                            if (Trace.RunMode == Trace.RunningMode.GUI)
                             {
                                 MessageBox.Show(errTmp,
                                 text.GetText("msgLoadFolders"),
@@ -558,7 +556,7 @@ namespace BeldeLix.Console.Solution
                         var errTmp = string.Format(text.GetText("errLoadFolders"), compApp?.GetStringValue("component.application.path"), compApp?.ServerName);
                         _moduleSolutionScopePane.Console.SetStatusText(errTmp);
                         TraceHelper.Error(text.GetText("msgLoadFolders"));
-                        if (Trace.RunMode == Trace.RunningMode.CST_RUN_NORMAL)
+                        if (Trace.RunMode == Trace.RunningMode.GUI)
                         {
                             MessageBox.Show(text.GetText("errConnectAdxAdmin"),
                                 text.GetText("msgLoadFolders"),
@@ -2331,7 +2329,7 @@ namespace BeldeLix.Console.Solution
         /// <param name="pSadfsqCli"></param>
         /// <param name="ptblValues"></param>
         /// <returns></returns>
-        public string SqlClientPath(ISadFsq pSadfsqCli, Hashtable destValues, Config pConfig, Version runtimeVersion)
+        public string SqlClientPath(ISadFsq pSadfsqCli, Hashtable destValues, Config pConfig, Version runtimeVersion = null)
         {
 			if (pSadfsqCli.Platform == ConfigCST.CST_UNIX)
             {
@@ -3184,7 +3182,7 @@ namespace BeldeLix.Console.Solution
                     else
                     {
                         TraceHelper.Fatal("Solution '" + adxSolution.Name + "' already exists on host");
-                        return (int)ActionCheckStatus.ACTSTAT_RUNTIME_NOT_IDLE;
+                        return (int)ActionCheckStatus.ACTSTAT_SOLUTION_EXIST;
                     }
                 }
                 l_SolListe.Add(adxSolution.Name, adxSolution);

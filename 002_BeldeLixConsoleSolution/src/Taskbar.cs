@@ -1,8 +1,6 @@
 using System;
-using BeldeLix.Console.Util;
 using System.Windows.Forms;
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.Comm.Ressources;
 
 namespace BeldeLix.Console.Solution
 {

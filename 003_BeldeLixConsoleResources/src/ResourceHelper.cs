@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Text.RegularExpressions;
 using BeldeLix.Console.Resources.Configuration;
 using BeldeLix.Console.Resources.Help;
 using BeldeLix.Console.Resources.Texts;
@@ -105,7 +106,8 @@ namespace BeldeLix.Console.Resources
         }
 
         /// <summary>
-        /// A resource file of the resources directory: an Icon, an Image or a HelpObject; null when the file is missing.
+        /// A resource file of the resources directory: an Icon, an Image or a HelpObject; a blank icon or image
+        /// (of the size ending the file name, e.g. help16.ico, else 16) when the file is missing.
         /// </summary>
         public static object GetResource(ResourceTypes pType, string pstrName, Config pConfig)
         {
@@ -116,10 +118,57 @@ namespace BeldeLix.Console.Resources
                 case ResourceTypes.HELP:
                     return new HelpObject(strFile, pConfig);
                 case ResourceTypes.ICON:
-                    return File.Exists(strFile) ? new Icon(strFile) : null;
+                    return File.Exists(strFile) ? new Icon(strFile) : GetBlankIcon(GetSizeInName(pstrName));
                 default:
-                    return File.Exists(strFile) ? Image.FromFile(strFile) : null;
+                    return File.Exists(strFile) ? Image.FromFile(strFile) : new Bitmap(GetSizeInName(pstrName), GetSizeInName(pstrName));
             }
+        }
+
+        // Size written at the end of a resource name (folders32.ico gives 32), else 16.
+        private static int GetSizeInName(string pstrName)
+        {
+            Match match = Regex.Match(Path.GetFileNameWithoutExtension(pstrName ?? string.Empty), @"(\d+)$");
+            return match.Success ? int.Parse(match.Groups[1].Value) : 16;
+        }
+
+        // A transparent square icon of pnSize pixels, written as a one-image .ico (32 bits, with its mask) in memory.
+        private static Icon GetBlankIcon(int pnSize)
+        {
+            int nPixels = pnSize * pnSize * 4;
+            int nMask = ((pnSize + 31) / 32) * 4 * pnSize;
+            MemoryStream stream = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(stream);
+            writer.Write((short)0);
+            writer.Write((short)1);
+            writer.Write((short)1);
+            writer.Write((byte)(pnSize >= 256 ? 0 : pnSize));
+            writer.Write((byte)(pnSize >= 256 ? 0 : pnSize));
+            writer.Write((byte)0);
+            writer.Write((byte)0);
+            writer.Write((short)1);
+            writer.Write((short)32);
+            writer.Write(40 + nPixels + nMask);
+            writer.Write(22);
+            writer.Write(40);
+            writer.Write(pnSize);
+            writer.Write(pnSize * 2);
+            writer.Write((short)1);
+            writer.Write((short)32);
+            writer.Write(0);
+            writer.Write(nPixels + nMask);
+            writer.Write(0);
+            writer.Write(0);
+            writer.Write(0);
+            writer.Write(0);
+            writer.Write(new byte[nPixels]);
+            byte[] mask = new byte[nMask];
+            for (int i = 0; i < nMask; i++)
+            {
+                mask[i] = 0xFF;
+            }
+            writer.Write(mask);
+            stream.Position = 0;
+            return new Icon(stream);
         }
     }
 }

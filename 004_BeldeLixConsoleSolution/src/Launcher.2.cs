@@ -12,6 +12,7 @@ using BeldeLix.Console.Launcher;
 using BeldeLix.Console.AdxComponents;
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
+using BeldeLix.Console.Modules;
 using BeldeLix.Console.Solution.Configurators;
 using BeldeLix.Console.Traces;
 
@@ -352,7 +353,7 @@ namespace BeldeLix.Console.Solution {
         /// <param name="cmdLine"></param>
         /// <returns></returns>
         public override int Init(string[] cmdLine) {
-            Trace.RunMode = Trace.RunningMode.user;
+            Trace.RunMode = Trace.RunningMode.USER;
             Trace.ForegroundColorDefault = System.Console.ForegroundColor;
             //If console has light background, we ajust info and warning color
             if (System.Console.BackgroundColor == ConsoleColor.White)

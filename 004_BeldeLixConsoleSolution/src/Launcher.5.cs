@@ -6,27 +6,17 @@ using BeldeLix.Console.Comm;
 using BeldeLix.Console.Resources;
 using BeldeLix.Console.Resources.Configuration;
 using BeldeLix.Console.AdxComponents;
-using BeldeLix.Console.Templates;
 using BeldeLix.Console.Solution.Configurators;
 
-using BeldeLix.Console.Comm.Installers;
 
-using BeldeLix.Console.Setup;
 
-using BeldeLix.Console.Uninstallers;
-using BeldeLix.Console.Comm.InputsMining;
 using BeldeLix.Console.Modules;
 using BeldeLix.Console.ModulesCommons;
 using BeldeLix.Console.Traces;
-using BeldeLix.Console.Datamanager;
 using BeldeLix.Console.Comm.Client;
 using BeldeLix.Console.Configuration;
-using BeldeLix.Console.Comm.Client.TcpIpClient;
-using BeldeLix.Console.Comm.Client.Rest.AdxServer;
 
 using BeldeLix.Console.Launcher;
-using BeldeLix.Console.Coreconfigurator.Console;
-using BeldeLix.Console.Comm.BackupRestore;
 
 namespace BeldeLix.Console.Solution
 {

@@ -9,9 +9,6 @@ using BeldeLix.Console.Comm.Client;
 using BeldeLix.Console.Launcher;
 using BeldeLix.Console.AdxComponents;
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.Resources.Language;
-using BeldeLix.Console.Resources.Log;
-using BeldeLix.Console.AdxModules.Solution;
 
 namespace BeldeLix.Console.Solution
 {

@@ -17,7 +17,6 @@ using BeldeLix.Console.Modules;
 using BeldeLix.Console.ModulesCommons;
 using BeldeLix.Console.Resources;
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.Resources.Security;
 using BeldeLix.Console.Solution;
 using BeldeLix.Console.Traces;
 

@@ -32,6 +32,12 @@ namespace BeldeLix.Console.Solution
 
         private IAdxSolution openedSolution;
 
+        /// <summary>Name of the launcher's settings: those of the solution module.</summary>
+        public const string CST_MODULE_NAME = SolutionCST.CST_MODULE_CONFIG_NAME;
+
+        /// <summary>Number of Ctrl+C pressed; the third one leaves the program.</summary>
+        private static int cancelPushed;
+
         #region module Element
 
         public override string ConfigName { get { return Launcher.CST_MODULE_NAME; } }

@@ -10,10 +10,8 @@ using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
 using BeldeLix.Console.Configuration;
 using BeldeLix.Console.ModulesCommons;
-using BeldeLix.Console.OsCommand;
 using BeldeLix.Console.Resources;
 using BeldeLix.Console.Resources.Configuration;
-using BeldeLix.Console.ResourcesDictionary;
 using BeldeLix.Console.Solution.Configurators;
 
 namespace BeldeLix.Console.Solution
@@ -270,7 +268,7 @@ namespace BeldeLix.Console.Solution
             {
                 var argumentConfigurator = new string[] { "/drop" };
                 var applicationConfigurator = new ApplicationConfigurator(adxSolutionHost, adxSolutionHost.ComponentApplication.ToXml(), adxSolutionHost.ComponentRuntimeMain.ToXml(), argumentConfigurator, (ModuleCtrl)_solutionCTRL, _cfgConfig);
-                if (!MonitorConfigurator((IAdxConfigurator)applicationConfigurator).Equals(ICfgConfigurator.ResultStatus.Ended))
+                if (!MonitorConfigurator((IAdxConfigurator)applicationConfigurator).Equals((int)ICfgConfigurator.ResultStatus.Ended))
                 {
                     string OutMessage = "Error during Unpublishing solution " + adxSolutionHost.Name + ", from " + adxSolutionHost.Server;
                     ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, OutMessage);

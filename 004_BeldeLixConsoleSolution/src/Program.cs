@@ -17,8 +17,6 @@ namespace BeldeLix.Console.Solution
     using BeldeLix.Console.Comm;
     using BeldeLix.Console.Comm.Client;
     using BeldeLix.Console.Configuration;
-    using BeldeLix.Console.Errors;
-    using BeldeLix.Console.Installers;
     using BeldeLix.Console.Launcher;
     using BeldeLix.Console.ModulesCommons;
     using BeldeLix.Console.Resources.Configuration;
@@ -54,7 +52,7 @@ namespace BeldeLix.Console.Solution
             PromptHelper.ShowPromptDefault("Batch file " + certFile + " generated in " + destinationDir);
         }
 
-        private void GenerateBatchFile(IAdxSolution solution, IAdxComponent adxComponent, string destinationDir, bool interactiveMode)
+        private void GenerateBatchFile(IAdxSolution solution, IAdxComponent adxComponent, string destinationDir, bool interactiveMode = false)
         {
             string batchFileExtension = ".sh";
             if (SolutionHelper.IsConsoleRunningOnWindows())
@@ -368,7 +366,7 @@ namespace BeldeLix.Console.Solution
             var hostname = PromptHelper.EnterValue("Enter hostname : ");
             var port = PromptHelper.EnterValue("Enter AdxAdmin portnumber (Default: " + CommCST.CST_DEFAULT_ADXD_PORT + ") : ", CommCST.CST_DEFAULT_ADXD_PORT, PromptHelper.EnterValueOption.WITH_DEFAULT_VALUE);
             var user = PromptHelper.EnterValue("Enter user : ");
-            var password = this.EnterPasswordValue("Enter password : ");
+            var password = EnterPasswordValue("Enter password : ");
             PromptHelper.ShowPromptInfo("\n...");
 
 
@@ -523,7 +521,7 @@ namespace BeldeLix.Console.Solution
             for (int checkLoop=0; !result && checkLoop < 2; checkLoop++)
             {
                 // Enter CURRENT password
-                var password = this.EnterPasswordValue("Enter current password : ");
+                var password = EnterPasswordValue("Enter current password : ");
 
                 // Check password
                 string trace = null;

@@ -141,10 +141,10 @@ namespace BeldeLix.Console.Solution.Forms
 
     private void InitControls()
     {
-      Icon = (Icon)ResourceHelper.GetResource(ResourceTypes.Icon, "sageenterprise.ico", _cfgConfig);
-      panelBackground.BackgroundImage = (Image)ResourceHelper.GetResource(ResourceTypes.Image, "dialog_background.png", _cfgConfig);
-      icone.Image = ((Icon)ResourceHelper.GetResource(ResourceTypes.Icon, "importfld32.ico", _cfgConfig)).ToBitmap();
-      pictHelp.Image = ((Icon)ResourceHelper.GetResource(ResourceTypes.Icon, "help16.ico", _cfgConfig)).ToBitmap();
+      Icon = (Icon)ResourceHelper.GetResource(ResourceTypes.ICON, "sageenterprise.ico", _cfgConfig);
+      panelBackground.BackgroundImage = (Image)ResourceHelper.GetResource(ResourceTypes.IMAGE, "dialog_background.png", _cfgConfig);
+      icone.Image = ((Icon)ResourceHelper.GetResource(ResourceTypes.ICON, "importfld32.ico", _cfgConfig)).ToBitmap();
+      pictHelp.Image = ((Icon)ResourceHelper.GetResource(ResourceTypes.ICON, "help16.ico", _cfgConfig)).ToBitmap();
 
       icone.BackColor = Color.Transparent;
       Text = _txtHelper.GetText("titImportFld");
@@ -1059,7 +1059,7 @@ namespace BeldeLix.Console.Solution.Forms
         return;
       }
 
-      _console.FastDialog.Alert(IConsoleAlertIcon.exclamation, _txtHelper.GetText("msgTstX3Pub"));
+      _console.FastDialog.Alert(IConsoleAlertIcon.Exclamation, _txtHelper.GetText("msgTstX3Pub"));
       ISadFsq sadClient = ClientBuilder.NewSadfsq(appliServer, _cfgConfig);
 
       string ret = sadClient.Connect();
@@ -1102,7 +1102,7 @@ namespace BeldeLix.Console.Solution.Forms
       string pwd = textBoxAdxPassword.Text;
       appliServer.SetPort(runtime.GetStringValue("runtime.adxd.adxport"));
       // Test the connexion to the ADM or X3 folder
-      _console.FastDialog.Alert(IConsoleAlertIcon.exclamation, _txtHelper.GetText("msgCheckUser")+" "+appliServer.GetUser()+", runtime "+appliServer.GetHostName()+":"+appliServer.GetPort());
+      _console.FastDialog.Alert(IConsoleAlertIcon.Exclamation, _txtHelper.GetText("msgCheckUser")+" "+appliServer.GetUser()+", runtime "+appliServer.GetHostName()+":"+appliServer.GetPort());
       string result2 = AdxServer.CST_RESPONSE_OK;
       using (AdxClient client = new AdxClient(_strParentFolder, user, pwd, _strParentFolderLang, appliServer, _cfgConfig))
       {
@@ -1168,7 +1168,7 @@ namespace BeldeLix.Console.Solution.Forms
 
     private void LinkHelp_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
     {
-      HelpObject helpAnchor = (HelpObject)ResourceHelper.GetResource(ResourceTypes.File,"ADX_Help_Install.chm", _cfgConfig);
+      HelpObject helpAnchor = (HelpObject)ResourceHelper.GetResource(ResourceTypes.HELP,"ADX_Help_Install.chm", _cfgConfig);
       helpAnchor?.ShowHelpTopic(new Button(), "CONSOLE/IMPORT.htm");
     }
 
@@ -1193,7 +1193,7 @@ namespace BeldeLix.Console.Solution.Forms
       }
       else
       {
-        _console.FastDialog.Alert(IConsoleAlertIcon.exclamation, _txtHelper.GetText("msgLoadFoldersImp"));
+        _console.FastDialog.Alert(IConsoleAlertIcon.Exclamation, _txtHelper.GetText("msgLoadFoldersImp"));
         ISadFsq sadClient = ClientBuilder.NewSadfsq(appliServer, _cfgConfig);
 
         string retOuput = sadClient.Connect();
@@ -1415,7 +1415,7 @@ namespace BeldeLix.Console.Solution.Forms
     {
       if (_adxSol.ComponentDatabase.Type == "ORACLE")
       {
-        _console.FastDialog.Alert(IConsoleAlertIcon.exclamation, "Loading Oracle parameters ...");
+        _console.FastDialog.Alert(IConsoleAlertIcon.Exclamation, "Loading Oracle parameters ...");
 
         labelMaxDataSize.Visible = true;
         labelDbBlockSize.Visible = true;

@@ -10,13 +10,9 @@ using System.Threading;
 
 using BeldeLix.Console.Comm;
 using BeldeLix.Console.Comm.Client;
-using BeldeLix.Console.Comm.Ini;
 using BeldeLix.Console.CommonControls;
 using BeldeLix.Console.Configuration;
-using BeldeLix.Console.Connectors;
-using BeldeLix.Console.MainForms;
 using BeldeLix.Console.Modules;
-using BeldeLix.Console.Dictionary;
 using BeldeLix.Console.Resources;
 using BeldeLix.Console.Resources.Configuration;
 using BeldeLix.Console.Resources.Help;
@@ -466,7 +462,7 @@ namespace BeldeLix.Console.Solution.ResultPanes
       {
         var frmImport = new Frm_ImportFolder(this._adxSolution, this.SelectedRuntime, this._solutionCtrl, this._scopePane.Console, this._cfgConfig);      
 
-        _solutionScopePane.Console.FastDialog.Alert(MessageLog.INFORMATION, this._txtHelper.GetText("msgCheckFolders") + " - " + frmImport.FolderToImport);
+        _solutionScopePane.Console.FastDialog.Alert(IConsoleAlertIcon.Info, this._txtHelper.GetText("msgCheckFolders") + " - " + frmImport.FolderToImport);
         if(frmImport.ShowDialog() == DialogResult.OK)
         {
           if(_xmlDoc.SelectSingleNode("/INFOFOLDERS/ACTUAL/FOLDER[@ID='" + frmImport.FolderToImport + "']") != null) 
@@ -655,7 +651,7 @@ namespace BeldeLix.Console.Solution.ResultPanes
         if (wizard.ShowDialog() == DialogResult.OK)
         {
           // on rentre dans une importation de dossier distant
-          this._solutionScopePane.Console.FastDialog.Alert(MessageLog.INFORMATION, this._txtHelper.GetText("msgCheckFolders") + " - " + wizard.FolderSrc);
+          this._solutionScopePane.Console.FastDialog.Alert(IConsoleAlertIcon.Info, this._txtHelper.GetText("msgCheckFolders") + " - " + wizard.FolderSrc);
           if(this._solutionCtrl.IsUserConnectedFolder(wizard.SolAdxSrc, wizard.FolderSrc))
           {
             this._solutionScopePane.Console.FastDialog.CloseAlert();
@@ -666,7 +662,7 @@ namespace BeldeLix.Console.Solution.ResultPanes
               return;
           }
 
-          this._solutionScopePane.Console.FastDialog.Alert(MessageLog.INFORMATION, this._txtHelper.GetText("msgCheckFolders") + " - " + wizard.FolderDest);
+          this._solutionScopePane.Console.FastDialog.Alert(IConsoleAlertIcon.Info, this._txtHelper.GetText("msgCheckFolders") + " - " + wizard.FolderDest);
           if (this._xmlDoc.SelectSingleNode("/INFOFOLDERS/ACTUAL/FOLDER[@ID='" + wizard.FolderDest + "']") != null)
           {
             if (this._solutionCtrl.IsUserConnectedFolder(this._adxSolution, wizard.FolderDest))
@@ -824,7 +820,7 @@ namespace BeldeLix.Console.Solution.ResultPanes
           return;
         }
 
-        this._solutionScopePane.Console.FastDialog.Alert(MessageLog.INFORMATION, this._txtHelper.GetText("msgCheckFolders") + " - " + folder);
+        this._solutionScopePane.Console.FastDialog.Alert(IConsoleAlertIcon.Info, this._txtHelper.GetText("msgCheckFolders") + " - " + folder);
 
         if (this._solutionCtrl.IsUserConnectedFolder(this._adxSolution, folder))
         {
@@ -1031,7 +1027,7 @@ namespace BeldeLix.Console.Solution.ResultPanes
           var folder = wizard1.GetSelectedFolder(false);
 
           // check if folder is'nt connected to runtime 
-          _solutionScopePane.Console.FastDialog.Alert(MessageLog.INFORMATION, this._txtHelper.GetText("msgCheckFolders") + " - " + folder);
+          _solutionScopePane.Console.FastDialog.Alert(IConsoleAlertIcon.Info, this._txtHelper.GetText("msgCheckFolders") + " - " + folder);
           if(this._solutionCtrl.IsUserConnectedFolder(this._adxSolution, folder))
           {
             this._solutionScopePane.Console.FastDialog.CloseAlert();
@@ -1059,7 +1055,7 @@ namespace BeldeLix.Console.Solution.ResultPanes
             var runTimeServer = ServerProvider.GetServer(exportRuntime.ServerName, this._cfgConfig);
             if(this._solutionCtrl.LoadServer(runTimeServer, this._cfgConfig))
             {
-              _solutionCtrl.ModuleSolution.ModuleScopePane.Console.FastDialog.Alert(MessageLog.INFORMATION, this._txtHelper.GetText("titVerifFolder"));
+              _solutionCtrl.ModuleSolution.ModuleScopePane.Console.FastDialog.Alert(IConsoleAlertIcon.Info, this._txtHelper.GetText("titVerifFolder"));
               ISadFsq sadClient = ClientBuilder.NewSadfsq(runTimeServer, this._cfgConfig);
               string? respondNok = sadClient.Connect();
               if(respondNok != AdxServer.CST_RESPONSE_OK)
@@ -1258,7 +1254,7 @@ namespace BeldeLix.Console.Solution.ResultPanes
       IServer agsServer = ServerProvider.GetServer(this._adxSolution.ComponentApplication.ServerName, this._cfgConfig);
       if (this._solutionCtrl.LoadServer(agsServer, this._cfgConfig)) 
       {
-        this._solutionScopePane.Console.FastDialog.Alert(MessageLog.INFORMATION, this._txtHelper.GetText("msgPwdCheck"));
+        this._solutionScopePane.Console.FastDialog.Alert(IConsoleAlertIcon.Info, this._txtHelper.GetText("msgPwdCheck"));
         ISadFsq sadClient = ClientBuilder.NewSadfsq(agsServer, this._cfgConfig);
         string? respondNok = sadClient.Connect();
         if (respondNok == AdxServer.CST_RESPONSE_OK)

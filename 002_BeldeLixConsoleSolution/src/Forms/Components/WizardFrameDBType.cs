@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using BeldeLix.Console.Resources.Configuration;
 using BeldeLix.Console.AdxComponents;
-using BeldeLix.Console.Log;
 using BeldeLix.Console.Comm;
 
 #endregion

@@ -1,0 +1,24 @@
+using System;
+using System.Windows.Forms;
+
+namespace BeldeLix.Console.CommonControls
+{
+    /// <summary>
+    /// Control changes that may be asked from any thread.
+    /// </summary>
+    public static class UIHelper
+    {
+        /// <summary>
+        /// Shows or hides pControl, on the thread of its window.
+        /// </summary>
+        public static void UpdateVisible(Control pControl, bool pbVisible)
+        {
+            if (pControl.InvokeRequired)
+            {
+                pControl.Invoke(new Action<Control, bool>(UpdateVisible), pControl, pbVisible);
+                return;
+            }
+            pControl.Visible = pbVisible;
+        }
+    }
+}
