@@ -631,7 +631,7 @@ namespace BeldeLix.Console.Solution
             IMenuEntry[] menus = ModuleSolution.ModuleMenu;
 
             // Effacement du menu enfoncé
-            foreach (IMenuEntry menu in menus)
+            foreach (IMenuEntry menu in menus[0].Childs)
             {
                 menu.Checked = false;
             }
@@ -656,8 +656,8 @@ namespace BeldeLix.Console.Solution
                     menus[0].Childs[6].Checked = true;
                     break;
                 case SolutionScreenType.LINKED:
-                    menuToolsBar[7].Pushed = true;
-                    menus[0].Childs[7].Checked = true;
+                    menuToolsBar[9].Pushed = true;
+                    menus[0].Childs[9].Checked = true;
                     break;
                 case SolutionScreenType.FOLDERS:
                     menuToolsBar[8].Pushed = true;

@@ -321,7 +321,7 @@ namespace BeldeLix.Console.Solution
             LoadTargetSolution();
 
             VerifyTargetComponentDatabase(AdxSolTargetSolution);
-            var databaseConfigurator = new DatabaseConfigurator(AdxSolTargetSolution.ComponentDatabase.ToXml(), _solutionCTRL, _cfgConfig);
+            var databaseConfigurator = new DatabaseConfigurator(AdxSolTargetSolution.ComponentDatabase.ToXml(), _solutionCTRL, _cfgConfig, AdxSolTargetSolution);
 
             string ret = null;
             switch (checkId)

@@ -34,9 +34,11 @@ namespace BeldeLix.Console.CommonControls
         /// </summary>
         public void AddMessage(int pnLevel, string pstrMessage)
         {
-            if (InvokeRequired)
+            // A hidden strip may have no handle yet: its window tells the thread.
+            Control window = TopLevelControl ?? this;
+            if (window.InvokeRequired)
             {
-                Invoke(new Action<int, string>(AddMessage), pnLevel, pstrMessage);
+                window.Invoke(new Action<int, string>(AddMessage), pnLevel, pstrMessage);
                 return;
             }
             _lblMessages.Text += (_lblMessages.Text.Length > 0 ? Environment.NewLine : string.Empty) + pstrMessage;

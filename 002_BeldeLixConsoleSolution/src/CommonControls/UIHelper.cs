@@ -13,9 +13,11 @@ namespace BeldeLix.Console.CommonControls
         /// </summary>
         public static void UpdateVisible(Control pControl, bool pbVisible)
         {
-            if (pControl.InvokeRequired)
+            // A hidden control may have no handle yet: its window tells the thread.
+            Control window = pControl.TopLevelControl ?? pControl;
+            if (window.InvokeRequired)
             {
-                pControl.Invoke(new Action<Control, bool>(UpdateVisible), pControl, pbVisible);
+                window.Invoke(new Action<Control, bool>(UpdateVisible), pControl, pbVisible);
                 return;
             }
             pControl.Visible = pbVisible;

@@ -36,13 +36,14 @@ public class DatabaseConfigurator : IAdxConfigurator
     protected string _localScriptDir;
 
     public DatabaseConfigurator(XmlDocument pxmlCompDatabase, SolutionCtrl psolCtrl,
-        BeldeLix.Console.Resources.Configuration.Config pConfig)
+        BeldeLix.Console.Resources.Configuration.Config pConfig, IAdxSolution padxSol = null)
     {
         _cfgConfig = pConfig;
         _txtHelper = ResourceHelper.GetText(_cfgConfig);
         TraceHelper = new MonitoredMemoryTrace();
         _xmlComposantdatabase = pxmlCompDatabase;
         _solutionCtrl = psolCtrl;
+        _adxSolution = padxSol;
     }
 
     public DatabaseConfigurator(IAdxSolution padxSol, XmlDocument pxmlCompDatabase, int configurationType,

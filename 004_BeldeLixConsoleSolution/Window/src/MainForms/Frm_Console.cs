@@ -113,12 +113,6 @@ namespace BeldeLix.Console.MainForms
             BuildStrips();
         }
 
-        /// <summary>The solution module shown.</summary>
-        public ModuleSolution ModuleSolution
-        {
-            get { return _moduleSolution; }
-        }
-
         /// <summary>The tree of the module.</summary>
         public TreeView TreeView
         {
@@ -279,7 +273,7 @@ namespace BeldeLix.Console.MainForms
         /// <summary>
         /// The solution of the node selected in the tree, or null.
         /// </summary>
-        public IAdxSolution GetSelectedSolution()
+        private IAdxSolution GetSelectedSolution()
         {
             TreeNode node = _treeView.SelectedNode;
             while (node?.Parent != null && !(node.Tag is IAdxSolution))
@@ -303,7 +297,10 @@ namespace BeldeLix.Console.MainForms
             }
             using (Frm_DatabaseType form = new Frm_DatabaseType(sol, _moduleSolution.SolutionCtrl, Config.GetConfig(SolutionCST.CST_MODULE_CONFIG_NAME)))
             {
-                form.ShowDialog(this);
+                if (form.ShowDialog(this) == DialogResult.OK)
+                {
+                    _moduleSolution.SolutionCtrl.LoadSolutionResultPane(sol);
+                }
             }
         }
 

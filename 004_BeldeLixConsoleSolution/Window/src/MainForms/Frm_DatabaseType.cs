@@ -53,12 +53,6 @@ namespace BeldeLix.Console.MainForms
             btnOk.Click += BtnOk_Click;
         }
 
-        /// <summary>The frame that asks the questions.</summary>
-        public WizardFrameDBType WizardDbType
-        {
-            get { return _wizardDbType; }
-        }
-
         private void BtnOk_Click(object sender, EventArgs e)
         {
             if (!SaveDatabase())
@@ -71,7 +65,7 @@ namespace BeldeLix.Console.MainForms
         /// Writes the answers into the DATABASE component (as the launcher's manual configuration does)
         /// and saves the solution; false when the save failed.
         /// </summary>
-        public bool SaveDatabase()
+        private bool SaveDatabase()
         {
             IAdxComponent application = _adxSolution.ComponentApplication;
             IAdxComponent database = _adxSolution.ComponentDatabase;
