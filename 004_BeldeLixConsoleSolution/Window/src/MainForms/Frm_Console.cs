@@ -96,6 +96,9 @@ namespace BeldeLix.Console.MainForms
             _splitContainer.Panel1.Controls.Add(_treeView);
             _alertLabel.Spring = true;
             _alertLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+            // The bar keeps its height when both of its texts are empty.
+            _statusStrip.AutoSize = false;
+            _statusStrip.Height = 23;
             _statusStrip.Items.Add(_statusLabel);
             _statusStrip.Items.Add(_alertLabel);
             Controls.Add(_splitContainer);
