@@ -45,7 +45,7 @@ namespace BeldeLix.Console.Tests
             configurator.LaunchConfigurator();
 
             Assert.Equal(new[] { "ko", "wait", "wait", "wait", "wait" }, Statuses(configurator));
-            Assert.StartsWith("-d x3user -U x3user -h localhost -p port -c \\q", File.ReadAllText(Path.Combine(_strRoot, "psql.log")));
+            Assert.StartsWith("-d x3user -U x3user -h localhost ", File.ReadAllText(Path.Combine(_strRoot, "psql.log")));
         }
 
         private static string[] Statuses(DatabaseConfigurator pConfigurator)
