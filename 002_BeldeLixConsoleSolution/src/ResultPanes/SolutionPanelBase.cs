@@ -116,14 +116,21 @@ namespace BeldeLix.Console.Solution.ResultPanes
         /// <summary>Screen that the panel shows (marked in the module's menu and toolbar).</summary>
         protected abstract SolutionScreenType ScreenType { get; }
 
-        /// <summary>Builds _actionMenu.</summary>
+        /// <summary>Builds _actionMenu: the Refresh entry.</summary>
         protected virtual void ConstructActionMenu()
         {
+            _actionMenu = new IMenuEntry[] { new CMenuEntry(_txtHelper.GetText("btnRefresh"),
+                (Icon)ResourceHelper.GetResource(ResourceTypes.ICON, "refresh16.ico", _cfgConfig), new EventHandler(this.Refresh_ButtonClick)) };
         }
 
-        /// <summary>Builds _actionToolBar.</summary>
+        /// <summary>Builds _actionToolBar: the Refresh button.</summary>
         protected virtual void ContructActionToolBar()
         {
+            CToolBarButton refreshButton = new CToolBarButton(
+                (Icon)ResourceHelper.GetResource(ResourceTypes.ICON, "refresh16.ico", _cfgConfig), new EventHandler(this.Refresh_ButtonClick));
+            refreshButton.Text = _txtHelper.GetText("btnRefresh");
+            refreshButton.ToolTipText = _txtHelper.GetText("tipRefreshScreen");
+            _actionToolBar = new IToolBarButton[] { refreshButton };
         }
 
         /// <summary>

@@ -40,27 +40,6 @@ namespace BeldeLix.Console.Solution.ResultPanes
         }
 
         /// <summary>
-        /// Refresh action.
-        /// </summary>
-        protected override void ConstructActionMenu()
-        {
-            _actionMenu = new IMenuEntry[] { new CMenuEntry(_txtHelper.GetText("btnRefresh"),
-                (Icon)ResourceHelper.GetResource(ResourceTypes.ICON, "refresh16.ico", _cfgConfig), new EventHandler(this.Refresh_ButtonClick)) };
-        }
-
-        /// <summary>
-        /// Refresh button.
-        /// </summary>
-        protected override void ContructActionToolBar()
-        {
-            CToolBarButton refreshButton = new CToolBarButton(
-                (Icon)ResourceHelper.GetResource(ResourceTypes.ICON, "refresh16.ico", _cfgConfig), new EventHandler(this.Refresh_ButtonClick));
-            refreshButton.Text = _txtHelper.GetText("btnRefresh");
-            refreshButton.ToolTipText = _txtHelper.GetText("tipRefreshScreen");
-            _actionToolBar = new IToolBarButton[] { refreshButton };
-        }
-
-        /// <summary>
         /// One row per parameter of each Syracuse component.
         /// </summary>
         public override void Launch()
