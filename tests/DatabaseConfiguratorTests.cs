@@ -45,7 +45,8 @@ namespace BeldeLix.Console.Tests
             configurator.LaunchConfigurator();
 
             Assert.Equal(new[] { "ko", "wait", "wait", "wait", "wait" }, Statuses(configurator));
-            Assert.StartsWith("-d x3user -U x3user -h localhost ", File.ReadAllText(Path.Combine(_strRoot, "psql.log")));
+            // The server is checked by its administrator, on its maintenance database.
+            Assert.StartsWith("-d postgres -U postgres -h localhost -t -A -c ", File.ReadAllText(Path.Combine(_strRoot, "psql.log")));
         }
 
         private static string[] Statuses(DatabaseConfigurator pConfigurator)

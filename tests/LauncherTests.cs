@@ -13,6 +13,9 @@ namespace BeldeLix.Console.Tests
     /// </summary>
     public class LauncherTests : SolutionModuleFixture
     {
+        /// <summary>Administrator of the local PostgreSQL, password alike.</summary>
+        private const string CST_PG_ADMIN = "consoleadmin";
+
         private string Account => "-account:'host=localhost;user=adm;pass=secret;port=" + _adminServer.Port + "'";
 
         private string SolutionInfo => "-solutioninfo:'name=SOL1;configpath=" + _strRoot + "/SOL1;servername=localhost'";
@@ -37,6 +40,25 @@ namespace BeldeLix.Console.Tests
                 string strOutput = process.StandardOutput.ReadToEnd() + error.Result;
                 process.WaitForExit();
                 Assert.True(pnExitCode == null || pnExitCode == process.ExitCode, "exit code " + process.ExitCode + ": " + strOutput);
+                return strOutput;
+            }
+        }
+
+        /// <summary>
+        /// One statement on the local PostgreSQL as its administrator; returns what psql printed, unaligned.
+        /// </summary>
+        private static string Psql(string pstrSql)
+        {
+            var start = new ProcessStartInfo("psql", "-h localhost -U " + CST_PG_ADMIN + " -d postgres -t -A -c \"" + pstrSql + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables["PGPASSWORD"] = CST_PG_ADMIN;
+            using (Process process = Process.Start(start))
+            {
+                string strOutput = process.StandardOutput.ReadToEnd().Trim();
+                process.WaitForExit();
                 return strOutput;
             }
         }
@@ -113,6 +135,57 @@ namespace BeldeLix.Console.Tests
 
             Run(0, SolutionInfo, "-VerifPort:1802", Account);
             Assert.Contains("1801", Run(26, SolutionInfo, "-VerifPort:1801", Account));
+        }
+
+        [Fact]
+        public void DatabaseCreatesTheLoginAndTheDatabaseOnPostgreSqlOnce()
+        {
+            WriteAdxInstalls("idle", "x3db");
+            CAdxSolution solution = NewSolution("idle");
+            Run(0, WriteTarget(solution), "-create", Account);
+            // The local PostgreSQL (.ci/run starts it and makes its administrator): a login and a database of this test's own.
+            string strName = "x3" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            IAdxComponent database = solution.ComponentDatabase;
+            database.SetOrAdd("database.software.sqlodbctools", "/usr");
+            database.SetOrAdd("database.software.sqlsystemlogin", CST_PG_ADMIN);
+            database.SetOrAdd("database.software.sqlsystempwd", "wrong");
+            database.SetOrAdd("database.software.sqlinternallogin", strName);
+            database.SetOrAdd("database.software.sqlinternalpwd", "x3pwd");
+            database.SetOrAdd("database.lornetro.sqlbase", strName);
+            database.SetOrAdd("database.lornetro.dbdirtra", _strRoot + "/db/traces");
+            database.SetOrAdd("database.lornetro.sqldirscr", _strRoot + "/db/scripts");
+            try
+            {
+                Assert.Contains("password authentication failed for user \"" + CST_PG_ADMIN + "\"", Run(26, WriteTarget(solution), "-database:3", Account));
+
+                database.SetOrAdd("database.software.sqlsystempwd", CST_PG_ADMIN);
+                Assert.Contains("Database configuration succeeded", Run(0, WriteTarget(solution), "-database:3", Account));
+                Assert.Equal(strName + "|" + strName, Psql("SELECT datname, pg_get_userbyid(datdba) FROM pg_database WHERE datname = '" + strName + "'"));
+                Assert.True(File.Exists(_strRoot + "/db/scripts/createdb.sh"));
+                Assert.Contains("<component.database.installstatus>active<", File.ReadAllText(Path.Combine(_strRoot, "home", "inst", "adxinstalls.xml")));
+                Assert.Contains("Database component already configured", Run(70, WriteTarget(solution), "-database:3", Account));
+            }
+            finally
+            {
+                Psql("DROP DATABASE IF EXISTS " + strName);
+                Psql("DROP ROLE IF EXISTS " + strName);
+            }
+        }
+
+        [Fact]
+        public void MainWithASolutionInfoTakesTheDefaultRuntime()
+        {
+            // The runtime that -solutioninfo stands for bears the name of the solution.
+            WriteAdxInstalls("idle", "x3db");
+            Run(0, WriteTarget(NewSolution("idle")), "-create", Account);
+            foreach (string strFile in new[] { Path.Combine(_strRoot, "home", "inst", "adxinstalls.xml"), Path.Combine(_strRoot, "SOL1", "solution.xml") })
+            {
+                File.WriteAllText(strFile, File.ReadAllText(strFile).Replace("\"RT1\"", "\"SOL1\""));
+            }
+
+            string strOutput = Run(0, SolutionInfo, "-main", Account);
+            Assert.Contains("Creating  runtime 'SOL1' configurator.", strOutput);
+            Assert.Contains("Checking the runtime parameters", strOutput);
         }
 
         [Fact]

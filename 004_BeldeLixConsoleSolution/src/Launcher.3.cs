@@ -454,6 +454,7 @@ namespace BeldeLix.Console.Solution
             {
                 //Create component
                 CreateDefaultTargetComponentRuntime(solution);
+                runtimeComponentTarget = solution.DefaultMainRuntimeComponent;
             }
 
             var existingSolution = LoadSolutionFromHost();

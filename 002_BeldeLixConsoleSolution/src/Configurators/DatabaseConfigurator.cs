@@ -242,6 +242,10 @@ public class DatabaseConfigurator : IAdxConfigurator
                 break;
 
             case "POSTGRESQL":
+                XmlNode postgreSqlSystemPwdNode =
+                    _xmlComposantdatabase.SelectSingleNode("/module/database.software.sqlsystempwd");
+                if (postgreSqlSystemPwdNode != null)
+                    postgreSqlSystemPwdNode.InnerText = AdxServer.DecryptPasswd(postgreSqlSystemPwdNode.InnerText);
                 XmlNode postgreSqlPwdNode =
                     _xmlComposantdatabase.SelectSingleNode("/module/database.software.sqlinternalpwd");
                 if (postgreSqlPwdNode == null)
@@ -440,7 +444,12 @@ public class DatabaseConfigurator : IAdxConfigurator
                 break;
 
             case "POSTGRESQL":
-                TraceHelper.Error("TODO: " + _adxSolution.ComponentDatabase.Type + ". (TransferFiles)");
+                sbCmd.Append("mkdir " +
+                             _xmlComposantdatabase.SelectSingleNode("/module/database.lornetro.dbdirtra").InnerText +
+                             szLineDelim);
+                sbCmd.Append("mkdir " +
+                             _xmlComposantdatabase.SelectSingleNode("/module/database.lornetro.sqldirscr").InnerText +
+                             szLineDelim);
                 break;
         }
 
@@ -471,10 +480,8 @@ public class DatabaseConfigurator : IAdxConfigurator
                 break;
             case "AZUREPOOL":
             case "SQLSERVER":
-                scriptDir = _xmlComposantdatabase.SelectSingleNode("/module/database.lornetro.sqldirscr").InnerText;
-                break;
             case "POSTGRESQL":
-                TraceHelper.Error("TODO: " + _adxSolution.ComponentDatabase.Type + ". (TransferFiles)");
+                scriptDir = _xmlComposantdatabase.SelectSingleNode("/module/database.lornetro.sqldirscr").InnerText;
                 break;
         }
 
@@ -940,7 +947,11 @@ public class DatabaseConfigurator : IAdxConfigurator
     {
         SolutionHelper solutionHelper = new SolutionHelper(this._adxSolution, (XmlDocument)null, this._cfgConfig);
 
-        TraceHelper.Info(_txtHelper.GetText("msgBeginSAVerif") + " " + solutionHelper.GetSqlServerLogin());
+        // The database is checked by its administrator: the login of the solution is created by the scripts.
+        string sqlSystemLogin =
+            _xmlComposantdatabase.SelectSingleNode("/module/database.software.sqlsystemlogin")?.InnerText;
+        sqlSystemLogin = String.IsNullOrEmpty(sqlSystemLogin) ? "postgres" : sqlSystemLogin;
+        TraceHelper.Info(_txtHelper.GetText("msgBeginSAVerif") + " " + sqlSystemLogin);
 
         string response;
         if ((response = ConnectDbAdxAdmin()) != "ok")
@@ -948,18 +959,25 @@ public class DatabaseConfigurator : IAdxConfigurator
 
         string servername = _xmlComposantdatabase
             .SelectSingleNode("/module/component.database.servername")?.InnerText;
-        string password = SolutionHelper.GetAuroraPostgreSQLPassword(this._xmlComposantdatabase);
+        string password = AdxServer.DecryptPasswd(_xmlComposantdatabase
+            .SelectSingleNode("/module/database.software.sqlsystempwd")?.InnerText);
+        string sqlPort = _xmlComposantdatabase.SelectSingleNode("/module/database.lornetro.sqlport")?.InnerText;
         string cmd = string.Empty;
         if (_adxAdmDbAdxInstall.AdxSadfsqCli.Platform != ConfigCST.CST_UNIX)
         {
             cmd = "@echo off\r\n";
             cmd += "chcp 65001>nul\r\n";
+            cmd += "set \"PGPASSWORD=" + password + "\"\r\n";
+        }
+        else
+        {
+            cmd = "PGPASSWORD='" + password?.Replace("'", "'\\''") + "' ";
         }
 
-        cmd = cmd + "\"" + solutionHelper.GetPSQLCmd(this._xmlComposantdatabase) + "\" -d " +
-              SolutionHelper.GetSqlServerLogin(this._xmlComposantdatabase) + " ";
-        cmd = cmd + " -U " + SolutionHelper.GetAuroraPostgreSQLLogin(this._xmlComposantdatabase);
-        cmd = cmd + " -h " + servername + "  -p  port  -c  '\\q'";
+        cmd = cmd + "\"" + solutionHelper.GetPSQLCmd(this._xmlComposantdatabase) + "\" -d " + database;
+        cmd = cmd + " -U " + sqlSystemLogin;
+        cmd = cmd + " -h " + servername + (string.IsNullOrEmpty(sqlPort) ? "" : " -p " + sqlPort);
+        cmd = cmd + " -t -A -c \"SELECT datname, CASE WHEN datallowconn THEN 'ONLINE' ELSE 'OFFLINE' END FROM pg_database WHERE datname = current_database()\"";
         cmd += "\r\n";
         this._adxAdmDbAdxInstall.AdxSadfsqCli.LogCommandDebug = false;
         string szOut;
@@ -1006,8 +1024,6 @@ public class DatabaseConfigurator : IAdxConfigurator
         }
 
         this.TraceHelper.Info(this._txtHelper.GetText("msgEndSAVerif"));
-
-        TraceHelper.Error("TODO: " + _adxSolution.ComponentDatabase.Type + ". (VerifAuroraPostgreSqlOnline)");
         return "ok";
     }
 
@@ -1075,7 +1091,7 @@ public class DatabaseConfigurator : IAdxConfigurator
                 break;
 
             case "POSTGRESQL":
-                str = VerifAuroraPostgreSqlOnline("master");
+                str = VerifAuroraPostgreSqlOnline("postgres");
                 break;
 
             default:
@@ -1115,6 +1131,7 @@ public class DatabaseConfigurator : IAdxConfigurator
 
             case "AZUREPOOL":
             case "SQLSERVER":
+            case "POSTGRESQL":
                 XmlNode sqlScriptDirNode =
                     _xmlComposantdatabase.SelectSingleNode("/module/database.lornetro.sqldirscr");
                 string sqlDir;
@@ -1129,9 +1146,6 @@ public class DatabaseConfigurator : IAdxConfigurator
                 }
 
                 str = sqlDir;
-                break;
-
-            case "POSTGRESQL":
                 break;
 
             default:
@@ -1294,6 +1308,13 @@ public class DatabaseConfigurator : IAdxConfigurator
                 break;
 
             case "POSTGRESQL":
+                foreach (XmlNode pwdNode in _xmlComposantdatabase.SelectNodes(
+                             "/module/database.software.sqlinternalpwd | /module/database.software.sqlsystempwd"))
+                {
+                    if (!pwdNode.InnerText.StartsWith("CRYPT:"))
+                        pwdNode.InnerText = AdxServer.CryptPasswd(pwdNode.InnerText);
+                }
+
                 break;
 
             default:
