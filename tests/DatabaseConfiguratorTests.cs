@@ -28,7 +28,7 @@ namespace BeldeLix.Console.Tests
             Assert.Equal(new[] { "ok", "ok", "ok", "ok" }, Statuses(configurator));
             string strScript = File.ReadAllText(Path.Combine(strScripts, "createdb.sh"));
             Assert.Contains("PSQL=\"" + _strRoot + "/pg/bin/psql\"\n\"$PSQL\" -h 'localhost' -p '5432' -U 'postgres' -d postgres", strScript);
-            Assert.Contains("-v login='x3user' -v pwd='x3pwd' -v base='x3db' <<'EOF'\nCREATE ROLE :\"login\" LOGIN PASSWORD :'pwd';\nCREATE DATABASE :\"base\" OWNER :\"login\";\n", strScript);
+            Assert.Contains("-v login='x3user' -v pwd='x3pwd' -v base='x3db' <<'EOF'\nCREATE ROLE :\"login\" LOGIN CREATEROLE PASSWORD :'pwd';\nCREATE DATABASE :\"base\" OWNER :\"login\";\n", strScript);
             var solutionXml = new XmlDocument();
             solutionXml.Load(Path.Combine(_strRoot, "SOL1", "solution.xml"));
             Assert.Equal("active", solutionXml.SelectSingleNode("/solution/module[@family='DATABASE']/component.database.installstatus").InnerText);

@@ -47,9 +47,9 @@ namespace BeldeLix.Console.Tests
         /// <summary>
         /// One statement on the local PostgreSQL as its administrator; returns what psql printed, unaligned.
         /// </summary>
-        private static string Psql(string pstrSql)
+        private static string Psql(string pstrSql, string pstrDatabase = "postgres")
         {
-            var start = new ProcessStartInfo("psql", "-h localhost -U " + CST_PG_ADMIN + " -d postgres -t -A -c \"" + pstrSql + "\"")
+            var start = new ProcessStartInfo("psql", "-h localhost -U " + CST_PG_ADMIN + " -d " + pstrDatabase + " -t -A -c \"" + pstrSql + "\"")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -60,6 +60,37 @@ namespace BeldeLix.Console.Tests
                 string strOutput = process.StandardOutput.ReadToEnd().Trim();
                 process.WaitForExit();
                 return strOutput;
+            }
+        }
+
+        /// <summary>
+        /// The database of the solution on the local PostgreSQL: a login and a database of the test's own, the admin's password given.
+        /// </summary>
+        private string UsePostgreSql(CAdxSolution psolution, string pstrSystemPwd)
+        {
+            string strName = "x3" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            IAdxComponent database = psolution.ComponentDatabase;
+            database.SetOrAdd("database.software.sqlodbctools", "/usr");
+            database.SetOrAdd("database.software.sqlsystemlogin", CST_PG_ADMIN);
+            database.SetOrAdd("database.software.sqlsystempwd", pstrSystemPwd);
+            database.SetOrAdd("database.software.sqlinternallogin", strName);
+            database.SetOrAdd("database.software.sqlinternalpwd", "x3pwd");
+            database.SetOrAdd("database.software.sqlfolderpwd", "folderpwd");
+            database.SetOrAdd("database.lornetro.sqlbase", strName);
+            database.SetOrAdd("database.lornetro.dbdirtra", _strRoot + "/db/traces");
+            database.SetOrAdd("database.lornetro.sqldirscr", _strRoot + "/db/scripts");
+            return strName;
+        }
+
+        /// <summary>
+        /// Drops what the jobs made on the local PostgreSQL: the database, the folder's roles and the solution's login.
+        /// </summary>
+        private static void DropPostgreSql(string pstrName)
+        {
+            Psql("DROP DATABASE IF EXISTS " + pstrName);
+            foreach (string strRole in new[] { "x3", "x3_adx", "x3_adx_sys", pstrName })
+            {
+                Psql("DROP ROLE IF EXISTS " + strRole);
             }
         }
 
@@ -143,22 +174,13 @@ namespace BeldeLix.Console.Tests
             WriteAdxInstalls("idle", "x3db");
             CAdxSolution solution = NewSolution("idle");
             Run(0, WriteTarget(solution), "-create", Account);
-            // The local PostgreSQL (.ci/run starts it and makes its administrator): a login and a database of this test's own.
-            string strName = "x3" + Guid.NewGuid().ToString("N").Substring(0, 12);
-            IAdxComponent database = solution.ComponentDatabase;
-            database.SetOrAdd("database.software.sqlodbctools", "/usr");
-            database.SetOrAdd("database.software.sqlsystemlogin", CST_PG_ADMIN);
-            database.SetOrAdd("database.software.sqlsystempwd", "wrong");
-            database.SetOrAdd("database.software.sqlinternallogin", strName);
-            database.SetOrAdd("database.software.sqlinternalpwd", "x3pwd");
-            database.SetOrAdd("database.lornetro.sqlbase", strName);
-            database.SetOrAdd("database.lornetro.dbdirtra", _strRoot + "/db/traces");
-            database.SetOrAdd("database.lornetro.sqldirscr", _strRoot + "/db/scripts");
+            // The local PostgreSQL (.ci/run starts it and makes its administrator).
+            string strName = UsePostgreSql(solution, "wrong");
             try
             {
                 Assert.Contains("password authentication failed for user \"" + CST_PG_ADMIN + "\"", Run(26, WriteTarget(solution), "-database:3", Account));
 
-                database.SetOrAdd("database.software.sqlsystempwd", CST_PG_ADMIN);
+                solution.ComponentDatabase.SetOrAdd("database.software.sqlsystempwd", CST_PG_ADMIN);
                 Assert.Contains("Database configuration succeeded", Run(0, WriteTarget(solution), "-database:3", Account));
                 Assert.Equal(strName + "|" + strName, Psql("SELECT datname, pg_get_userbyid(datdba) FROM pg_database WHERE datname = '" + strName + "'"));
                 Assert.True(File.Exists(_strRoot + "/db/scripts/createdb.sh"));
@@ -167,8 +189,42 @@ namespace BeldeLix.Console.Tests
             }
             finally
             {
-                Psql("DROP DATABASE IF EXISTS " + strName);
-                Psql("DROP ROLE IF EXISTS " + strName);
+                DropPostgreSql(strName);
+            }
+        }
+
+        [Fact]
+        public void ApplicationLoadsTheMainFolderThroughTheRuntimeProgramsAndUnpublishCleansTheHost()
+        {
+            // The host laid out from stubs/Host: the runtime's programs and the application's install.
+            string strHost = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(LauncherTests).Assembly.Location), "..", "..", "stubs", "Host"));
+            Process.Start("cp", "-r " + strHost + "/runtime " + strHost + "/app " + _strRoot).WaitForExit();
+            WriteAdxInstalls("idle", "x3db");
+            CAdxSolution solution = NewSolution("idle");
+            string strName = UsePostgreSql(solution, CST_PG_ADMIN);
+            IAdxComponent runtime = solution.ComponentRuntimeMain;
+            runtime.SetOrAdd("runtime.odbc.tools", "/usr");
+            runtime.SetOrAdd("runtime.login.adxserviceusr", "adm");
+            runtime.SetOrAdd("runtime.login.adxservicepwd", "secret");
+            runtime.SetOrAdd("runtime.powershell.path", "pwsh");
+            runtime.SetOrAdd("runtime.adxd.installservice", "False");
+            string strTarget = WriteTarget(solution);
+            try
+            {
+                Run(0, strTarget, "-create", Account);
+                Run(0, strTarget, "-database:3", Account);
+                Run(0, strTarget, "-main", Account);
+
+                Assert.Contains("Application configuration succeeded", Run(0, strTarget, "-application", Account));
+                Assert.Equal("2", Psql("SELECT count(*) FROM x3.tabcur", strName));
+                Assert.Contains("DB_STATUS_ACTIVE", Run(0, SolutionInfo, "-checkDatabaseStatus", Account));
+
+                Assert.Contains("Solution SOL1 unpublished", Run(0, SolutionInfo, "-unpublish", Account));
+                Assert.False(File.Exists(_strRoot + "/app/FOLDERS.xml"));
+            }
+            finally
+            {
+                DropPostgreSql(strName);
             }
         }
 

@@ -9,7 +9,7 @@ PSQL=<xsl:choose><xsl:when test="string(database.software.sqlodbctools)">"<xsl:v
 PGPASSWORD='<xsl:value-of select="database.software.sqlsystempwd"/>'; export PGPASSWORD</xsl:if>
 "$PSQL" -h '<xsl:value-of select="component.database.servername"/>' -p '<xsl:value-of select="database.lornetro.sqlport"/>' -U '<xsl:value-of select="database.software.sqlsystemlogin"/>' -d postgres -v ON_ERROR_STOP=1 \
   -v login='<xsl:value-of select="database.software.sqlinternallogin"/>' -v pwd='<xsl:value-of select="database.software.sqlinternalpwd"/>' -v base='<xsl:value-of select="database.lornetro.sqlbase"/>' &lt;&lt;'EOF'
-CREATE ROLE :"login" LOGIN PASSWORD :'pwd';
+CREATE ROLE :"login" LOGIN CREATEROLE PASSWORD :'pwd';
 CREATE DATABASE :"base" OWNER :"login";
 EOF
 </xsl:template>
