@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using BeldeLix.Console.AdxComponents;
 using Xunit;
@@ -55,6 +56,7 @@ namespace BeldeLix.Console.Tests
                 RedirectStandardOutput = true
             };
             start.EnvironmentVariables["PGPASSWORD"] = CST_PG_ADMIN;
+            start.EnvironmentVariables["PGOPTIONS"] = "-c client_min_messages=warning";
             using (Process process = Process.Start(start))
             {
                 string strOutput = process.StandardOutput.ReadToEnd().Trim();
@@ -83,15 +85,17 @@ namespace BeldeLix.Console.Tests
         }
 
         /// <summary>
-        /// Drops what the jobs made on the local PostgreSQL: the database, the folder's roles and the solution's login.
+        /// Drops what the jobs made on the local PostgreSQL: the database, the roles of the folders (X3 and the others given)
+        /// and the solution's login.
         /// </summary>
-        private static void DropPostgreSql(string pstrName)
+        private static void DropPostgreSql(string pstrName, params string[] pFolders)
         {
             Psql("DROP DATABASE IF EXISTS " + pstrName);
-            foreach (string strRole in new[] { "x3", "x3_adx", "x3_adx_sys", pstrName })
+            foreach (string strFolder in pFolders.Append("x3"))
             {
-                Psql("DROP ROLE IF EXISTS " + strRole);
+                Psql("DROP ROLE IF EXISTS " + strFolder + ", " + strFolder + "_adx, " + strFolder + "_adx_sys");
             }
+            Psql("DROP ROLE IF EXISTS " + pstrName);
         }
 
         private string WriteTarget(CAdxSolution psolution)
@@ -193,38 +197,77 @@ namespace BeldeLix.Console.Tests
             }
         }
 
-        [Fact]
-        public void ApplicationLoadsTheMainFolderThroughTheRuntimeProgramsAndUnpublishCleansTheHost()
+        /// <summary>
+        /// Lays the host out from stubs/Host (the runtime's programs and the application's install), with the local PostgreSQL,
+        /// PowerShell and the fixture's runtime engine, then configures the solution as a user does: -create, -database:3, -main
+        /// and -application, whose output it returns. The solution's files are in the application's folder.
+        /// </summary>
+        private string ConfigureOnStandIns(CAdxSolution psolution, out string pstrName)
         {
-            // The host laid out from stubs/Host: the runtime's programs and the application's install.
             string strHost = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(LauncherTests).Assembly.Location), "..", "..", "stubs", "Host"));
             Process.Start("cp", "-r " + strHost + "/runtime " + strHost + "/app " + _strRoot).WaitForExit();
-            WriteAdxInstalls("idle", "x3db");
-            CAdxSolution solution = NewSolution("idle");
-            string strName = UsePostgreSql(solution, CST_PG_ADMIN);
-            IAdxComponent runtime = solution.ComponentRuntimeMain;
+            psolution.ConfigPath = _strRoot + "/app";
+            pstrName = UsePostgreSql(psolution, CST_PG_ADMIN);
+            IAdxComponent runtime = psolution.ComponentRuntimeMain;
+            runtime.SetOrAdd("runtime.adxd.adxport", _adminServer.RuntimePort.ToString());
             runtime.SetOrAdd("runtime.odbc.tools", "/usr");
             runtime.SetOrAdd("runtime.login.adxserviceusr", "adm");
             runtime.SetOrAdd("runtime.login.adxservicepwd", "secret");
-            runtime.SetOrAdd("runtime.powershell.path", "pwsh");
+            runtime.SetOrAdd("runtime.powershell.path", Environment.GetEnvironmentVariable("PATH").Split(':').Select(d => Path.Combine(d, "pwsh")).First(File.Exists));
             runtime.SetOrAdd("runtime.adxd.installservice", "False");
-            string strTarget = WriteTarget(solution);
+            string strTarget = WriteTarget(psolution);
+            Run(0, strTarget, "-create", Account);
+            Run(0, strTarget, "-database:3", Account);
+            Run(0, strTarget, "-main", Account);
+            return Run(0, strTarget, "-application", Account);
+        }
+
+        [Fact]
+        public void ApplicationLoadsTheMainFolderThroughTheRuntimeProgramsAndUnpublishCleansTheHost()
+        {
+            WriteAdxInstalls("idle", "x3db");
+            string strName = null;
             try
             {
-                Run(0, strTarget, "-create", Account);
-                Run(0, strTarget, "-database:3", Account);
-                Run(0, strTarget, "-main", Account);
-
-                Assert.Contains("Application configuration succeeded", Run(0, strTarget, "-application", Account));
+                Assert.Contains("Application configuration succeeded", ConfigureOnStandIns(NewSolution("idle"), out strName));
                 Assert.Equal("2", Psql("SELECT count(*) FROM x3.tabcur", strName));
-                Assert.Contains("DB_STATUS_ACTIVE", Run(0, SolutionInfo, "-checkDatabaseStatus", Account));
+                string strSolutionInfo = "-solutioninfo:'name=SOL1;configpath=" + _strRoot + "/app;servername=localhost'";
+                Assert.Contains("DB_STATUS_ACTIVE", Run(0, strSolutionInfo, "-checkDatabaseStatus", Account));
 
-                Assert.Contains("Solution SOL1 unpublished", Run(0, SolutionInfo, "-unpublish", Account));
+                Assert.Contains("Solution SOL1 unpublished", Run(0, strSolutionInfo, "-unpublish", Account));
                 Assert.False(File.Exists(_strRoot + "/app/FOLDERS.xml"));
             }
             finally
             {
                 DropPostgreSql(strName);
+            }
+        }
+
+        [Fact]
+        public void FolderExportedWithPowerShellIsImportedAsANewFolderAndCopied()
+        {
+            WriteAdxInstalls("idle", "x3db");
+            string strName = null;
+            try
+            {
+                ConfigureOnStandIns(NewSolution("idle"), out strName);
+                string strSolutionInfo = "-solutioninfo:'name=SOL1;configpath=" + _strRoot + "/app;servername=localhost'";
+
+                Run(0, strSolutionInfo, "-export:'folder=X3;svg=SVGX3;multithreads=1'", Account);
+                // The new folder DEMO: the export under it, with the folder's settings.
+                Process.Start("sh", "-c 'mkdir " + _strRoot + "/app/DEMO && cp -r " + _strRoot + "/app/X3/SVGX3 " + _strRoot + "/app/X3/APL.ini "
+                    + _strRoot + "/app/X3/PARAM.ini " + _strRoot + "/app/DEMO'").WaitForExit();
+                Assert.Contains("Folder import succeeded", Run(0, strSolutionInfo, "-folder:'folder=DEMO;svg=SVGX3;multithreads=1'", Account));
+                Assert.Equal("USD", Psql("SELECT cur FROM demo.tabcur WHERE rate > 1", strName));
+                Assert.Contains("<FOLDER ID=\"DEMO\">", File.ReadAllText(_strRoot + "/app/FOLDERS.xml"));
+
+                Run(0, strSolutionInfo, "-copyfolder:'sourcefolder=X3;destfolder=COPY1;nodata=0'", Account);
+                Assert.Equal("3", Psql("SELECT count(*) FROM copy1.activ", strName));
+                Assert.Contains("<FOLDER ID=\"COPY1\">", File.ReadAllText(_strRoot + "/app/FOLDERS.xml"));
+            }
+            finally
+            {
+                DropPostgreSql(strName, "demo", "copy1");
             }
         }
 

@@ -1,14 +1,17 @@
 // Stand-in for the admin server of a host and for the runtime engine: it listens on 127.0.0.1,
 // works on real paths of this machine, runs commands with /bin/sh and answers the wire protocol
-// of the console's client (one JSON line in, one JSON line out). Not the real server.
+// of the console's client (one JSON line in, one JSON line out); the engine logs the calls, and a
+// folder's initialization adds the folder to the application's FOLDERS.xml. Not the real server.
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -245,18 +248,55 @@ namespace BeldeLix.Console.Stubs
                             "call_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + "_" + Interlocked.Increment(ref m_nCallCount) + ".log");
                         StringBuilder sb = new StringBuilder();
                         sb.Append("call ").Append(strProgram).Append('\n');
-                        foreach (JToken param in (JArray)pRequest["params"] ?? new JArray())
+                        JArray parameters = (JArray)pRequest["params"] ?? new JArray();
+                        foreach (JToken param in parameters)
                         {
                             sb.Append("param ").Append((string)param).Append('\n');
                         }
+                        string strResult = "1";
+                        if ((strProgram == "AINSTCONS:INIT_CONSOLE" || strProgram == "INSTALL:AINSTALL") && parameters.Count > 0)
+                        {
+                            try
+                            {
+                                sb.Append(AddFolder((string)parameters[0])).Append('\n');
+                            }
+                            catch (Exception e)
+                            {
+                                sb.Append("Error: ").Append(e.Message).Append('\n');
+                                strResult = "0";
+                            }
+                        }
                         File.WriteAllText(strLog, sb.ToString());
                         JObject reply = Status("OK");
-                        reply["results"] = new JArray(strProgram, "1", strLog);
+                        reply["results"] = new JArray(strProgram, strResult, strLog);
                         return reply;
                     }
                 default:
                     throw new InvalidOperationException("unknown op " + strOp);
             }
+        }
+
+        // A folder's initialization declares it in the FOLDERS.xml of the application of the runtime served on this port:
+        // adxinstalls.xml gives the runtime's path, its cfg/configRuntime.json the application volume A. The new entry
+        // takes the details of the first folder.
+        private string AddFolder(string pstrFolder)
+        {
+            XDocument install = XDocument.Load(Path.Combine(m_strHome, "inst", "adxinstalls.xml"));
+            string strRuntime = install.Descendants("module")
+                .Where(m => (string)m.Attribute("family") == "RUNTIME" && (string)m.Element("runtime.adxd.adxport") == RuntimePort.ToString())
+                .Select(m => (string)m.Element("component.runtime.path")).FirstOrDefault()
+                ?? throw new InvalidOperationException("no runtime on port " + RuntimePort + " in adxinstalls.xml");
+            JObject config = JObject.Parse(File.ReadAllText(Path.Combine(strRuntime, "cfg", "configRuntime.json")));
+            string strFolders = Path.Combine((string)config["sandbox"]["directories"].First(d => (string)d["volume"] == "A")["path"], "FOLDERS.xml");
+            XDocument folders = XDocument.Load(strFolders);
+            XElement actual = folders.Root.Element("ACTUAL");
+            if (actual.Elements("FOLDER").Any(f => (string)f.Attribute("ID") == pstrFolder))
+            {
+                return "folder " + pstrFolder + " already in " + strFolders;
+            }
+            actual.Add(new XElement("FOLDER", new XAttribute("ID", pstrFolder), actual.Elements("FOLDER").First().Elements()));
+            folders.Save(strFolders);
+            return "folder " + pstrFolder + " added to " + strFolders;
         }
 
         private static JObject GetEnv(JObject pRequest)
