@@ -1157,11 +1157,11 @@ namespace BeldeLix.Console.Comm
           if (this.IsLinuxRuntimePlatform())
           {
             str1 = ". " + this.SelectedRuntime.Path + "/.profile\n";
-            str1 = str1 + this.GetPGSqlVar() + " ";
+            str1 = str1 + "PGPASSWORD=\"" + folderPassword + "\" " + this.GetPGSqlVar() + " -h ${DB_SERVERNAME} -p ${DB_PORT} -d ${PGSQL_SID} -U " + folderNameUserName?.ToLower() + " -c \"\\q\"\n";
             break;
           }
           str1 = "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat\r\n";
-          str1 = str1 + this.GetPGSqlVar() + " ";
+          str1 = str1 + "set \"PGPASSWORD=" + folderPassword + "\"\r\n" + this.GetPGSqlVar() + " -h %DB_SERVERNAME% -p %DB_PORT% -d %PGSQL_SID% -U " + folderNameUserName?.ToLower() + " -c \"\\q\"\r\n";
           break;
       }
       if (adxAdminHelper == null)
