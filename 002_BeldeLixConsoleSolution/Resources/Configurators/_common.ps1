@@ -40,3 +40,19 @@ function Add-AdxTraces([string]$Directory, [string[]]$Tables, [string]$GroupTrac
         }
     }
 }
+
+# Runs a table script for each table, several at a time with PowerShell 7 (one after the other with
+# Windows PowerShell), the same arguments and -Table each; returns the tables whose script failed.
+function Invoke-AdxTables([string]$Worker, [hashtable]$Arguments, [string[]]$Tables, [int]$Throttle) {
+    if ($PSVersionTable.PSVersion.Major -ge 7) {
+        return $Tables | ForEach-Object -ThrottleLimit $Throttle -Parallel {
+            $arguments = $using:Arguments
+            & $using:Worker @arguments -Table $_
+            if ($LASTEXITCODE -ne 0) { $_ }
+        }
+    }
+    foreach ($table in $Tables) {
+        & $Worker @Arguments -Table $table
+        if ($LASTEXITCODE -ne 0) { $table }
+    }
+}

@@ -35,18 +35,8 @@ $tables = @($names | Where-Object { $views -notcontains $_ })
 if ($Debug) { Write-Output "$($tables.Count) table(s), $($views.Count) view(s) in $fil" }
 
 $worker = Join-Path $PSScriptRoot "_valfil.export.ps1"
-# Several tables at a time with PowerShell 7, one after the other with Windows PowerShell.
 $arguments = @{ FolderName = $FolderName; SVGDirectory = $SVGDirectory; FolderRootDirectory = $FolderRootDirectory; RuntimeDirectory = $RuntimeDirectory; NoData = $NoData; UseDBImport = $UseDBImport }
-if ($PSVersionTable.PSVersion.Major -ge 7) {
-    $failed = $tables | ForEach-Object -ThrottleLimit $(if ($Async -eq 1 -and $MaxThreads -gt 0) { $MaxThreads } else { 1 }) -Parallel {
-        $arguments = $using:arguments
-        & $using:worker @arguments -Table $_
-        if ($LASTEXITCODE -ne 0) { $_ }
-    }
-}
-else {
-    $failed = foreach ($table in $tables) { & $worker @arguments -Table $table; if ($LASTEXITCODE -ne 0) { $table } }
-}
+$failed = Invoke-AdxTables $worker $arguments $tables $(if ($Async -eq 1 -and $MaxThreads -gt 0) { $MaxThreads } else { 1 })
 foreach ($view in $views) {
     foreach ($ext in "cfg", "fde", "srf", "viw") {
         if (Test-Path -LiteralPath (Join-Path $fil "$view.$ext")) {

@@ -42,18 +42,8 @@ else {
 if ($Debug) { Write-Output "$($tables.Count) table(s) from $SVGDirectory" }
 
 $worker = Join-Path $PSScriptRoot "_valfil.import.ps1"
-# Several tables at a time with PowerShell 7, one after the other with Windows PowerShell.
 $arguments = @{ FolderName = $FolderName; SVGDirectory = $SVGDirectory; FolderRootDirectory = $FolderRootDirectory; RuntimeDirectory = $RuntimeDirectory; SrfExtension = $SrfExtension; NoData = $NoData; UseDBImport = $UseDBImport }
-if ($PSVersionTable.PSVersion.Major -ge 7) {
-    $failed = $tables | ForEach-Object -ThrottleLimit $(if ($Async -eq 1 -and $MaxThreads -gt 0) { $MaxThreads } else { 1 }) -Parallel {
-        $arguments = $using:arguments
-        & $using:worker @arguments -Table $_
-        if ($LASTEXITCODE -ne 0) { $_ }
-    }
-}
-else {
-    $failed = foreach ($table in $tables) { & $worker @arguments -Table $table; if ($LASTEXITCODE -ne 0) { $table } }
-}
+$failed = Invoke-AdxTables $worker $arguments $tables $(if ($Async -eq 1 -and $MaxThreads -gt 0) { $MaxThreads } else { 1 })
 
 $fil = Join-Path $FolderRootDirectory "FIL"
 if (-not $GroupName) { $GroupName = Get-AdxGroupName $tables }
