@@ -248,26 +248,29 @@ namespace BeldeLix.Console.Tests
         {
             WriteAdxInstalls("idle", "x3db");
             string strName = null;
+            // Folders of this test's own: their database roles are shared by the whole PostgreSQL server.
+            string strNew = "N" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper();
+            string strCopy = "C" + strNew.Substring(1);
             try
             {
                 ConfigureOnStandIns(NewSolution("idle"), out strName);
                 string strSolutionInfo = "-solutioninfo:'name=SOL1;configpath=" + _strRoot + "/app;servername=localhost'";
 
                 Run(0, strSolutionInfo, "-export:'folder=X3;svg=SVGX3;multithreads=1'", Account);
-                // The new folder DEMO: the export under it, with the folder's settings.
-                Process.Start("sh", "-c 'mkdir " + _strRoot + "/app/DEMO && cp -r " + _strRoot + "/app/X3/SVGX3 " + _strRoot + "/app/X3/APL.ini "
-                    + _strRoot + "/app/X3/PARAM.ini " + _strRoot + "/app/DEMO'").WaitForExit();
-                Assert.Contains("Folder import succeeded", Run(0, strSolutionInfo, "-folder:'folder=DEMO;svg=SVGX3;multithreads=1'", Account));
-                Assert.Equal("USD", Psql("SELECT cur FROM demo.tabcur WHERE rate > 1", strName));
-                Assert.Contains("<FOLDER ID=\"DEMO\">", File.ReadAllText(_strRoot + "/app/FOLDERS.xml"));
+                // The new folder: the export under it, with the folder's settings.
+                Process.Start("sh", "-c 'mkdir " + _strRoot + "/app/" + strNew + " && cp -r " + _strRoot + "/app/X3/SVGX3 " + _strRoot + "/app/X3/APL.ini "
+                    + _strRoot + "/app/X3/PARAM.ini " + _strRoot + "/app/" + strNew + "'").WaitForExit();
+                Assert.Contains("Folder import succeeded", Run(0, strSolutionInfo, "-folder:'folder=" + strNew + ";svg=SVGX3;multithreads=1'", Account));
+                Assert.Equal("USD", Psql("SELECT cur FROM " + strNew + ".tabcur WHERE rate > 1", strName));
+                Assert.Contains("<FOLDER ID=\"" + strNew + "\" MOTH1=\"X3\">", File.ReadAllText(_strRoot + "/app/FOLDERS.xml"));
 
-                Run(0, strSolutionInfo, "-copyfolder:'sourcefolder=X3;destfolder=COPY1;nodata=0'", Account);
-                Assert.Equal("3", Psql("SELECT count(*) FROM copy1.activ", strName));
-                Assert.Contains("<FOLDER ID=\"COPY1\">", File.ReadAllText(_strRoot + "/app/FOLDERS.xml"));
+                Run(0, strSolutionInfo, "-copyfolder:'sourcefolder=X3;destfolder=" + strCopy + ";nodata=0'", Account);
+                Assert.Equal("3", Psql("SELECT count(*) FROM " + strCopy + ".activ", strName));
+                Assert.Contains("<FOLDER ID=\"" + strCopy + "\"", File.ReadAllText(_strRoot + "/app/FOLDERS.xml"));
             }
             finally
             {
-                DropPostgreSql(strName, "demo", "copy1");
+                DropPostgreSql(strName, strNew, strCopy);
             }
         }
 

@@ -511,7 +511,7 @@ namespace BeldeLix.Console.Comm
     /// </summary>
     public static void ResetCache()
     {
-      _cache = MemoryCache.Default;
+      _cache = new MemoryCache(nameof(ConfigReadWriteHelper));
     }
 
     private static string GetCacheKey(string fullpath, string hostname)

@@ -10,6 +10,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
 using Newtonsoft.Json;
@@ -278,7 +279,7 @@ namespace BeldeLix.Console.Stubs
 
         // A folder's initialization declares it in the FOLDERS.xml of the application of the runtime served on this port:
         // adxinstalls.xml gives the runtime's path, its cfg/configRuntime.json the application volume A. The new entry
-        // takes the details of the first folder.
+        // takes the details of the first folder, and as its mother (MOTH1) the first adxmother of its APL.ini, else that folder.
         private string AddFolder(string pstrFolder)
         {
             XDocument install = XDocument.Load(Path.Combine(m_strHome, "inst", "adxinstalls.xml"));
@@ -287,14 +288,20 @@ namespace BeldeLix.Console.Stubs
                 .Select(m => (string)m.Element("component.runtime.path")).FirstOrDefault()
                 ?? throw new InvalidOperationException("no runtime on port " + RuntimePort + " in adxinstalls.xml");
             JObject config = JObject.Parse(File.ReadAllText(Path.Combine(strRuntime, "cfg", "configRuntime.json")));
-            string strFolders = Path.Combine((string)config["sandbox"]["directories"].First(d => (string)d["volume"] == "A")["path"], "FOLDERS.xml");
+            string strVolume = (string)config["sandbox"]["directories"].First(d => (string)d["volume"] == "A")["path"];
+            string strFolders = Path.Combine(strVolume, "FOLDERS.xml");
             XDocument folders = XDocument.Load(strFolders);
             XElement actual = folders.Root.Element("ACTUAL");
             if (actual.Elements("FOLDER").Any(f => (string)f.Attribute("ID") == pstrFolder))
             {
                 return "folder " + pstrFolder + " already in " + strFolders;
             }
-            actual.Add(new XElement("FOLDER", new XAttribute("ID", pstrFolder), actual.Elements("FOLDER").First().Elements()));
+            XElement first = actual.Elements("FOLDER").First();
+            string strApl = Path.Combine(strVolume, pstrFolder, "APL.ini");
+            string strMother = (File.Exists(strApl) ? File.ReadLines(strApl) : Enumerable.Empty<string>())
+                .Select(l => Regex.Match(l, "^adxmother\\(0\\)\\s*=\\s*\"([^\"]+)\"")).Where(m => m.Success)
+                .Select(m => m.Groups[1].Value).FirstOrDefault() ?? (string)first.Attribute("ID");
+            actual.Add(new XElement("FOLDER", new XAttribute("ID", pstrFolder), new XAttribute("MOTH1", strMother), first.Elements()));
             folders.Save(strFolders);
             return "folder " + pstrFolder + " added to " + strFolders;
         }

@@ -234,10 +234,11 @@ namespace BeldeLix.Console.Solution.ResultPanes
         }
 
         /// <summary>
-        /// Reloads the solution from its host, then loads and fills the panel again.
+        /// Reloads the solution from its host (not from the files kept in cache), then loads and fills the panel again.
         /// </summary>
         protected void RefreshSolution()
         {
+            ConfigReadWriteHelper.ResetCache();
             _solutionCtrl.LoadSolution(_adxSolution);
             if (Load())
             {
