@@ -28,16 +28,44 @@ namespace BeldeLix.Console.Tests
 
             using (Frm_Console window = new Frm_Console(_cfg))
             {
-                window.Show();
-                TreeNode nodeSolution = window.TreeView.Nodes.Cast<TreeNode>().Single(n => n.Text == "SOL1");
-                window.TreeView.SelectedNode = nodeSolution.Nodes.Cast<TreeNode>().Single(n => n.Tag is SolutionScreenType type && type == SolutionScreenType.FOLDERS);
-                Application.DoEvents();
-
-                SolutionFoldersPanel panel = FindControls(window).OfType<SolutionFoldersPanel>().Single();
+                SolutionFoldersPanel panel = ShowScreen<SolutionFoldersPanel>(window, SolutionScreenType.FOLDERS);
                 ListView folders = FindControls(panel).OfType<ListView>().Single();
                 Assert.Equal(new[] { "SEED", "X3" }, folders.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(s => s));
                 window.Close();
             }
+        }
+
+        [Fact]
+        public void ScriptsNodeOfAPostgreSqlSolutionListsTheFilesOfItsScriptsFolder()
+        {
+            CAdxSolution solution = NewSolution("active");
+            string strScripts = Path.Combine(_strRoot, "db", "scripts");
+            solution.ComponentDatabase.SetOrAdd("database.lornetro.sqldirscr", strScripts);
+            Assert.True(_ctrl.SaveSolution(solution, null, false, _cfg));
+            Directory.CreateDirectory(strScripts);
+            File.WriteAllText(Path.Combine(strScripts, "createdb.sh"), "");
+            _module.GetSolutionList().Add("SOL1", solution);
+            _module.SaveSolutions();
+
+            using (Frm_Console window = new Frm_Console(_cfg))
+            {
+                SolutionSqlScriptsPanel panel = ShowScreen<SolutionSqlScriptsPanel>(window, SolutionScreenType.SCRIPTS);
+                Assert.Single(FindControls(panel).OfType<Label>(), l => l.Text.Contains(strScripts));
+                Assert.Equal(new[] { "createdb.sh" }, FindControls(panel).OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text));
+                window.Close();
+            }
+        }
+
+        /// <summary>
+        /// Shows the window, selects the screen given under SOL1 in its tree and returns the panel shown.
+        /// </summary>
+        private static TPanel ShowScreen<TPanel>(Frm_Console pWindow, SolutionScreenType pScreen) where TPanel : Control
+        {
+            pWindow.Show();
+            TreeNode nodeSolution = pWindow.TreeView.Nodes.Cast<TreeNode>().Single(n => n.Text == "SOL1");
+            pWindow.TreeView.SelectedNode = nodeSolution.Nodes.Cast<TreeNode>().Single(n => n.Tag is SolutionScreenType type && type == pScreen);
+            Application.DoEvents();
+            return FindControls(pWindow).OfType<TPanel>().Single();
         }
 
         private static System.Collections.Generic.IEnumerable<Control> FindControls(Control pParent)

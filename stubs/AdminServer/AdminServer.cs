@@ -30,6 +30,7 @@ namespace BeldeLix.Console.Stubs
         private readonly TcpListener m_runtimeListener;
         private volatile bool m_bStopped;
         private int m_nCallCount;
+        private volatile string m_strSessionFolder;
 
         [DllImport("libc")]
         private static extern int kill(int pnPid, int pnSignal);
@@ -241,6 +242,7 @@ namespace BeldeLix.Console.Stubs
                 case "getenv":
                     return GetEnv(pRequest);
                 case "connect":
+                    m_strSessionFolder = (string)pRequest["folder"];
                     return Status("OK");
                 case "call":
                     {
@@ -259,7 +261,9 @@ namespace BeldeLix.Console.Stubs
                         {
                             try
                             {
-                                sb.Append(AddFolder((string)parameters[0])).Append('\n');
+                                // An empty target folder is the folder of the session.
+                                string strFolder = (string)parameters[0];
+                                sb.Append(AddFolder(string.IsNullOrEmpty(strFolder) ? m_strSessionFolder : strFolder)).Append('\n');
                             }
                             catch (Exception e)
                             {

@@ -59,6 +59,7 @@ namespace BeldeLix.Console.Solution.ResultPanes
                     break;
                 case "AZUREPOOL":
                 case "SQLSERVER":
+                case "POSTGRESQL":
                     strScriptsDir = database.GetStringValue("database.lornetro.sqldirscr");
                     break;
             }
