@@ -24,12 +24,18 @@ namespace BeldeLix.Console.Tests
         /// <summary>
         /// Runs the program with the arguments given, checks its exit code (when one is given) and returns what it wrote.
         /// </summary>
-        private string Run(int? pnExitCode, params string[] pArgs)
+        private string Run(int? pnExitCode, params string[] pArgs) => RunWithInput(pnExitCode, "", pArgs);
+
+        /// <summary>
+        /// Runs the program as Run does, with the lines a user types given on its standard input.
+        /// </summary>
+        private string RunWithInput(int? pnExitCode, string pstrInput, params string[] pArgs)
         {
             var start = new ProcessStartInfo("mono", "LauncherSolution.exe " + string.Join(" ", pArgs))
             {
                 WorkingDirectory = Path.GetDirectoryName(typeof(LauncherTests).Assembly.Location),
                 UseShellExecute = false,
+                RedirectStandardInput = true,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
@@ -37,6 +43,8 @@ namespace BeldeLix.Console.Tests
             start.EnvironmentVariables["HOME"] = Path.Combine(_strRoot, "profile");
             using (Process process = Process.Start(start))
             {
+                process.StandardInput.Write(pstrInput);
+                process.StandardInput.Close();
                 var error = process.StandardError.ReadToEndAsync();
                 string strOutput = process.StandardOutput.ReadToEnd() + error.Result;
                 process.WaitForExit();
@@ -288,6 +296,32 @@ namespace BeldeLix.Console.Tests
             string strOutput = Run(0, SolutionInfo, "-main", Account);
             Assert.Contains("Creating  runtime 'SOL1' configurator.", strOutput);
             Assert.Contains("Checking the runtime parameters", strOutput);
+        }
+
+        [Fact]
+        public void PromptInitializesTheFolderOfItsSessionAndReportsAFailureOfTheEngine()
+        {
+            // The application from stubs/Host, its folders known to the runtime engine of the fixture (volume A).
+            string strHost = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(LauncherTests).Assembly.Location), "..", "..", "stubs", "Host"));
+            Process.Start("cp", "-r " + strHost + "/app " + _strRoot).WaitForExit();
+            string strConfigRuntime = Path.Combine(Directory.CreateDirectory(_strRoot + "/runtime/cfg").FullName, "configRuntime.json");
+            File.WriteAllText(strConfigRuntime, "{\"sandbox\":{\"directories\":[{\"volume\":\"A\",\"path\":\"" + _strRoot + "/app\"}]}}");
+            WriteAdxInstalls("idle", "x3db");
+            string strInstalls = Path.Combine(_strRoot, "home", "inst", "adxinstalls.xml");
+            File.WriteAllText(strInstalls, File.ReadAllText(strInstalls).Replace(">1801<", ">" + _adminServer.RuntimePort + "<"));
+            CAdxSolution solution = NewSolution("idle");
+            solution.ComponentRuntimeMain.SetOrAdd("runtime.adxd.adxport", _adminServer.RuntimePort.ToString());
+            Run(0, WriteTarget(solution), "-create", Account);
+            string strFolders = File.ReadAllText(_strRoot + "/app/FOLDERS.xml");
+
+            // Advanced features (35), initialize (28) the folder X3, quit (50).
+            const string CST_INPUT = "SOL1\n35\n28\nX3\n50\n";
+            Assert.Contains("AINSTCONS:INIT_CONSOLE returns 0(OK)", RunWithInput(0, CST_INPUT, "-prompt", "-debug", Account));
+            Assert.Equal(strFolders, File.ReadAllText(_strRoot + "/app/FOLDERS.xml"));
+
+            // The engine's program fails (the runtime has no configuration): its log is read and the prompt reports the error.
+            File.Delete(strConfigRuntime);
+            Assert.Contains("AINSTCONS:INIT_CONSOLE returns -1(ERROR)", RunWithInput(0, CST_INPUT, "-prompt", "-debug", Account));
         }
 
         [Fact]

@@ -118,6 +118,7 @@ namespace BeldeLix.Console.Solution
             helper.AdxSolution = this.openedSolution;
             helper.X3RuntimeName = runtime.Name;
             helper.X3RuntimeHostname = runtime.ServerName;
+            helper.AdxAdmAdxInstall = ClientBuilder.NewAdxAdmin(ServerProvider.GetServer(runtime.ServerName, _cfgConfig), _cfgConfig);
             helper.BAdxMain = false;
             helper.DropSolution = false;
             helper.BImportFolder = false;
