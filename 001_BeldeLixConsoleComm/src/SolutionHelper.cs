@@ -146,7 +146,7 @@ namespace BeldeLix.Console.Comm
     public static bool ValfilVerbose()
     {
       Config config = Config.GetConfig("solution");
-      if (config.ContainsKey(ConfigCST.CST_MODULE_VERBOSE_VALFIL))
+      if (config.ContainsKey(config.GetModuleParameter(ConfigCST.CST_MODULE_VERBOSE_VALFIL)))
       {
         string str = config.GetValue(config.GetModuleParameter(ConfigCST.CST_MODULE_VERBOSE_VALFIL));
         if (!string.IsNullOrEmpty(str) && (str.Equals("true", StringComparison.InvariantCultureIgnoreCase) || str.Equals("yes", StringComparison.InvariantCultureIgnoreCase)))
@@ -753,7 +753,7 @@ namespace BeldeLix.Console.Comm
       }
       string str2 = configComponentDatabase.SelectSingleNode("/module/database.software.dbhome")?.InnerText.Trim();
       if (string.IsNullOrEmpty(str2))
-        str2 = this.SelectedRuntime?.GetStringValue("/module/runtime.odbc.dbhome")?.Trim();
+        str2 = this.SelectedRuntime?.GetStringValue("runtime.odbc.dbhome")?.Trim();
       string pfSeparator = this.IsLinuxRuntimePlatform() ? "/" : "\\";
       string separator = this.IsLinuxDbClientPlatform() ? "/" : "\\";
       if (separator != pfSeparator && !string.IsNullOrEmpty(str1) && str1.IndexOf(separator) >= 0)
@@ -1241,7 +1241,7 @@ namespace BeldeLix.Console.Comm
           }
           if (!flag3)
             message = "SimplySql pwsh module not found.\r\n Launch this command to install it: sudo pwsh -command \"Install-module SimplySql -Scope AllUsers\"\r\n";
-          return false;
+          return !flag3;
       }
       return false;
     }
