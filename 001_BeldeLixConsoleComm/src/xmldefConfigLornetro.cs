@@ -19,10 +19,11 @@ namespace BeldeLix.Console.Comm
 
             public string GetPrefixName(string profileId, string defaultValue)
             {
-                string PrefixName = Config.FindLast(p => p.Id == profileId).General.PrefixName;
+                string PrefixName = Config.FindLast(p => p.Id == profileId)?.General?.PrefixName;
                 if (string.IsNullOrEmpty(PrefixName))
                 {
-                    PrefixName = Config.FindLast(p => p.Id == "DEFAULT").General.PrefixName ?? defaultValue;
+                    PrefixName = Config.FindLast(p => p.Id == "DEFAULT")?.General?.PrefixName;
+                    if (string.IsNullOrEmpty(PrefixName)) PrefixName = defaultValue;
                 }
                 return PrefixName;
             }
@@ -30,7 +31,7 @@ namespace BeldeLix.Console.Comm
             public string GetUser(string profileId)
             {
                 var config = Config.FindLast(p => p.Id == profileId);
-                if (config.General == null) return null;
+                if (config?.General == null) return null;
                 else
                 {
                     return config.General.User;
@@ -40,7 +41,7 @@ namespace BeldeLix.Console.Comm
             public string GetPort(string profileId)
             {
                 var config = Config.FindLast(p => p.Id == profileId);
-                if (config.General == null) return null;
+                if (config?.General == null) return null;
                 else
                 {
                     return config.General.Port;
@@ -80,12 +81,15 @@ namespace BeldeLix.Console.Comm
                 configclone.General.PrefixName = this.General.PrefixName;
                 configclone.General.Pwd = this.General.Pwd;
                 configclone.General.Restartrpts = this.General.Restartrpts;
+                configclone.General.SafeMode = this.General.SafeMode;
                 configclone.General.User = this.General.User;
                 
                 configclone.Jobs = new Jobs();
                 configclone.Jobs.Max = this.Jobs.Max;
                 configclone.Jobs.Purgetime = this.Jobs.Purgetime;
                 configclone.Jobs.Vpalloc = this.Jobs.Vpalloc;
+                configclone.Jobs.SuccessfulJobsStatusRetention = this.Jobs.SuccessfulJobsStatusRetention;
+                configclone.Jobs.FailedJobsStatusRetention = this.Jobs.FailedJobsStatusRetention;
                 
                 configclone.Log = new Log();
                 configclone.Log.Number = this.Log.Number;
