@@ -163,6 +163,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 }
             }
 
+            ApplicationHelper.DbType = _adxSolution.ComponentDatabase.Type;
             if (ApplicationHelper.DbHome == string.Empty && (ApplicationHelper.GenerateScripts || ApplicationHelper.BValfil) && ApplicationHelper.BNTiers && Strings.UCase(ApplicationHelper.DbType) == "ORACLE" && !x3sol.IsDisconnectedDatabase())
             {
                 SolutionHelper.LogErrorAndExit("ERR_NO_DATABASE_CLIENT", TraceHelper);
@@ -415,7 +416,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     }
                     else if (Args[i][0] == '@')
                     {
-                        if (Strings.UCase(Args[i - 1]) == "/MAIN")
+                        if (i > 0 && Strings.UCase(Args[i - 1]) == "/MAIN")
                         {
                             string sAdxFicParams = Strings.Right(Args[i], Strings.Len(Args[i]) - 1);
                             if (!File.Exists(sAdxFicParams))
