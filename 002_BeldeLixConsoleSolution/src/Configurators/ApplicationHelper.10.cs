@@ -63,9 +63,9 @@ namespace BeldeLix.Console.Solution.Configurators
             {
                 TraceHelper.Info("Tables sequences list for folder to import created. ");
             }
-            // The default timeout is reset before the download and again on both outcomes, so
-            // later commands never inherit a changed timeout.
-            AdxAdmSolution.AdxSadfsqCli.SetDefaultTimeout();
+            // The download runs under the long timeout and the default timeout is restored on both
+            // outcomes, so later commands never inherit a changed timeout.
+            AdxAdmSolution.AdxSadfsqCli.SetLongTimeout();
             // Retrieve list of tables
             wMsg = AdxAdmSolution.AdxSadfsqCli.GetFile(adxFolderSeqWithoutExt + AdxAdmSolution.AdxSadfsqCli.PfSeparator + wLstFilSeq, scriptsPath + Config.LocalPlatformSep + wLstFilSeq);
             // A null reply yields null from ?.ToUpper(), so it is treated as a failure.
@@ -404,14 +404,13 @@ namespace BeldeLix.Console.Solution.Configurators
                         // The port is read from the solution's database component, not from the
                         // helper.
                         string wPort = this.AdxSolution.ComponentDatabase.GetStringValue("database.lornetro.sqlport");
-                        Script.Write("\"" + solutionHelper.GetPSQLCmd() + "\" ");
+                        Script.Write("PGPASSWORD=$1 \"" + solutionHelper.GetPSQLCmd() + "\" ");
                         Script.Write("-h " + solutionHelper.GetPostgreSQLDb(DatabaseServer) + " ");
                         // With no configured port, -p is left out and psql uses its default port.
                         Script.Write((string.IsNullOrEmpty(wPort) ? "" : " -p " + wPort + " "));
                         Script.Write("-U " + solutionHelper.GetAuroraPostgreSQLLogin() + " ");
-                        Script.Write("-P $1 ");
                         Script.Write("-d " + SqlBase + " ");
-                        Script.Write("-i " + adxFolderSeqWithoutExt + ".sql\n");
+                        Script.Write("-f " + adxFolderSeqWithoutExt + ".sql\n");
                         break;
                     default:
                         TraceHelper.Error("Unknown database type : " + DbType + ". (LibAdm.GenerateAdxSequencesScriptImportFolderUnix)");
