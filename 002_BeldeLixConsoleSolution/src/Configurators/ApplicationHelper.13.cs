@@ -90,6 +90,7 @@ namespace BeldeLix.Console.Solution.Configurators
                             command += "set PATH=" + oracleHomeInConf + "\\bin;%PATH%\r\n";
                         }
                         // Check .pdmp extension to allow .dmp and .pdmp existing in the same folder
+                        dumpFromFilename = dumpDir + AdxAdmSolution.AdxSadfsqCli.PfSeparator + FoldernameToImport;
                         result = AdxAdmSolution.AdxSadfsqCli.IsFileExist(dumpFromFilename + ".pdmp");
                         if (result == AdxServer.CST_RESPONSE_OK)
                         {
