@@ -277,7 +277,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     var pathNameDimension = Convert.ToInt32(wTbsDataFound[0]);
                     var dimensionRest = Convert.ToInt32(wTbsDataFound[1]);
                     var pathNameOffset = pathNameDimension + dimensionRest;
-                    if (pathNameOffset > 0 && wTbsDataFound.Length > pathNameOffset)
+                    if (pathNameOffset > 0 && wTbsDataFound.Length >= 2 + pathNameOffset)
                     {
                         wTbsDataFound = wTbsDataFound.Substring(2 + pathNameOffset);
                     }
@@ -536,6 +536,8 @@ namespace BeldeLix.Console.Solution.Configurators
                 }
                 else
                 {
+                    AdxAdmSolution.AdxSadfsqCli.SetDefaultTimeout();
+                    SetTableSpaceLogging("Logging");
                     return "ERR_VALFIL";
                 }
             }
