@@ -27,9 +27,9 @@ namespace BeldeLix.Console.Solution.Configurators
 			string wFldDirImport, List<string> tableList, string groupName, int groupNumber)
 		{
 			var errorLevel = SolutionHelper.ErrorLevel.NONE;
-			// With one table and no group, the trace is named after the table, the same name the
+			// With one table, the trace is named after the table, the same name the
 			// generated script uses for its output file.
-			if (string.IsNullOrEmpty(groupName) && tableList.Count == 1)
+			if (tableList.Count == 1)
 			{
 				groupName = tableList[0];
 			}
@@ -376,10 +376,12 @@ namespace BeldeLix.Console.Solution.Configurators
 
 				// Bulk in the database
 				result = AdxAdmSolution.AdxSadfsqCli.RunCmd(envHallCmd, out rett, out retp);
-				// The error branch needs both a failing result and non-empty stderr. Anything else
+				// The error branch needs a failing result or non-empty stderr. Anything else
 				// is reported as WNG_CHECK_DUMP_LOGFILE, so callers still have to read the log.
-				if (result != AdxServer.CST_RESPONSE_OK && !string.IsNullOrEmpty(retp?.Trim()))
+				if (result != AdxServer.CST_RESPONSE_OK || !string.IsNullOrEmpty(retp?.Trim()))
 				{
+					if (result == AdxServer.CST_RESPONSE_OK)
+						result = "ERR_DATABASE_DUMP_FILE";
 					TraceHelper.Error("Error while loading data from dump file : " + result + ". (LibAdm.RunValfilImportFolderUnixFromDump)" + Config.LocalPlatformBr + retp);
 					if (!string.IsNullOrEmpty(rett))
 					{
