@@ -44,7 +44,7 @@ namespace BeldeLix.Console.Solution.Configurators
             {
                 using (StreamReader sr = new StreamReader(localTempScriptPath + Config.LocalPlatformSep + "PARAM.ini", Encoding.Default))
                 {
-                    using (StreamWriter sw = new StreamWriter(Convert.ToString(localTempScriptPath + Config.LocalPlatformSep + "PARAM.tmp")))
+                    using (StreamWriter sw = new StreamWriter(Convert.ToString(localTempScriptPath + Config.LocalPlatformSep + "PARAM.tmp"), false, Encoding.Default))
                     {
                         // Lines are written with "\n" regardless of the local platform, matching
                         // the "\n" embedded in the DOSHIS block below.
