@@ -398,9 +398,9 @@ namespace BeldeLix.Console.Solution.Configurators
             }
             else
             {
-                cmdRmFiles = "IF EXIST " + remoteFolder + "adxora  DEL /F /Q " + remoteFolder + "adxora\r\n";
-                cmdRmFiles += "IF EXIST " + remoteFolder + "adxodbc  DEL /F /Q " + remoteFolder + "adxodbc\r\n";
-                cmdRmFiles += "IF EXIST " + remoteFolder + "adxpgs  DEL /F /Q " + remoteFolder + "adxpgs\r\n";
+                cmdRmFiles = "IF EXIST \"" + remoteFolder + "adxora\"  DEL /F /Q \"" + remoteFolder + "adxora\"\r\n";
+                cmdRmFiles += "IF EXIST \"" + remoteFolder + "adxodbc\"  DEL /F /Q \"" + remoteFolder + "adxodbc\"\r\n";
+                cmdRmFiles += "IF EXIST \"" + remoteFolder + "adxpgs\"  DEL /F /Q \"" + remoteFolder + "adxpgs\"\r\n";
             }
 
             string result;
