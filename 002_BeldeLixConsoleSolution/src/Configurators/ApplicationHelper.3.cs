@@ -120,7 +120,7 @@ namespace BeldeLix.Console.Solution.Configurators
             if (RuntimePlatform?.ToUpper() == "UNIX") {
                 strCmd = "cd " +wRepFilplat + "\n ls *.pgs > "+ fileDotPgsList;
             } else { 
-                strCmd = "dir "+ wRepFilplat + pfSep+"*.pgs /b > "+ fileDotPgsList;
+                strCmd = "dir \""+ wRepFilplat + pfSep+"*.pgs\" /b > \""+ fileDotPgsList + "\"";
             }
              wResu = AdxAdmSolution.AdxSadfsqCli.RunCmd(strCmd, out strStd, out strErr);
             if (wResu != Comm.Client.AdxServer.CST_RESPONSE_OK || !string.IsNullOrEmpty(strErr))
