@@ -152,7 +152,9 @@ namespace BeldeLix.Console.Solution.Configurators
 
             if (AdxAdmSolution.Platform == ConfigCST.CST_UNIX)
             {
+                AdxAdmSolution.AdxSadfsqCli.LogCommandDebug = false;
                 result = AdxAdmSolution.AdxSadfsqCli.PutFile(strCmdFile, strCmd);
+                AdxAdmSolution.AdxSadfsqCli.LogCommandDebug = true;
                 if (result != AdxServer.CST_RESPONSE_OK)
                 {
                     AdxAdmSolution.AdxSadfsqCli.DelFile(strSqlFile);
@@ -176,7 +178,9 @@ namespace BeldeLix.Console.Solution.Configurators
             else
             {
                 //NT : Command line in cmd file
+                AdxAdmSolution.AdxSadfsqCli.LogCommandDebug = false;
                 result = AdxAdmSolution.AdxSadfsqCli.PutFile(strCmdFile, strCmd);
+                AdxAdmSolution.AdxSadfsqCli.LogCommandDebug = true;
                 if (result != AdxServer.CST_RESPONSE_OK)
                 {
                     AdxAdmSolution.AdxSadfsqCli.DelFile(strSqlFile);
