@@ -97,7 +97,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 // password masked. Otherwise the wrapper is deleted.
                 if (Config.GDEBUG)
                 {
-                    TraceHelper.Error("Error while sending file: " + remoteCreateUserBat + "  command: " + content.Replace(SqlInternalPwd, "<hidden>") + ". Check SQL file " + remoteCreateUserScript + ". (LibAdm.RunVerifSchemaBaseAuroraPostgreSQL)");
+                    TraceHelper.Error("Error while sending file: " + remoteCreateUserBat + "  command: " + (string.IsNullOrEmpty(SqlInternalPwd) ? content : content.Replace(SqlInternalPwd, "<hidden>")) + ". Check SQL file " + remoteCreateUserScript + ". (LibAdm.RunVerifSchemaBaseAuroraPostgreSQL)");
                 }
                 else
                 {
