@@ -76,7 +76,8 @@ namespace BeldeLix.Console.Solution.Configurators
           if (sadfsqCli != null)
           {
             sadfsqCli.RunPsCoreCommand("(get-installedModule -Name SqlServer).Version", out string strResult, out string strErrorAdd);
-            bool isTheRightVersion = strResult.IndexOf(cAdxRequirement.PowershellModulesMinVersion.ToString(), StringComparison.InvariantCultureIgnoreCase) >= 0;
+            bool isTheRightVersion = strResult != null && cAdxRequirement?.PowershellModulesMinVersion != null
+              && strResult.IndexOf(cAdxRequirement.PowershellModulesMinVersion.ToString(), StringComparison.InvariantCultureIgnoreCase) >= 0;
             if (!string.IsNullOrEmpty(strErrorAdd))
             {
               strFriendlyMesg += Config.LocalPlatformBr + "Unable to retrieve SqlServer module installation information. Error: " + strErrorAdd + Config.LocalPlatformBr;
