@@ -509,7 +509,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     string wInstance = solutionHelper.GetSqlInstanceString(DatabaseServer, SqlInstance, false);
                     // The backslash in a named instance is doubled so the Unix shell does not
                     // strip it.
-                    if (RuntimePlatform == "UNIX")
+                    if (RuntimePlatform?.ToUpper() == "UNIX")
                         wInstance = wInstance.Replace("\\", "\\\\");
                     wCmd0 = $"\"{solutionHelper.GetSqlCmdPath()}\" -S {wInstance} ";
                     // With -b, sqlcmd stops on an SQL error and returns an error exit code.
