@@ -500,8 +500,8 @@ namespace BeldeLix.Console.Solution.Configurators
                         if (cmdErr.Contains("Le nom de service n'est pas valide") || cmdErr.Contains("The service name is invalid"))
                         {
                             TraceHelper.Warning("Apache service '" + wServiceName + "' is not valid or not installed. " +
-                                "`nTo create Apache service 'Apache2.4', launch: " +
-                               "`n " + ApacheDir + "\\bin\\httpd.exe -k install -n \"Apache2.4\"");
+                                Config.LocalPlatformBr + "To create Apache service 'Apache2.4', launch: " +
+                               Config.LocalPlatformBr + " " + ApacheDir + "\\bin\\httpd.exe -k install -n \"Apache2.4\"");
                         }
                         bIsWarning = false;
                         // This leaves the switch before the success trace.
