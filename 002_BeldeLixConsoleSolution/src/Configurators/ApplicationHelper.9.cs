@@ -185,11 +185,14 @@ namespace BeldeLix.Console.Solution.Configurators
                     TraceHelper.Warning("Retrying as sudoer (" + AdxAdmSolution.AdxSadfsqCli.GetExecutionUser() + ") ...");
                     resultat = AdxAdmSolution.AdxSadfsqCli.RunUnixCmd("rm " + RemoteMainFolderdDir + AdxAdmSolution.AdxSadfsqCli.PfSeparator + ".users", true, out output, out outputCmdError);
                 }
-                TraceHelper.Warning("Could not delete file .users : " + resultat + ". (LibAdm.CleanApplicationFiles)" + Config.LocalPlatformBr + outputCmdError);
-                bLastCleanFilesFailed = true;
+                if (resultat != AdxServer.CST_RESPONSE_OK || !string.IsNullOrEmpty(outputCmdError))
+                {
+                    TraceHelper.Warning("Could not delete file .users : " + resultat + ". (LibAdm.CleanApplicationFiles)" + Config.LocalPlatformBr + outputCmdError);
+                    bLastCleanFilesFailed = true;
+                }
             }
             resultat = AdxAdmSolution.AdxSadfsqCli.DelFile(RemoteMainFolderdDir + AdxAdmSolution.AdxSadfsqCli.PfSeparator + ".passwd");
-            if (resultat != AdxServer.CST_RESPONSE_OK || !string.IsNullOrEmpty(outputCmdError))
+            if (resultat != AdxServer.CST_RESPONSE_OK)
             {
                 TraceHelper.Warning("Could not delete file .passwd : " + resultat + ". (LibAdm.CleanApplicationFiles)" + Config.LocalPlatformBr + outputCmdError);
                 bLastCleanFilesFailed = true;
@@ -201,7 +204,7 @@ namespace BeldeLix.Console.Solution.Configurators
             if (resultat == AdxServer.CST_RESPONSE_OK)
             {
                 resultat = AdxAdmSolution.AdxSadfsqCli.DelFile(RemoteMainFolderdDir + AdxAdmSolution.AdxSadfsqCli.PfSeparator + "X3APPLI.ini");
-                if (resultat != AdxServer.CST_RESPONSE_OK || !string.IsNullOrEmpty(outputCmdError))
+                if (resultat != AdxServer.CST_RESPONSE_OK)
                 {
                     TraceHelper.Warning("Could not delete file X3APPLI.ini : " + resultat + ". (LibAdm.CleanApplicationFiles)" + Config.LocalPlatformBr + outputCmdError);
                     bLastCleanFilesFailed = true;
@@ -229,7 +232,7 @@ namespace BeldeLix.Console.Solution.Configurators
             if (resultat == AdxServer.CST_RESPONSE_OK)
             {
                 resultat = AdxAdmSolution.AdxSadfsqCli.DelFile(RemoteMainFolderdDir + AdxAdmSolution.AdxSadfsqCli.PfSeparator + "X3.new");
-                if (resultat != AdxServer.CST_RESPONSE_OK || outputCmdError != string.Empty)
+                if (resultat != AdxServer.CST_RESPONSE_OK)
                 {
                     TraceHelper.Warning("Could not delete file X3.new : " + resultat + ". (LibAdm.CleanApplicationFiles)" + Config.LocalPlatformBr + outputCmdError);
                     bLastCleanFilesFailed = true;
@@ -238,7 +241,7 @@ namespace BeldeLix.Console.Solution.Configurators
 
             // The web-server alias is removed last, after all file deletions.
             resultat = UnconfigureHttpServer();
-            if (resultat != AdxServer.CST_RESPONSE_OK || !string.IsNullOrEmpty(outputCmdError))
+            if (resultat != AdxServer.CST_RESPONSE_OK)
             {
                 bLastCleanFilesFailed = true;
             }
@@ -357,6 +360,11 @@ namespace BeldeLix.Console.Solution.Configurators
             dosCmd = "type NUL > \"" + wFldDirImport + "\\.users\"" + Environment.NewLine;
             dosCmd += "type NUL > \"" + wFldDirImport + "\\.passwd\"" + Environment.NewLine;
             resultat = AdxAdmSolution.AdxSadfsqCli.RunCmd(dosCmd, out output, out outputCmdError);
+            if (resultat != AdxServer.CST_RESPONSE_OK || !string.IsNullOrEmpty(outputCmdError))
+            {
+                TraceHelper.Error("Error while creating files .users and .passwd : " + resultat + ". (LibAdm.GenScriptsImportFolderNT)" + Config.LocalPlatformBr + outputCmdError);
+                return resultat != AdxServer.CST_RESPONSE_OK ? resultat : AdxServer.CST_RESPONSE_NOK;
+            }
             return resultatCmd;
         }
         /// <summary>
