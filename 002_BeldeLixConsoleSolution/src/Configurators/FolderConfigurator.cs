@@ -105,6 +105,9 @@ namespace BeldeLix.Console.Solution.Configurators {
 
       _parameterNewFolder = pstrNewFolder;
       _parameterNewFolderHisto = pstrNewFolderHisto;
+
+      CreateSteps();
+      CreateProgressFile();
     }
 
     /// <summary>
@@ -238,7 +241,7 @@ namespace BeldeLix.Console.Solution.Configurators {
       sbParameters.Append("software.lornetro.solution.dest.server=" + _adxSolutionDest.Server + "\r\n");
       sbParameters.Append("software.lornetro.solution.dest.version=" + _adxSolutionDest.ComponentApplication.Version + "\r\n");
       sbParameters.Append("software.lornetro.parameter.folder=" + _parameterFolderName + "\r\n");
-      sbParameters.Append("software.lornetro.parameter.histo=" + _parameterFolderName + "\r\n");
+      sbParameters.Append("software.lornetro.parameter.histo=" + _parameterFolderHisto + "\r\n");
       sbParameters.Append("software.lornetro.parameter.svg=" + _parameterSVGFolder + "\r\n");
       sbParameters.Append(string.Format("software.lornetro.paramter.useimp={0}{1}", _UseDbImport, "\r\n"));
       sbParameters.Append("software.lornetro.parameter.dbpass=" + _DBAdminPasswd + "\r\n");
@@ -503,7 +506,7 @@ namespace BeldeLix.Console.Solution.Configurators {
             _traceHelper.Info("Directory '" + svgFolderFullPath + "' exists, NOT deleted.");
         }
         // PATH is empty  OR  Server Does not exists
-        if (strRetVal != CST_RESPONSE_OK) {
+        if (strRetVal != CST_RESPONSE_OK || deleteSvgFolder) {
           strCommand += "mkdir " + svgFolderFullPath;
           _traceHelper.Info(_txtHelper.GetText("msgCreFold") + " " + svgFolderFullPath + " - " + _sadfsqSolutionSrc.GetHostName());
           string strOut;
@@ -1137,7 +1140,7 @@ namespace BeldeLix.Console.Solution.Configurators {
         string strErr;
         _sadfsqSolutionSrc.LogCommandDebug = false;
         strRetVal = _sadfsqSolutionSrc.RunCmd(strCommand, out strOut, out strErr);
-        _sadfsqSolutionSrc.LogCommandDebug = false;
+        _sadfsqSolutionSrc.LogCommandDebug = true;
 
         if (Config.GDEBUG) {
           _traceHelper.Debug("Command:\n" + HidePassword(strCommand.Replace(DecryptPasswd(_DBAdminPasswd), "<hidden>"), dbPassword));
@@ -1157,7 +1160,7 @@ namespace BeldeLix.Console.Solution.Configurators {
 
         // Verify the result (the first tables should be enough) and quit
 
-        strRetVal = _sadfsqSolutionSrc.IsFileExistDos(folderPathSVG + fileSep + plstTables[0] + ".seq");
+        strRetVal = (platForm == "UNIX") ? _sadfsqSolutionSrc.IsFileExistUnix(folderPathSVG + fileSep + plstTables[0] + ".seq") : _sadfsqSolutionSrc.IsFileExistDos(folderPathSVG + fileSep + plstTables[0] + ".seq");
         if (strRetVal != CST_RESPONSE_OK) {
           _traceHelper.Info(_txtHelper.GetText("errExecSqlSeqWxs") + " - " + strRetVal + Config.LocalPlatformBr + strErr + Config.LocalPlatformBr + strOut);
           return "ko";
@@ -2105,7 +2108,7 @@ namespace BeldeLix.Console.Solution.Configurators {
 
 
         strRemoteFileSrcFolder = _adxSolutionSrc.ConfigPath + ((_adxSolutionSrc.ConfigPath.StartsWith("/", StringComparison.Ordinal)) ? "/" : "\\") + "X3_PUB" + ((_adxSolutionSrc.ConfigPath.StartsWith("/", StringComparison.Ordinal)) ? "/" : "\\") + srcFolder;
-        strRemoteFileDestFolder = _adxSolutionDest.ConfigPath + ((_adxSolutionDest.ConfigPath.StartsWith("/", StringComparison.Ordinal)) ? "/" : "\\") + "X3_PUB" + ((_adxSolutionSrc.ConfigPath.StartsWith("/", StringComparison.Ordinal)) ? "/" : "\\") + _parameterNewFolder + ((_adxSolutionDest.ConfigPath.StartsWith("/", StringComparison.Ordinal)) ? "/" : "\\");
+        strRemoteFileDestFolder = _adxSolutionDest.ConfigPath + ((_adxSolutionDest.ConfigPath.StartsWith("/", StringComparison.Ordinal)) ? "/" : "\\") + "X3_PUB" + ((_adxSolutionSrc.ConfigPath.StartsWith("/", StringComparison.Ordinal)) ? "/" : "\\") + newFolder + ((_adxSolutionDest.ConfigPath.StartsWith("/", StringComparison.Ordinal)) ? "/" : "\\");
 
         if (_sadfsqSolutionSrc.Platform == CST_UNIX) {
           strCommand = "";
@@ -2211,7 +2214,7 @@ namespace BeldeLix.Console.Solution.Configurators {
         string folderTempExpand = Config.RANDOM_GENERATOR.Next().ToString();
 
         if (pstrFolder != pstrNewFolder) {
-          strCommand += "cd " + folderTempExpand + "\r\n";
+          strCommand += "mkdir " + folderTempExpand + "\r\n";
           strCommand += remoteFile7za + " x -so " + remoteFolderArch + ".001 -bd 2>tar2.log | ";
           strCommand += remoteFile7za + " x -si -ttar -o" + folderTempExpand + "\\ -bd ";
         } else {
@@ -2485,10 +2488,10 @@ namespace BeldeLix.Console.Solution.Configurators {
             case "ORACLE":
               if (_sadfsqSolutionSrc.Platform == CST_UNIX) {
                 strCommand = ". " + strSolutionPath + "/.profile\n";
-                strCommand += "echo select APPLI_0 from ABATPAR where rownum=1 \\; | sqlplus -S -L " + pstrFolder + "/" + pstrPwd + "\n";
+                strCommand += "echo select APPLI_0 from ABATPAR where rownum=1 \\; | sqlplus -S -L '" + pstrFolder + "/" + pstrPwd.Replace("'", "'\\''") + "'\n";
               } else {
                 strCommand = "Call " + strSolutionPath + "\\bin\\env.bat\r\n";
-                strCommand += "echo select APPLI_0 from ABATPAR where rownum=1 ; | %EXE_SQL% -S -L " + pstrFolder + "/" + pstrPwd + "\r\n";
+                strCommand += "echo select APPLI_0 from ABATPAR where rownum=1 ; | %EXE_SQL% -S -L \"" + pstrFolder + "/" + pstrPwd + "\"\r\n";
               }
               break;
             case "AZUREPOOL":
@@ -2548,7 +2551,7 @@ namespace BeldeLix.Console.Solution.Configurators {
             // Update APL.ini + .adx file 
             string pwdAdx = _adxSolutionSrc.ComponentDatabase.Type == "ORACLE" ? "adxora " : "adxodbc ";
             if (_sadfsqSolutionSrc.Platform == CST_UNIX) {
-              strCommand = "cp /f ";
+              strCommand = "cp -f ";
             } else {
               strCommand = "copy /Y ";
             }
