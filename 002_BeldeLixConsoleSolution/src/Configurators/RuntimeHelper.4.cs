@@ -93,7 +93,7 @@ namespace BeldeLix.Console.Solution.Configurators
             ftxt.Write("umask 000" + "\n");
             ftxt.Write("export LD_LIBRARY_PATH=" + DbHome + "/lib:/usr/lib:" + X3RuntimeDir + "/lib:$LD_LIBRARY_PATH" + "\n");
             ftxt.Write("export LIBPATH=" + DbHome + "/lib:/usr/lib:" + X3RuntimeDir + "/lib" + "\n");
-            ftxt.WriteLine("NLS_SORT=BINARY");
+            ftxt.Write("NLS_SORT=BINARY" + "\n");
             // Setting the PowerShell executable path if valid
             if (!string.IsNullOrEmpty(powerShellPath))
             {
@@ -221,7 +221,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 if (result.IndexOf("Version ") < 0)
                 {
                     TraceHelper.Error("Error when reading runtime version : " + result + ". (LibAdm.GenerateAdxvolumes)");
-                    return status;
+                    return ClientAdxServer.CST_RESPONSE_NOK;
                 }
                 if (result.Contains("r."))
                 {
@@ -301,7 +301,7 @@ namespace BeldeLix.Console.Solution.Configurators
                             continue;
                         }
                         var theFolderPath = parsedConfigRuntime["sandbox"]["directories"][i-1]["path"]?.ToString();
-                        var theNextFolder = parsedConfigRuntime["sandbox"]["directories"][i];
+                        var theNextFolder = i < directoriesArray.Count ? parsedConfigRuntime["sandbox"]["directories"][i] : null;
                         if (theNextFolder == null)
                         {
                             continue;
@@ -321,8 +321,8 @@ namespace BeldeLix.Console.Solution.Configurators
                         thePattern.Add("^[A-Z1-9]*/STC/(C_Y|C_Z|R_Y|R_Z)[A-Z1-9_]*\\.stc$");
                         JArray sandboxPattern = thePattern;
                         cumulate["pattern"] = sandboxPattern;
-                        cumulate["writable"] = "true";
-                        cumulate["secured"] = "true";
+                        cumulate["writable"] = true;
+                        cumulate["secured"] = true;
                         cumulatedConfigRuntime["sandbox"]["directories"][i-1].AddAfterSelf(cumulate);
                     }
 
