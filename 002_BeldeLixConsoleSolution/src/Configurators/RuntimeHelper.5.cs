@@ -115,7 +115,7 @@ namespace BeldeLix.Console.Solution.Configurators
             string lWinDrive = AdxAdmAdxInstall.AdxdWhatCli.AskWhat("WINDIR");
             if (!lWinDrive.StartsWith(Comm.CommCST.CST_ERR_MESSAGE_PREFIX))
             {
-                lError = ReadWriteNewServicesNT(lScriptsPath, lWinDrive);
+                lError = ReadWriteNewServicesNT(lScriptsPath, lWinDrive) || lError;
             }
             else
             {
@@ -272,7 +272,9 @@ namespace BeldeLix.Console.Solution.Configurators
             {
                 // Try as sudoer
                 TraceHelper.Warning("Retrying as sudoer (" + AdxAdmSolution.AdxSadfsqCli.GetExecutionUser() + ") ...");
-                lRetCode = AdxAdmAdxInstall.AdxSadfsqCli.GetFile(lFileServices, lScriptsPath + Resources.Configuration.Config.LocalPlatformSep + "services");
+                lRetCode = AdxAdmAdxInstall.AdxSadfsqCli.RunUnixCmd("cp " + lFileServices + " " + GetX3RuntimeTmpDir("/") + "/services", true, out lSto, out lErr);
+                if (lRetCode == Comm.Client.AdxServer.CST_RESPONSE_OK)
+                    lRetCode = AdxAdmAdxInstall.AdxSadfsqCli.GetFile(GetX3RuntimeTmpDir("/") + "/services", lScriptsPath + Resources.Configuration.Config.LocalPlatformSep + "services");
                 if (lRetCode != Comm.Client.AdxServer.CST_RESPONSE_OK)
                 {
                     TraceHelper.Warning("Error while retrieving services file " + lFileServices + ": " + lRetCode + ". (LibAdm.RemoveFilesUnix)");
@@ -280,7 +282,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     lError = true;
                 }
             }
-            else
+            if (lRetCode == Comm.Client.AdxServer.CST_RESPONSE_OK)
             {
                 bool requiresRewrite = false;
                 using (StreamReader sr = new StreamReader(lScriptsPath + Resources.Configuration.Config.LocalPlatformSep + "services"))
