@@ -31,7 +31,7 @@ namespace BeldeLix.Console.Solution.Configurators
             strLine += "[Service]\n";
             strLine += "Restart=always\n";
             strLine += "RestartSec=60\n";
-            strLine += "ExecStart=/bin/sh -c 'source \"" + X3RuntimeDir + "/.profile\" && exec \"" + X3RuntimeDir + "/bin/adxd\" -s " + X3RuntimeName + "'\n";
+            strLine += "ExecStart=/bin/sh -c '. \"" + X3RuntimeDir + "/.profile\" && exec \"" + X3RuntimeDir + "/bin/adxd\" -s " + X3RuntimeName + "'\n";
             strLine += "WorkingDirectory=" + X3RuntimeDir + "\n";
             strLine += "User=" + AdxServiceUsr + "\n";
             strLine += "SuccessExitStatus=1 2 8 15\n";
@@ -351,7 +351,7 @@ namespace BeldeLix.Console.Solution.Configurators
             if (UseLinuxRuntimeService)
             {
                 string strRet, logOut, logErr;
-                strRet = AdxAdmAdxInstall.AdxSadfsqCli.RunUnixCmd("systemctl stop " + LinuxServiceName, true, out logOut, out logErr);
+                strRet = AdxAdmAdxInstall.AdxSadfsqCli.RunUnixCmd("systemctl stop " + LinuxServiceName, false, out logOut, out logErr);
 
                 if (strRet != Comm.Client.AdxServer.CST_RESPONSE_OK)
                 {
@@ -362,7 +362,7 @@ namespace BeldeLix.Console.Solution.Configurators
 
                     TraceHelper.Warning("Retrying as sudoer (" + this.AdxAdmAdxInstall.AdxSadfsqCli.GetExecutionUser() + ")...");
                     // Const : the user running the installer should be sudoer to run the transfers
-                    strRet = AdxAdmAdxInstall.AdxSadfsqCli.RunUnixCmd("sudo systemctl stop " + LinuxServiceName, true, out logOut, out logErr);
+                    strRet = AdxAdmAdxInstall.AdxSadfsqCli.RunUnixCmd("systemctl stop " + LinuxServiceName, true, out logOut, out logErr);
 
                     #endregion Retry with sudoer
                 }
@@ -408,19 +408,21 @@ namespace BeldeLix.Console.Solution.Configurators
                         TraceHelper.Warning("Retrying as sudoer (" + fsqServer.GetExecutionUser() + ") ...");
 
                         strRet = fsqServer.RunUnixCmd(strCmd, true, out strOut, out logErr); ;
-                        break;
+                        if ((strRet != Comm.Client.AdxServer.CST_RESPONSE_OK) || !string.IsNullOrEmpty(logErr))
+                            break;
                     }
                     if ((strRet == Comm.Client.AdxServer.CST_RESPONSE_OK) && string.IsNullOrEmpty(logErr))
                     {
                         if (!String.IsNullOrEmpty(strOut.Trim()))
                         {
-                            strRet = fsqServer.RunUnixCmd("kill -9 " + strOut.Trim(), false, out strOut, out logErr);
+                            string pids = strOut.Trim().Replace("\r", " ").Replace("\n", " ");
+                            strRet = fsqServer.RunUnixCmd("kill -9 " + pids, false, out strOut, out logErr);
                             if (!string.IsNullOrEmpty(logErr))
                                 TraceHelper.Warning(logErr);
 
                             TraceHelper.Warning("Retrying as sudoer (" + fsqServer.GetExecutionUser() + ") ...");
                             if ((strRet != Comm.Client.AdxServer.CST_RESPONSE_OK) || !String.IsNullOrEmpty(logErr))
-                                strRet = fsqServer.RunUnixCmd("kill -9 " + strOut.Trim(), true, out strOut, out logErr);
+                                strRet = fsqServer.RunUnixCmd("kill -9 " + pids, true, out strOut, out logErr);
 
                             if ((strRet != Comm.Client.AdxServer.CST_RESPONSE_OK) || !String.IsNullOrEmpty(logErr))
                                 break;
@@ -428,7 +430,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     }
                 }
 
-                srvRun.SetPort(X3RuntimePort);
+                srvRun.SetPort(portRunSol);
 
                 try
                 {
