@@ -384,7 +384,8 @@ namespace BeldeLix.Console.Solution.Configurators
                 TraceHelper.Info("Update of runtime component " + XmlComposantRuntime.DocumentElement.GetAttribute("name") + " in solution.xml ok.");
             }
 
-            if (Ctrl.SaveSolutionXmlAndJson(AdxSolution, Cfg) != AdxServerClient.CST_RESPONSE_OK)
+            errInfo = Ctrl.SaveSolutionXmlAndJson(AdxSolution, Cfg);
+            if (errInfo != AdxServerClient.CST_RESPONSE_OK)
             {
                 TraceHelper.Error("Error while sending solution.xml to " + AdxSolution.Server + " : " + errInfo + ". (LibAdm.UpdateSolutionXML)");
                 return errInfo;
@@ -668,7 +669,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 UpdateStep(wResu);
             }
 
-            if (RuntimePreviousToV8WithAdxFiles(RuntimeVersion) && (Strings.UCase(X3RuntimeType) == "MAIN" || (Strings.UCase(X3RuntimeType) == "TEST" && (Strings.UCase(wResu) == "OK" || IsStatusWarning(wResu)))))
+            if (RuntimePreviousToV8WithAdxFiles(RuntimeVersion) && (Strings.UCase(X3RuntimeType) == "MAIN" || Strings.UCase(X3RuntimeType) == "TEST") && (Strings.UCase(wResu) == "OK" || IsStatusWarning(wResu)))
             {
                 _lstStepState[_nCurrStep] = "run";
                 CreateProgressFile();
@@ -857,7 +858,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 UpdateStep(result);
             }
 
-            if (RuntimePreviousToV8WithAdxFiles(RuntimeVersion) && (Strings.UCase(X3RuntimeType) == "MAIN" || (Strings.UCase(X3RuntimeType) == "TEST" && (Strings.UCase(result) == "OK" || IsStatusWarning(result)))))
+            if (RuntimePreviousToV8WithAdxFiles(RuntimeVersion) && (Strings.UCase(X3RuntimeType) == "MAIN" || Strings.UCase(X3RuntimeType) == "TEST") && (Strings.UCase(result) == "OK" || IsStatusWarning(result)))
             {
                 _lstStepState[_nCurrStep] = "run";
                 CreateProgressFile();
