@@ -257,6 +257,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 if (result != Comm.Client.AdxServer.CST_RESPONSE_OK)
                 {
                     TraceHelper.Error("Error while getting file '" + filename + "' : " + result + ". (CreateSqlOdbcLinux)");
+                    return "WNG_ODBCSOURCE_CREATION";
                 }
                 string existingContent = System.Text.Encoding.UTF8.GetString(content);
                 if (existingContent.IndexOf("[" + DbLinkODBCName + "]") >= 0)
@@ -301,7 +302,7 @@ namespace BeldeLix.Console.Solution.Configurators
                                         "  Please, edit manually " + filename + " add this, and relaunch the process :  " + AdxAdmSolution.AdxSadfsqCli.PfBreakRow);
                     TraceHelper.Warning(toAppend);
                     TraceHelper.Warning(" or launch the following command on " + AdxAdmSolution.AdxSadfsqCli.GetHostName() + ":" + AdxAdmSolution.AdxSadfsqCli.PfBreakRow +
-                                        "  sudo sh -c 'cat \"" + tmpSaveTmpFile + "\" >> \"" + filename + "\"'  " + AdxAdmSolution.AdxSadfsqCli.PfBreakRow);
+                                        "  sudo sh -c 'cat \"" + tmpSaveTmpFile + "\" > \"" + filename + "\"'  " + AdxAdmSolution.AdxSadfsqCli.PfBreakRow);
                     return "WNG_ODBCSOURCE_CREATION";
                 }
                 else
@@ -399,7 +400,7 @@ namespace BeldeLix.Console.Solution.Configurators
             b.AppendLine("Description = MSSQL Server");
             b.AppendLine("Trace = No");
             b.AppendLine("Server =  " + GetServerInstanceSQL());
-            if (string.Compare(GetOdbcEncrypt(), "Yes", StringComparison.CurrentCultureIgnoreCase) >= 0)
+            if (!string.IsNullOrEmpty(GetOdbcEncrypt()))
             {
                 b.AppendLine("Encrypt = " + GetOdbcEncrypt());
             }
