@@ -770,6 +770,7 @@ namespace BeldeLix.Console.Solution.Forms.Components
                 catch (System.Exception ex)
                 {
                     _traceHelper.Error(ex.Message);
+                    tbErrorMessage.Text = ex.Message;
                 }
             }
         }
@@ -881,6 +882,10 @@ namespace BeldeLix.Console.Solution.Forms.Components
             if (!string.IsNullOrEmpty(dbmsPath) && dbmsPath.StartsWith("/") && cbTypeOS.Text.StartsWith("Microsoft", System.StringComparison.InvariantCultureIgnoreCase))
             {
                 tbErrorMessage.Text = $"Are you sure your platform is Microsoft Windows and not Linux ?";
+            }
+            else if (tbErrorMessage.Text == "Are you sure your platform is Microsoft Windows and not Linux ?")
+            {
+                tbErrorMessage.Text = string.Empty;
             }
             return;
         }
