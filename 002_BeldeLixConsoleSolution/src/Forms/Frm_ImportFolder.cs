@@ -1071,6 +1071,7 @@ namespace BeldeLix.Console.Solution.Forms
         MessageBox.Show(_txtHelper.GetText("errCanConnect")+Config.LocalPlatformBr+ret, 
           _txtHelper.GetText("errCanConnect"), MessageBoxButtons.OK, MessageBoxIcon.Error);
         btOk.Enabled = false;
+        sadClient.Close();
         return;
       }
 
@@ -1230,7 +1231,7 @@ namespace BeldeLix.Console.Solution.Forms
             }
             else
             {
-              retOuput = sadClient.RunDosCmd("dir /A:D /B "+_adxSol.ComponentApplication.Path + "\\" + cbFolderToImport.Text, out strOut, out strErr);
+              retOuput = sadClient.RunDosCmd("dir /A:D /B \""+_adxSol.ComponentApplication.Path + "\\" + cbFolderToImport.Text + "\"", out strOut, out strErr);
             }
 
             if(retOuput != AdxServer.CST_RESPONSE_OK || strErr != "")
