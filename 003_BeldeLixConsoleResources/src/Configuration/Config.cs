@@ -766,10 +766,12 @@ namespace BeldeLix.Console.Resources.Configuration
         {
             try
             {
-                var mosProc = new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
-
-                //first record only because we haven't plural result.
-                var moProc = (from m in mosProc.Get().Cast<ManagementObject>() select m).First();
+                ManagementObject moProc;
+                using (var mosProc = new ManagementObjectSearcher("SELECT * FROM Win32_Processor"))
+                {
+                    //first record only because we haven't plural result.
+                    moProc = (from m in mosProc.Get().Cast<ManagementObject>() select m).First();
+                }
 
 
                 using (var mosOS = new ManagementObjectSearcher("select * from Win32_OperatingSystem"))
