@@ -56,7 +56,8 @@ namespace BeldeLix.Console.Solution
                 bool found = false;
                 foreach (IServer server in AdxAccountServers)
                 {
-                    if (server.GetHostName().Equals(hostToContact, StringComparison.InvariantCultureIgnoreCase))
+                    if (server.GetHostName().Equals(hostToContact, StringComparison.InvariantCultureIgnoreCase) ||
+                        server.GetHostName().Equals(fullHostName, StringComparison.InvariantCultureIgnoreCase))
                     {
                         found = true;
                     }
