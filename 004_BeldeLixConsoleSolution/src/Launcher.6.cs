@@ -53,13 +53,13 @@ namespace BeldeLix.Console.Solution
             }
             if (retOpen != AdxServer.CST_RESPONSE_OK || !string.IsNullOrEmpty(strError))
             {
-                PromptHelper.ShowPromptError(retOpen??"");
+                PromptHelper.ShowPromptError(retOpen != AdxServer.CST_RESPONSE_OK ? (retOpen ?? "") : strError);
                 return lstZipFiles;
             }
-            foreach (string str in result.Split('\r'))
+            foreach (string str in result.Split(new char[] { '\r', '\n' }))
             {
-                // This keeps only archive names and skips blank or unrelated output lines. Trim
-                // removes the '\n' left over when lines end in "\r\n".
+                // This keeps only archive names and skips blank or unrelated output lines. Lines
+                // may end in "\r\n" or "\n"; Trim removes any remaining whitespace.
                 if (str.IndexOf(".tar.gz") >= 0)
                 {
                     lstZipFiles.Add(str.Trim());
@@ -73,9 +73,10 @@ namespace BeldeLix.Console.Solution
         List<string> GetFolders()
         {
             List<string> lstFolders = new List<string>();
-            // Folders are listed on the default runtime's server, whereas the archive list uses
-            // the solution server. Both use the application component path.
-            ISadFsq client = ClientBuilder.NewSadfsq(ServerProvider.GetServer(SolutionHelper.GetDefaultRuntime(openedSolution).ServerName, _cfgConfig), _cfgConfig);
+            // Folders are listed on the default runtime's server (or the solution server when there
+            // is no default runtime), whereas the archive list uses the solution server. Both use
+            // the application component path.
+            ISadFsq client = ClientBuilder.NewSadfsq(ServerProvider.GetServer(SolutionHelper.GetDefaultRuntime(openedSolution)?.ServerName ?? openedSolution.Server, _cfgConfig), _cfgConfig);
 
             String retOpen = client.Connect();
             if (retOpen != AdxServer.CST_RESPONSE_OK)
@@ -417,8 +418,8 @@ namespace BeldeLix.Console.Solution
             CAdxInstall adxInstall = null;
             int count = 0;
             // This allows at most three attempts and returns null after the third failure. When a
-            // stored password exists, EnterPasswordValue returns it without prompting, so every
-            // attempt reuses that same password.
+            // stored password exists, the first attempt uses it without prompting; after a failure
+            // the password is prompted for.
             while (ret != AdxServer.CST_RESPONSE_OK && count < 3)
             {
                 adxAdminPassword = EnterPasswordValue("Enter AdxAdmin password : (Default: " + (!String.IsNullOrEmpty(adxPwd) ? "<HIDDEN>" : "") +")", adxPwd);
@@ -428,6 +429,7 @@ namespace BeldeLix.Console.Solution
                 {
                     log.Error(ret);
                     count += 1;
+                    adxPwd = null;
                     if (count >= 3) return null;
                 }
             }
