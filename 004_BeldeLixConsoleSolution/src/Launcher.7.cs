@@ -371,13 +371,13 @@ namespace BeldeLix.Console.Solution
 		}
 		
 		// Check solution name format
-		base.AdxSolTargetSolution.Name = this.SolutionName;
 		
 		// CHECK 2/5 SolutionName mismatch
-		if (SolutionName.Trim() != solutionResolution.Name.Trim()) {
+		if (!string.IsNullOrEmpty(solutionResolution.Name) && SolutionName.Trim() != solutionResolution.Name.Trim()) {
 			this.ExitWithMessage(70, "Solution name mismatch: " + this.SolutionName.Trim() + " <> " + solutionResolution.Name.Trim());
 			return;
 		}
+		base.AdxSolTargetSolution.Name = this.SolutionName;
 		
 		this.WriteInfoMessage("Checking solution name format");
 		if (!_solutionCTRL.CheckSolutionName(this.SolutionName, this._cfgConfig)) {
@@ -473,7 +473,7 @@ namespace BeldeLix.Console.Solution
 		
 		if (solutionResolution?.ComponentRuntimeMains?.Count > 1)
 		{
-			if (solutionResolution.ComponentRuntimeMains.Find(p => {return p.ServerName.Equals(serverHostName);}) == null) {
+			if (solutionResolution.ComponentRuntimeMains.Find(p => {return p.ServerName != null && string.Equals(Server.GetFullHostName(p.ServerName, this._cfgConfig), serverHostName, StringComparison.CurrentCultureIgnoreCase);}) == null) {
 				this.ExitWithMessage(70, "Solution hosts mismatch: Solution doesn't contain hostname " + serverHostName);
 				return;
 			}
