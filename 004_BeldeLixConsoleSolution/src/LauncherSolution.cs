@@ -187,8 +187,12 @@ namespace BeldeLix.Console.Solution
             adxComponentDatabase.Add("component.database.platform", platformType);
             adxComponentDatabase.Add("component.database.manualconf", bool.TrueString);
 
-            if (int.TryParse(dbVersion, out int dbKeyVersion))
-                adxComponentDatabase.Add("database.software.dbver", dbKeyVersion.ToString());
+            if (Version.TryParse(dbVersion, out Version dbKeyVersion))
+            {
+                if (dbKeyVersion.Major > 100)
+                    dbKeyVersion = RequirementHelper.GetInternalSQLVersion(dbKeyVersion.Major);
+                adxComponentDatabase.Add("database.software.dbver", dbKeyVersion.Major.ToString());
+            }
 
             adxComponentDatabase.Add("database.software.dbsver", "0");
             adxComponentDatabase.Add("database.software.dbhome", dbmsInstallationPath);
@@ -279,6 +283,8 @@ namespace BeldeLix.Console.Solution
             {
                 log.Error(_textHelper.GetText("titAppliConfiguration"));
                 log.Error(_textHelper.GetText("errProgressEchec") + Config.LocalPlatformBr + exception.Message);
+                ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, "Error during Unpublishing solution " + adxSolutionHost.Name + ", from " + adxSolutionHost.Server, exception);
+                return;
             }
             if (_moduleSolution.GetSolutionList().Contains(adxSolutionHost.Name))
                 _moduleSolution.GetSolutionList().Remove(adxSolutionHost.Name);
