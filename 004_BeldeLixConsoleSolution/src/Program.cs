@@ -181,6 +181,7 @@ namespace BeldeLix.Console.Solution
                 catch (Exception ex)
                 {
                     PromptHelper.ShowPromptError(_textHelper.GetText("errProgressEchec") + Config.LocalPlatformBr + ex.Message);
+                    return;
                 }
 
                 this._moduleSolution.GetSolutionList().Remove(openedSolution.Name);
