@@ -942,6 +942,7 @@ namespace BeldeLix.Console.Comm
       string str1 = (string) null;
       string str2 = "";
       string systemPwd = (string) null;
+      string quotedPwd = this.IsLinuxRuntimePlatform() ? "'" + folderPwd?.Replace("'", "'\\''") + "'" : "\"" + folderPwd + "\"";
       switch (this.AdxSolution.ComponentDatabase.Type?.ToUpper())
       {
         case "ORACLE":
@@ -959,7 +960,7 @@ namespace BeldeLix.Console.Comm
           string tableSpace = this.GetOracleTableSpace(folderName, traceHelper);
           traceHelper.Debug((object) ("CreateAdxFile(folder: " + folderName + ", pwd : <hidden>)  Tablespace found : '" + tableSpace + "'. "));
           str2 = "adxora";
-          str1 = str1 + "adxora -b " + this.AdxSolution.ComponentDatabase.GetStringValue("database.lornetro.orasid") + " -u " + folderName + " -p " + folderPwd + (!string.IsNullOrEmpty(tableSpace) ? " -d " + tableSpace + " " : string.Empty) + " " + folderName;
+          str1 = str1 + "adxora -b " + this.AdxSolution.ComponentDatabase.GetStringValue("database.lornetro.orasid") + " -u " + folderName + " -p " + quotedPwd + (!string.IsNullOrEmpty(tableSpace) ? " -d " + tableSpace + " " : string.Empty) + " " + folderName;
           break;
         case "AZUREPOOL":
         case "SQLSERVER":
@@ -967,11 +968,11 @@ namespace BeldeLix.Console.Comm
           if (this.IsLinuxRuntimePlatform())
           {
             str1 = ". " + path + "/.profile\n";
-            str1 = str1 + "adxodbc -b ${SQLS7_SID} -u " + folderName + " -p " + folderPwd + " -d ${DATASOURCE} " + folderName;
+            str1 = str1 + "adxodbc -b ${SQLS7_SID} -u " + folderName + " -p " + quotedPwd + " -d ${DATASOURCE} " + folderName;
             break;
           }
           str1 = "Call " + path + "\\bin\\env.bat\r\n";
-          str1 = str1 + "adxodbc -b %SQLS7_SID% -u " + folderName + " -p " + folderPwd + " -d %DATASOURCE% " + folderName;
+          str1 = str1 + "adxodbc -b %SQLS7_SID% -u " + folderName + " -p " + quotedPwd + " -d %DATASOURCE% " + folderName;
           break;
         case "POSTGRESQL":
           str2 = "adxpgs";
@@ -981,14 +982,14 @@ namespace BeldeLix.Console.Comm
           if (this.IsLinuxRuntimePlatform())
           {
             str1 = ". " + path + "/.profile\n";
-            str1 = str1 + "adxpgs -h ${DB_SERVERNAME}  -n ${DB_PORT} -b ${PGSQL_SID} -u " + folderName.ToLower() + " -p " + folderPwd + " ";
+            str1 = str1 + "adxpgs -h ${DB_SERVERNAME}  -n ${DB_PORT} -b ${PGSQL_SID} -u " + folderName.ToLower() + " -p " + quotedPwd + " ";
             if (str3.Equals("Require", StringComparison.InvariantCultureIgnoreCase))
               str1 += " -m require ";
             str1 += folderName;
             break;
           }
           str1 = "Call " + path + "\\bin\\env.bat\r\n";
-          str1 = str1 + "adxpgs -h %DB_SERVERNAME%  -n %DB_PORT% -b %PGSQL_SID% -u " + folderName.ToLower() + " -p " + folderPwd + " ";
+          str1 = str1 + "adxpgs -h %DB_SERVERNAME%  -n %DB_PORT% -b %PGSQL_SID% -u " + folderName.ToLower() + " -p " + quotedPwd + " ";
           if (str3.Equals("Require", StringComparison.InvariantCultureIgnoreCase))
             str1 += " -m require ";
           str1 += folderName;
@@ -997,7 +998,7 @@ namespace BeldeLix.Console.Comm
           traceHelper.Error((object) ("Unknown database type  " + this.AdxSolution.ComponentDatabase.Type + ". (LibAdm.CreateAdxFile)"));
           break;
       }
-      string logCommand = str1?.Replace(folderPwd, "<hidden>");
+      string logCommand = str1?.Replace(quotedPwd, "<hidden>").Replace(folderPwd, "<hidden>");
       if (!string.IsNullOrEmpty(systemPwd))
         logCommand = logCommand?.Replace(systemPwd, "<hidden>");
       traceHelper.Debug((object) ("Creating '" + str2 + "' file. Command: " + logCommand));
@@ -1130,24 +1131,25 @@ namespace BeldeLix.Console.Comm
       out string strErr)
     {
       string str1 = string.Empty;
+      string quotedPassword = "'" + folderPassword?.Replace("'", "'\\''") + "'";
       switch (this.AdxSolution.ComponentDatabase.Type?.ToUpper())
       {
         case "ORACLE":
           if (this.IsLinuxRuntimePlatform())
           {
             str1 = ". " + this.SelectedRuntime.Path + "/.profile\n";
-            str1 = str1 + "echo exit | sqlplus -S -L " + folderNameUserName + "/" + folderPassword + "\n";
+            str1 = str1 + "echo exit | sqlplus -S -L " + folderNameUserName + "/" + quotedPassword + "\n";
             break;
           }
           str1 = "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat\r\n";
-          str1 = str1 + "echo exit | %EXE_SQL% -S -L " + folderNameUserName + "/" + folderPassword + "\r\n";
+          str1 = str1 + "echo exit | %EXE_SQL% -S -L \"" + folderNameUserName + "/" + folderPassword + "\"\r\n";
           break;
         case "AZUREPOOL":
         case "SQLSERVER":
           if (this.IsLinuxRuntimePlatform())
           {
             str1 = ". " + this.SelectedRuntime.Path + "/.profile\n";
-            str1 = str1 + this.GetSqlCmdOrOSqlVAR() + " -U " + folderNameUserName + " -S ${DB_NAM} -d ${SQLS7_SID} -Q \"exit\" -P \"" + folderPassword + "\"\n";
+            str1 = str1 + this.GetSqlCmdOrOSqlVAR() + " -U " + folderNameUserName + " -S ${DB_NAM} -d ${SQLS7_SID} -Q \"exit\" -P " + quotedPassword + "\n";
             break;
           }
           str1 = "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat\r\n";
@@ -1157,7 +1159,7 @@ namespace BeldeLix.Console.Comm
           if (this.IsLinuxRuntimePlatform())
           {
             str1 = ". " + this.SelectedRuntime.Path + "/.profile\n";
-            str1 = str1 + "PGPASSWORD=\"" + folderPassword + "\" " + this.GetPGSqlVar() + " -h ${DB_SERVERNAME} -p ${DB_PORT} -d ${PGSQL_SID} -U " + folderNameUserName?.ToLower() + " -c \"\\q\"\n";
+            str1 = str1 + "PGPASSWORD=" + quotedPassword + " " + this.GetPGSqlVar() + " -h ${DB_SERVERNAME} -p ${DB_PORT} -d ${PGSQL_SID} -U " + folderNameUserName?.ToLower() + " -c \"\\q\"\n";
             break;
           }
           str1 = "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat\r\n";

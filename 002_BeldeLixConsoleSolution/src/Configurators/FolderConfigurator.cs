@@ -2412,7 +2412,7 @@ namespace BeldeLix.Console.Solution.Configurators {
             // The folder's login is the role named after the folder; the values go to psql as variables.
             strSQLFile = "ALTER ROLE :\"fld\" PASSWORD :'pwd';\n";
             dbaPassword = SolutionHelper.GetAuroraPostgreSQLPassword(_adxSolutionSrc.ComponentDatabase.ToXml());
-            string psqlArgs = " -U " + helperSolution.GetAuroraPostgreSQLLogin() + " -v ON_ERROR_STOP=1 -v fld=" + pstrFolder?.ToLowerInvariant() + " -v pwd=\"" + pstrPwd + "\" -f " + strTempRuntimePath + fileSep + pstrFolder + ".sql";
+            string psqlArgs = " -U " + helperSolution.GetAuroraPostgreSQLLogin() + " -v ON_ERROR_STOP=1 -v fld=" + pstrFolder?.ToLowerInvariant() + " -v pwd=" + (_sadfsqSolutionSrc.Platform == CST_UNIX ? "'" + pstrPwd.Replace("'", "'\\''") + "'" : "\"" + pstrPwd + "\"") + " -f " + strTempRuntimePath + fileSep + pstrFolder + ".sql";
             if (_sadfsqSolutionSrc.Platform == CST_UNIX) {
               strCommand = ". " + strDataBaseRuntimePath + "/.profile\n";
               strCommand += "PGPASSWORD=\"" + dbaPassword + "\" \"" + helperSolution.GetPSQLCmd() + "\" -q -h ${DB_SERVERNAME} -p ${DB_PORT} -d ${PGSQL_SID}" + psqlArgs + "\n";
