@@ -124,8 +124,11 @@ namespace BeldeLix.Console.Solution.Configurators
                 TraceHelper.Warning("Retrying as sudoer (" + AdxAdmSolution.AdxSadfsqCli.GetExecutionUser() + ") ...");
                 wMsg = AdxAdmSolution.AdxSadfsqCli.RunUnixCmd(wLcAns, true, out wOut, out error);
             }
-            // The outcome of the touch commands, including the sudo retry, never fails the method;
-            // it always reports OK from here.
+            if (wMsg != CST_RESPONSE_OK || !string.IsNullOrEmpty(error))
+            {
+                TraceHelper.Error("Error while creating files .users and .passwd : " + wMsg + ". (LibAdm.GenScriptsImportFolderUnix)" + Config.LocalPlatformBr + error);
+                return wMsg != CST_RESPONSE_OK ? wMsg : AdxServer.CST_RESPONSE_NOK;
+            }
             return CST_RESPONSE_OK;
         }
         /// <summary>
