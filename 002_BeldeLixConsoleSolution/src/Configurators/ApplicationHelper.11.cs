@@ -312,7 +312,7 @@ namespace BeldeLix.Console.Solution.Configurators
                             case "POSTGRESQL":
                                 // The names are lower-cased because PostgreSQL folds unquoted
                                 // identifiers to lower case. Example: seed.itmmaster_rowid_seq.
-                                sw.Write("alter sequence " + FoldernameToImport.ToLower() + "." + tableName.ToLower() + "_rowid_seq RESTART WITH " + strSeqValue + sCR);
+                                sw.Write("alter sequence " + FoldernameToImport.ToLower() + "." + tableName.ToLower() + "_rowid_seq RESTART WITH " + strSeqValue + ";" + sCR);
                                 continue;
                             default:
                                 TraceHelper.Error("Unknown database type  " + DbType + ". Table: " + tableName + "  nSeqVal: " + strSeqValue + "  (LibAdm.GenerateAdxSequencesSqlScriptImportFolder)");
