@@ -500,7 +500,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 if (Config.GDEBUG)
                 {
                     TraceHelper.Error(("Error while sending file: " + strCmdFile + "  command: " +
-                                           strCmd.Replace(SqlInternalPwd, "<hidden>") + ". Check file " + strSqlFile +
+                                           (string.IsNullOrEmpty(SqlInternalPwd) ? strCmd : strCmd.Replace(SqlInternalPwd, "<hidden>")) + ". Check file " + strSqlFile +
                                            ". (LibAdm.RunVerifSchemaBaseSqlServer)"));
                 }
                 else
