@@ -231,7 +231,7 @@ namespace BeldeLix.Console.Solution.Configurators
                         }
                         else
                         {
-                            TraceHelper.Warning("/bin/sh -c 'source " + X3RuntimeDir + "/.profile && exec " + X3RuntimeDir + "/bin/adxd -s " + X3RuntimeName + "' &");
+                            TraceHelper.Warning("/bin/sh -c '. " + X3RuntimeDir + "/.profile && exec " + X3RuntimeDir + "/bin/adxd -s " + X3RuntimeName + "' &");
                             TraceHelper.Warning("");
 
                             TraceHelper.Warning("It may require being connected with the account that was setup for running the runtime engine. '" + srvProcess.GetUser() + "' is currently specified.");
