@@ -102,7 +102,7 @@ namespace BeldeLix.Console.Solution.Configurators
 
                         if (this.UseLinuxRuntimeService)
                         {
-                            strResult = AdxAdmAdxInstall.AdxSadfsqCli.RunUnixCmd("systemctl stop " + QuoteUnixArgument(this.LinuxServiceName), true, out strOut, out strErr);
+                            strResult = AdxAdmAdxInstall.AdxSadfsqCli.RunUnixCmd("systemctl stop " + QuoteUnixArgument(this.LinuxServiceName), false, out strOut, out strErr);
                             if (strResult != BeldeLix.Console.Comm.Client.AdxServer.CST_RESPONSE_OK)
                             {
                                 if (!string.IsNullOrEmpty(strErr))
@@ -110,7 +110,7 @@ namespace BeldeLix.Console.Solution.Configurators
                                     TraceHelper.Debug(strErr);
                                 }
                                 TraceHelper.Warning("Retrying as sudoer (" + AdxAdmAdxInstall.AdxSadfsqCli.GetExecutionUser() + ")...");
-                                strResult = AdxAdmAdxInstall.AdxSadfsqCli.RunUnixCmd("sudo systemctl stop " + QuoteUnixArgument(this.LinuxServiceName), true, out strOut, out strErr);
+                                strResult = AdxAdmAdxInstall.AdxSadfsqCli.RunUnixCmd("systemctl stop " + QuoteUnixArgument(this.LinuxServiceName), true, out strOut, out strErr);
                             }
                             if (strResult != BeldeLix.Console.Comm.Client.AdxServer.CST_RESPONSE_OK || !string.IsNullOrEmpty(strErr))
                             {
