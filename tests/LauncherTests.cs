@@ -268,9 +268,19 @@ namespace BeldeLix.Console.Tests
                 // The new folder: the export under it, with the folder's settings.
                 Process.Start("sh", "-c 'mkdir " + _strRoot + "/app/" + strNew + " && cp -r " + _strRoot + "/app/X3/SVGX3 " + _strRoot + "/app/X3/APL.ini "
                     + _strRoot + "/app/X3/PARAM.ini " + _strRoot + "/app/" + strNew + "'").WaitForExit();
+                // The export's sequence of a table runs ahead of its rows: the import restarts the folder's sequence there.
+                File.WriteAllText(_strRoot + "/app/" + strNew + "/SVGX3/TABCUR.seq", " 100\n");
                 Assert.Contains("Folder import succeeded", Run(0, strSolutionInfo, "-folder:'folder=" + strNew + ";svg=SVGX3;multithreads=1'", Account));
                 Assert.Equal("USD", Psql("SELECT cur FROM " + strNew + ".tabcur WHERE rate > 1", strName));
+                Assert.Equal("100", Psql("SELECT nextval('" + strNew.ToLower() + ".tabcur_rowid_seq')", strName));
                 Assert.Contains("<FOLDER ID=\"" + strNew + "\" MOTH1=\"X3\">", File.ReadAllText(_strRoot + "/app/FOLDERS.xml"));
+
+                // Its password (prompt's 15), one that the shell would read, is kept as typed: in the folder's login file and
+                // by PostgreSQL, which the next change checks it against.
+                const string CST_PASSWORD = "new$pwd's";
+                Assert.Contains("Password changed for folder " + strNew, RunWithInput(0, "SOL1\n15\n" + strNew + "\nfolderpwd\n" + CST_PASSWORD + "\n" + CST_PASSWORD + "\n50\n", "-prompt", Account));
+                Assert.Contains("password=" + CST_PASSWORD + "\n", File.ReadAllText(_strRoot + "/app/" + strNew + "/adxpgs"));
+                Assert.Contains("Password changed for folder " + strNew, RunWithInput(0, "SOL1\n15\n" + strNew + "\n" + CST_PASSWORD + "\nfolderpwd\nfolderpwd\n50\n", "-prompt", Account));
 
                 Run(0, strSolutionInfo, "-copyfolder:'sourcefolder=X3;destfolder=" + strCopy + ";nodata=0'", Account);
                 Assert.Equal("3", Psql("SELECT count(*) FROM " + strCopy + ".activ", strName));
