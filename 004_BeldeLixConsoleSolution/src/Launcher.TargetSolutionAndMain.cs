@@ -52,7 +52,7 @@ namespace BeldeLix.Console.Solution
   	/// <returns>Solution loaded from host</returns>
 	public IAdxSolution LoadSolutionFromHost()
 	{
-		//$ BUILD 05.XX.00 Step 1 - Check solution name
+		// Check solution name
 		
 		// CHECK 1/2 SolutionName
 	    if (_solutionCTRL.NullOrValue(SolutionName) == null)
@@ -146,7 +146,7 @@ namespace BeldeLix.Console.Solution
 			// If SolutionMainHost is not found in the AdxServer list
 			if (!serverNameIsInTheAdxAccountServers)
 			{
-				//$ FEAT Solution 00.02.XX - Feat - Comm - Set admin proxy
+				// Set admin proxy
 				adxAdminHostName = xeikoServer.GetHostName();
 				WriteInfoMessage("Xeiko mode activated. AdxAdminHostName: " + adxAdminHostName + "  SolutionMainHost: " + this.SolutionMainHost + " ");
 				xeiko = true;
@@ -160,7 +160,7 @@ namespace BeldeLix.Console.Solution
 		using (IAdxAdmin adxAdmin = ClientBuilder.NewAdxAdmin(adminServer, _cfgConfig))
 		{
 			
-			//$ XEIKO Solution 00.02.XX - Check if the connection could be established
+			// Check if the connection could be established
 			string resultCode = "Nok";
 			this.tryCount = 3;
 			while (resultCode != AdxServer.CST_RESPONSE_OK && this.tryCount > 0)
@@ -299,7 +299,7 @@ namespace BeldeLix.Console.Solution
 				xmlDocument.Load(this.FormatArguments(this.TargetSolution));
 				solutionResolution = (CAdxSolution)solutionResolution.FromXml(xmlDocument);
 				
-				//$ DEBUG: 00.02.XX - See solution content
+				// See solution content
 				if (log.IsDebugEnabled) {
 					log.Debug(this.FormatArguments(this.TargetSolution) + " contents: " + xmlDocument.OuterXml);
 				}
@@ -495,7 +495,6 @@ namespace BeldeLix.Console.Solution
 		}
 		
 		
-		//$ DEBUG: Solution 00.02.XX - fix NULL error on solutionResolution.ComponentRuntimeMain.ServerName
 		// Check main runtime hostname
 		if (solutionResolution?.ComponentRuntimeMain != null
 	    && ! string.IsNullOrEmpty(solutionResolution.ComponentRuntimeMain.ServerName)
@@ -530,7 +529,7 @@ namespace BeldeLix.Console.Solution
       PromptHelper.ShowPromptInfo("\nThe process has been interrupted.");
       string value = PromptHelper.EnterValue("Do you want to exit (Y/N) ?", "N");
       
-      //$ FIX: Solution 00.02.XX - ctrl+c break / ctrl+z stop hanging situations.  
+      // ctrl+c break / ctrl+z stop hanging situations.  
       cancelPushed = cancelPushed + 1;
       if (cancelPushed > 2 || (!string.IsNullOrEmpty(value) && value.Equals("y", StringComparison.InvariantCultureIgnoreCase) ))
       {

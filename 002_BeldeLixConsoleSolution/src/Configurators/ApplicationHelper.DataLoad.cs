@@ -104,7 +104,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     if(wResu=="ERR_TIMEOUT" || wResu == "ERR_NO_REPLY")
                     {
                         AdxAdmSolution.AdxSadfsqCli.SetDefaultTimeout();
-                        AdxAdmSolution.AdxSadfsqCli.SetLongTimeout(); // SUPDEV-1006: Timeout - Intensif Mode - #Logtrace
+                        AdxAdmSolution.AdxSadfsqCli.SetLongTimeout();
                     }
                 }
             }
@@ -193,7 +193,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     if (wResu == "ERR_TIMEOUT" || wResu == "ERR_NO_REPLY")
                     {
                         AdxAdmSolution.AdxSadfsqCli.SetDefaultTimeout();
-                        AdxAdmSolution.AdxSadfsqCli.SetLongTimeout(); // SUPDEV-1006: Timeout - Intensif Mode - #Logtrace
+                        AdxAdmSolution.AdxSadfsqCli.SetLongTimeout();
                     }
                 }
             }
@@ -269,7 +269,7 @@ namespace BeldeLix.Console.Solution.Configurators
                     TraceHelper.Error(@$"Error : no answer returned while loading group {groupName} in database '{SqlBase}': {wResu}. {Config.LocalPlatformBr}{strErr}");
                     TraceHelper.Debug($"{strOut}  SadfsqClient reply timeout: {AdxAdmSolution.AdxSadfsqCli.GetReplyTimeout()}  sequence timeout: {AdxAdmSolution.AdxSadfsqCli.GetSequenceTimeout()}");
                     AdxAdmSolution.AdxSadfsqCli.SetDefaultTimeout();
-                    AdxAdmSolution.AdxSadfsqCli.SetLongTimeout(); // SUPDEV-1006: Timeout - Intensif Mode - #Logtrace
+                    AdxAdmSolution.AdxSadfsqCli.SetLongTimeout();
                 }
                 else if (wResu?.IndexOf("ERR_") >= 0)
                 {
@@ -453,7 +453,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 if(wRes=="ERR_TIMEOUT" || wRes == "ERR_NO_REPLY")
                 {
                     AdxAdmSolution.AdxSadfsqCli.SetDefaultTimeout();
-                    AdxAdmSolution.AdxSadfsqCli.SetLongTimeout(); // SUPDEV-1006: Timeout - Intensif Mode - #Logtrace
+                    AdxAdmSolution.AdxSadfsqCli.SetLongTimeout();
                 }
             }
             else

@@ -15,7 +15,6 @@ namespace BeldeLix.Console.Solution.Configurators
     {
         /// <summary>
         /// Creates the sequences, syndic, error and statistics scripts for importing a given folder as root.
-        /// LIBU-VS00173
         /// </summary>
         private string GenScriptsImportFolderUnix()
         {
@@ -132,7 +131,7 @@ namespace BeldeLix.Console.Solution.Configurators
             return CST_RESPONSE_OK;
         }
         /// <summary>
-        /// LIBU-VS00173: GetSVGFolderPath
+        /// GetSVGFolderPath
         /// </summary>
         private string GetSVGFolderPath(string pfSeparator)
         {
@@ -152,7 +151,7 @@ namespace BeldeLix.Console.Solution.Configurators
             return adxFolderSeqWithoutExt;
         }
         /// <summary>
-        /// LIBU-VS00173: GenerateAplIniImportFolder
+        /// GenerateAplIniImportFolder
         /// </summary>
         private string GenerateAplIniImportFolder(string plSep, string wFldDirImport)
         {
@@ -171,7 +170,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 TraceHelper.Error("Error when reading file '" + wFilPath + "' on application server : " + wRes + ". (LibAdm.GenerateAplIniImportFolder)");
                 return wRes;
             }
-            // wTxt contains the original APL.ini file URF-00117
+            // wTxt contains the original APL.ini file
             TraceHelper.Info("Processing file " + wFilPath + ".");
             using (StringReader wTxtReader = new StringReader(wTxt))
             {
@@ -243,7 +242,7 @@ namespace BeldeLix.Console.Solution.Configurators
             return CST_RESPONSE_OK;
         }
         /// <summary>
-        /// LIBU-VS00173
+        /// TransferScriptsImportFolderUnix
         /// </summary>
         private string TransferScriptsImportFolderUnix(string scriptsPath, string filplatDirectory, string adxCreateUserWithoutExt, string adxFolderSeq)
         {
@@ -338,7 +337,7 @@ namespace BeldeLix.Console.Solution.Configurators
             return CST_RESPONSE_OK;
         }
         /// <summary>
-        /// LIBU-VS00173
+        /// GenerateSequencesScriptImportFolderUnix
         /// </summary>
         private string GenerateSequencesScriptImportFolderUnix(string scriptsPath, string adxFolderSeqWithoutExt)
         {
@@ -424,7 +423,6 @@ namespace BeldeLix.Console.Solution.Configurators
             }
             return CST_RESPONSE_OK;
         }
-        //LIBU-VS00173
 
         private string GenerateFilplatImportFolderUnix(string scriptsPath, string wLstFilPlat)
         {

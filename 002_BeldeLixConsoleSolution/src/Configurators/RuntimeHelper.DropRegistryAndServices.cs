@@ -330,7 +330,6 @@ namespace BeldeLix.Console.Solution.Configurators
             key = "TMPDIR";
             value = runtimePath + @"\Tmp";
 
-            // Issue : R7-755 NPR - Demande de pouvoir configurer le dossier Tmp via la ligne de commande
             // When TMPDIR already exist in registry, we reuse it, in case of an update by example
 
             if (!string.IsNullOrEmpty(GetX3RuntimeTmpDir(@"\")))
@@ -357,7 +356,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 }
             }
 
-            // ADXNOAR issue #880
+            // ADXNOAR
             var propsNOAR = Cfg.GetModuleParameter(CST_MODULE_RUNTIME_ADXNOAR_ENABLED_KEY);
             if (Cfg.ContainsKey(propsNOAR))
             {
@@ -407,13 +406,11 @@ namespace BeldeLix.Console.Solution.Configurators
 
             wWindir = Ctrl.AdxRegistryImport(AdxAdmAdxInstall.AdxSadfsqCli, ftxt.ToString(), mySolutionHelper.HasSqlCmd() ? ModuleCtrl.Architecture.ArchitecturePredef : ModuleCtrl.Architecture.ArchitecturePlus32b, Cfg, "regfile.reg");
 
-            // R8-166 -Exec - R8 / l'impossibilité de modifier la base de registre rend impossible l'installation d'un serveur runtime sur un poste distant
             if (wWindir != ApiConst.CST_RESPONSE_OK)
             {
                 TraceHelper.Error("Error in distant registry configuration : " + wWindir + ". (LibAdm.SetupRegistry)" + Config.LocalPlatformBr + ipc_path + Config.LocalPlatformBr + io);
                 TraceHelper.Warning("Check if user " + AdxAdmAdxInstall.AdxSadfsqCli.GetUser() + " - " + AdxAdmAdxInstall.AdxSadfsqCli.GetHostName() + " has enough privileges to update registry as a Windows Service.");
 
-                // Issue : R8-164 : Solution Creation blocks on registry update on remote server 
                 if(Config.LocalMode || Config.RestrictedMode)
                 {
                     // the regfile already exists in the temporary folder, but it may not be complete, let's override it
