@@ -27,7 +27,7 @@ namespace BeldeLix.Console.Solution {
             set {
                 string cmd = FormatArguments(value);
                 if (String.IsNullOrEmpty(cmd?.Trim())) {
-                    ExitWithMessage(26, "Null value for copy folder is not allowed");
+                    ExitWithMessage(ExitCode.ConfigError, "Null value for copy folder is not allowed");
                     return;
                 }
 
@@ -166,7 +166,7 @@ namespace BeldeLix.Console.Solution {
             set {
                 string cmd = FormatArguments(value);
                 if (String.IsNullOrEmpty(cmd?.Trim())) {
-                    ExitWithMessage(26, "Null value for argment 'folder' is not allowed");
+                    ExitWithMessage(ExitCode.ConfigError, "Null value for argment 'folder' is not allowed");
                     return;
                 }
                 // default values
@@ -440,14 +440,14 @@ namespace BeldeLix.Console.Solution {
             // Check application component not already configured
             if (relsol.ComponentApplication.Status != CAdxComponentStatus.IDLE)
             {
-                ExitWithMessage(70, "Application component is already configured. No action needed.");
+                ExitWithMessage(ExitCode.SolutionError, "Application component is already configured. No action needed.");
                 return;
             }
             // Check runtime is configured
             var rt = relsol.DefaultMainRuntimeComponent;
             if (rt?.Status == CAdxComponentStatus.IDLE)
             {
-                ExitWithMessage(70, "Runtime component NOT configured. Please configure the MAIN Runtime first.");
+                ExitWithMessage(ExitCode.SolutionError, "Runtime component NOT configured. Please configure the MAIN Runtime first.");
                 return;
             }
             string[] aOptions = { "/valfil" };
@@ -482,7 +482,7 @@ namespace BeldeLix.Console.Solution {
 
             if (MonitorConfigurator(appConf) != 2)
             {
-                ExitWithMessage(26, "Error during component configuration !");
+                ExitWithMessage(ExitCode.ConfigError, "Error during component configuration !");
                 return;
             }
             WriteInfoMessage("Application configuration succeeded");
@@ -509,7 +509,7 @@ namespace BeldeLix.Console.Solution {
             // Check that application component exists
             if (prmSolution.ComponentApplication == null)
             {
-                ExitWithMessage(70, "Application component is not found. Cannot validate.");
+                ExitWithMessage(ExitCode.SolutionError, "Application component is not found. Cannot validate.");
                 return null;
             }
 
@@ -517,7 +517,7 @@ namespace BeldeLix.Console.Solution {
             string dbType = prmSolution.ComponentDatabase?.Type?.ToUpper();
             if (string.IsNullOrEmpty(dbType))
             {
-                ExitWithMessage(70, "Database type is missing from solution. Cannot validate.");
+                ExitWithMessage(ExitCode.SolutionError, "Database type is missing from solution. Cannot validate.");
                 return null;
             }
 
@@ -528,14 +528,14 @@ namespace BeldeLix.Console.Solution {
             string motherFolder = prmSolution.ComponentApplication.GetStringValue("application.folders.flddirmain");
             if (string.IsNullOrEmpty(motherFolder))
             {
-                ExitWithMessage(70, "Could not read application.folders.flddirmain from solution.");
+                ExitWithMessage(ExitCode.SolutionError, "Could not read application.folders.flddirmain from solution.");
                 return null;
             }
 
             string runtimeServerName = prmSolution.DefaultMainRuntimeComponent?.ServerName;
             if (string.IsNullOrEmpty(runtimeServerName))
             {
-                ExitWithMessage(70, "Runtime server name not found in solution.");
+                ExitWithMessage(ExitCode.SolutionError, "Runtime server name not found in solution.");
                 return null;
             }
 
@@ -555,7 +555,7 @@ namespace BeldeLix.Console.Solution {
             // Schema name is embedded in SQL and shell commands: only plain identifiers are accepted
             if (!Regex.IsMatch(schemaName, "^[A-Za-z0-9_]*$"))
             {
-                ExitWithMessage(70, "Invalid schema name '" + schemaName + "'. Cannot validate.");
+                ExitWithMessage(ExitCode.SolutionError, "Invalid schema name '" + schemaName + "'. Cannot validate.");
                 return null;
             }
 
@@ -685,7 +685,7 @@ namespace BeldeLix.Console.Solution {
                     }
                     break;
                 default:
-                    ExitWithMessage(70, "Unsupported database type: " + dbType);
+                    ExitWithMessage(ExitCode.SolutionError, "Unsupported database type: " + dbType);
                     return null;
             }
 
@@ -695,7 +695,7 @@ namespace BeldeLix.Console.Solution {
             string pushResult = sadFsq.PutFile(remoteScript, scriptBody);
             if (pushResult != AdxServer.CST_RESPONSE_OK)
             {
-                ExitWithMessage(70, "Failed to push validation script: " + pushResult);
+                ExitWithMessage(ExitCode.SolutionError, "Failed to push validation script: " + pushResult);
                 return null;
             }
 
@@ -714,7 +714,7 @@ namespace BeldeLix.Console.Solution {
                 WriteInfoMessage("  WARNING: Script execution returned: " + sRes);
                 WriteInfoMessage("  stdout: " + sOut);
                 WriteInfoMessage("  stderr: " + sErr);
-                ExitWithMessage(70, "Failed to execute validation script: " + sRes);
+                ExitWithMessage(ExitCode.SolutionError, "Failed to execute validation script: " + sRes);
                 return null;
             }
 
@@ -727,7 +727,7 @@ namespace BeldeLix.Console.Solution {
                 WriteInfoMessage("  WARNING: Script execution returned unexpected output.");
                 WriteInfoMessage("  stdout: " + sOut);
                 WriteInfoMessage("  stderr: " + sErr);
-                ExitWithMessage(70, "Failed to correctly validate database status. Expected ACTIVE or IDLE, got: '" + dbStatus + "'");
+                ExitWithMessage(ExitCode.SolutionError, "Failed to correctly validate database status. Expected ACTIVE or IDLE, got: '" + dbStatus + "'");
                 return null;
             }
             else

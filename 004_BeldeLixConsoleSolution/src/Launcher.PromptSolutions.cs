@@ -254,9 +254,9 @@ namespace BeldeLix.Console.Solution
             int ret = ImportFolderLaunch(_importOptions, openedSolution, defaultRuntime, false);
             // Only final status 2 or 3 counts as success. Any other value ends through
             // ExitWithMessage with code 26.
-            if (ret != 2 && ret != 3)
+            if (ret != CONFIGURATOR_RESPONSE_OK && ret != CONFIGURATOR_AUTO_EXIT)
             {
-                ExitWithMessage(26, String.Format("Error during folder import {0}, " +
+                ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, String.Format("Error during folder import {0}, " +
                     "SVGName: {1}.  FinalStatus: {2}  (ImportFolderFromPrompt)", 
                                 _importOptions.FolderName,
                                 _importOptions.SvgName, 

@@ -43,11 +43,11 @@ namespace BeldeLix.Console.Solution
                                                    this._solutionCTRL, this._cfgConfig);
             int configurator_stat = MonitorConfigurator(configurator);
             // Only statuses 2 and 3 count as success. Any other status exits with code 26.
-            if (configurator_stat != 2 && configurator_stat != 3)
+            if (configurator_stat != CONFIGURATOR_RESPONSE_OK && configurator_stat != CONFIGURATOR_AUTO_EXIT)
             {
                 // The return keeps the success message from being written if ExitWithMessage comes
                 // back.
-                this.ExitWithMessage(26, "Error during component unconfiguration");
+                this.ExitWithMessage(ExitCode.ConfigError, "Error during component unconfiguration");
                 return;
             }
             else
@@ -75,9 +75,9 @@ namespace BeldeLix.Console.Solution
                                                                     new string[1] { parameters },
                                                                     this._solutionCTRL, this._cfgConfig);
                 int configurator_stat = MonitorConfigurator(configurator);
-                if (configurator_stat != 2 && configurator_stat != 3)
+                if (configurator_stat != CONFIGURATOR_RESPONSE_OK && configurator_stat != CONFIGURATOR_AUTO_EXIT)
                 {
-                    this.ExitWithMessage(26, "Error during component configuration");
+                    this.ExitWithMessage(ExitCode.ConfigError, "Error during component configuration");
                     return;
                 }
                 else
@@ -408,10 +408,10 @@ namespace BeldeLix.Console.Solution
             //launch the configurator
             int configurator_stat = MonitorConfigurator(configurator);
             //check if there was an error
-            if (configurator_stat != 2 && configurator_stat != 3)
+            if (configurator_stat != CONFIGURATOR_RESPONSE_OK && configurator_stat != CONFIGURATOR_AUTO_EXIT)
             {
                 string errorText = "Error during folder Export " + folderName + " !";
-                this.ExitWithMessage(26, errorText);
+                this.ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, errorText);
                 return;
             }
 
@@ -648,7 +648,7 @@ namespace BeldeLix.Console.Solution
                     this.openedSolution.ComponentDatabase.Status != CAdxComponentStatus.ACTIVE ||
                     this.openedSolution.ComponentApplication.Status != CAdxComponentStatus.ACTIVE)
                 {
-                    this.ExitWithMessage(26, String.Format("Solution must be configured : RuntimeMain={0}  Database={1}  Application={2}", runtimeServer.Status, this.openedSolution.ComponentDatabase.Status, this.openedSolution.ComponentApplication.Status));
+                    this.ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, String.Format("Solution must be configured : RuntimeMain={0}  Database={1}  Application={2}", runtimeServer.Status, this.openedSolution.ComponentDatabase.Status, this.openedSolution.ComponentApplication.Status));
                     return;
                 }
             }
@@ -671,7 +671,7 @@ namespace BeldeLix.Console.Solution
             // solution from the host.
             if (!existingFolders.Contains(sourceFoldername))
             {
-                this.ExitWithMessage(26, "Error: Folder " + sourceFoldername + " doesn't exist or hasn't been found in solution " + this.openedSolution.Name + ".");
+                this.ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, "Error: Folder " + sourceFoldername + " doesn't exist or hasn't been found in solution " + this.openedSolution.Name + ".");
                 return;
             }
 
@@ -682,10 +682,10 @@ namespace BeldeLix.Console.Solution
             //launch the configurator
             int configurator_stat = MonitorConfigurator(configurator);
             //check if there was an error
-            if (configurator_stat != 2 && configurator_stat != 3)
+            if (configurator_stat != CONFIGURATOR_RESPONSE_OK && configurator_stat != CONFIGURATOR_AUTO_EXIT)
             {
                 string errorText = "Error during folder copy " + sourceFoldername + " !";
-                this.ExitWithMessage(26, errorText);
+                this.ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, errorText);
                 return;
             }
 
@@ -809,7 +809,7 @@ namespace BeldeLix.Console.Solution
                 //check if there was an error
                 if (configuratorsStat != 2 && configuratorsStat != 3)
                 {
-                    this.ExitWithMessage(26, "Error during folder copy");
+                    this.ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, "Error during folder copy");
                     return;
                 }
             }

@@ -121,7 +121,7 @@ namespace BeldeLix.Console.Solution
 			{
 				if (!resolution.ConfigPath.TrimEnd(new char[]{'/','\\'}).Equals(base.AdxSolTargetSolution.ConfigPath.TrimEnd(new char[]{'/','\\'}), StringComparison.CurrentCultureIgnoreCase))
 				{
-					this.ExitWithMessage(70, "Target Solution path mismatch: '" + resolution.ConfigPath + "' <> '" + base.AdxSolTargetSolution.ConfigPath + "'");
+					this.ExitWithMessage(ExitCode.SolutionError, "Target Solution path mismatch: '" + resolution.ConfigPath + "' <> '" + base.AdxSolTargetSolution.ConfigPath + "'");
 					return null;
 				}
 			}
@@ -177,7 +177,7 @@ namespace BeldeLix.Console.Solution
 			
 			if (resultCode != AdxServer.CST_RESPONSE_OK)
 			{
-				ExitWithMessage(26, "5-Could not connect to host " + adminServer.GetHostName() + ":" + adminServer.GetPort() + ". ", resultCode);
+				ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, "5-Could not connect to host " + adminServer.GetHostName() + ":" + adminServer.GetPort() + ". ", resultCode);
 				return null;
 			}
 			
@@ -186,7 +186,7 @@ namespace BeldeLix.Console.Solution
 			
 			if (resultCode != AdxServer.CST_RESPONSE_OK)
 			{
-				ExitWithMessage(26, ("Could not get solution list from host " + adminServer.GetHostName() + ":" + adminServer.GetPort() + " ! "), resultCode);
+				ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, ("Could not get solution list from host " + adminServer.GetHostName() + ":" + adminServer.GetPort() + " ! "), resultCode);
 				return null;
 			}
 			
@@ -204,7 +204,7 @@ namespace BeldeLix.Console.Solution
 			// Check Path mismatch
 			if (!resolution.ConfigPath.TrimEnd(new char[]{'/','\\'}).Equals(remoteResolution.ConfigPath.TrimEnd(new char[]{'/','\\'}), StringComparison.CurrentCultureIgnoreCase))
 			{
-				ExitWithMessage(70, "Solution path mismatch: " + resolution.ConfigPath + " <> " + remoteResolution.ConfigPath);
+				ExitWithMessage(ExitCode.SolutionError, "Solution path mismatch: " + resolution.ConfigPath + " <> " + remoteResolution.ConfigPath);
 				return null;
 			}
 			
@@ -244,7 +244,7 @@ namespace BeldeLix.Console.Solution
 			
 			if (resultCode != AdxServer.CST_RESPONSE_OK)
 			{
-				ExitWithMessage(26, "Could not get solution from host " + resolution.Server, resultCode);
+				ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, "Could not get solution from host " + resolution.Server, resultCode);
 				return null;
 			}
 			
@@ -255,7 +255,7 @@ namespace BeldeLix.Console.Solution
 			}
 			catch (Exception exception2)
 			{
-				ExitWithMessage(26, "Could not load solution file !", exception2);
+				ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, "Could not load solution file !", exception2);
 				return null;
 			}
 			
@@ -306,7 +306,7 @@ namespace BeldeLix.Console.Solution
 			}
 			catch (Exception exception2)
 			{
-				ExitWithMessage(26, "Target solution loading failed !", exception2);
+				ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, "Target solution loading failed !", exception2);
 				return;
 			}
 			
@@ -344,12 +344,12 @@ namespace BeldeLix.Console.Solution
 		}
 		
 		if ( string.IsNullOrEmpty(this.TargetSolution) && string.IsNullOrEmpty(this.SolutionInfo)) {
-			this.ExitWithMessage(19, "You need to specify a parameter /solutioninfo:[name=solutionname;configpath=/path/solution/folders;servername=hosts] OR /target:[Xml file]");
+			this.ExitWithMessage((int)ExitCodes.INVALID_SOLUTION_FILE, "You need to specify a parameter /solutioninfo:[name=solutionname;configpath=/path/solution/folders;servername=hosts] OR /target:[Xml file]");
 			return;
 		}
 		
 		if (solutionResolution == null) {
-			this.ExitWithMessage(19, "Target solution loading failed !");
+			this.ExitWithMessage((int)ExitCodes.INVALID_SOLUTION_FILE, "Target solution loading failed !");
 			return;
 		}
 		
@@ -374,14 +374,14 @@ namespace BeldeLix.Console.Solution
 		
 		// CHECK 2/5 SolutionName mismatch
 		if (!string.IsNullOrEmpty(solutionResolution.Name) && SolutionName.Trim() != solutionResolution.Name.Trim()) {
-			this.ExitWithMessage(70, "Solution name mismatch: " + this.SolutionName.Trim() + " <> " + solutionResolution.Name.Trim());
+			this.ExitWithMessage(ExitCode.SolutionError, "Solution name mismatch: " + this.SolutionName.Trim() + " <> " + solutionResolution.Name.Trim());
 			return;
 		}
 		base.AdxSolTargetSolution.Name = this.SolutionName;
 		
 		this.WriteInfoMessage("Checking solution name format");
 		if (!_solutionCTRL.CheckSolutionName(this.SolutionName, this._cfgConfig)) {
-			this.ExitWithMessage(70, "Solution name check failed !");
+			this.ExitWithMessage(ExitCode.SolutionError, "Solution name check failed !");
 			return;
 		}
 		
@@ -474,14 +474,14 @@ namespace BeldeLix.Console.Solution
 		if (solutionResolution?.ComponentRuntimeMains?.Count > 1)
 		{
 			if (solutionResolution.ComponentRuntimeMains.Find(p => {return p.ServerName != null && string.Equals(Server.GetFullHostName(p.ServerName, this._cfgConfig), serverHostName, StringComparison.CurrentCultureIgnoreCase);}) == null) {
-				this.ExitWithMessage(70, "Solution hosts mismatch: Solution doesn't contain hostname " + serverHostName);
+				this.ExitWithMessage(ExitCode.SolutionError, "Solution hosts mismatch: Solution doesn't contain hostname " + serverHostName);
 				return;
 			}
 			
 		}
 		else if (!solutionHostName.Equals(serverHostName, StringComparison.CurrentCultureIgnoreCase))
 		{
-			this.ExitWithMessage(70, "Solution hosts mismatch: " + solutionHostName + " <> " + serverHostName);
+			this.ExitWithMessage(ExitCode.SolutionError, "Solution hosts mismatch: " + solutionHostName + " <> " + serverHostName);
 			return;
 		}
 		
@@ -490,7 +490,7 @@ namespace BeldeLix.Console.Solution
 	    && Server.GetFullHostName(solutionResolution.ComponentApplication.ServerName, _cfgConfig) != serverHostName
 	   )
 		{
-			this.ExitWithMessage(70, "Solution hosts mismatch " + solutionResolution.ComponentApplication.ServerName + " !");
+			this.ExitWithMessage(ExitCode.SolutionError, "Solution hosts mismatch " + solutionResolution.ComponentApplication.ServerName + " !");
 			return;
 		}
 		
@@ -501,7 +501,7 @@ namespace BeldeLix.Console.Solution
 	    && Server.GetFullHostName(solutionResolution.ComponentRuntimeMain.ServerName, _cfgConfig) != serverHostName
 	   )
 		{
-			this.ExitWithMessage(70, "Solution hosts mismatch: " + solutionResolution.ComponentRuntimeMain?.ServerName + " !");
+			this.ExitWithMessage(ExitCode.SolutionError, "Solution hosts mismatch: " + solutionResolution.ComponentRuntimeMain?.ServerName + " !");
 			return;
 		}
 		

@@ -324,7 +324,7 @@ namespace BeldeLix.Console.Solution
             if (resultexpand != CONFIGURATOR_RESPONSE_OK && resultexpand != CONFIGURATOR_AUTO_EXIT)
             {
                 string message = "Error during folder Import " + foldername + ". ";
-                this.ExitWithMessage(26, message);
+                this.ExitWithMessage((int)ExitCodes.PROGRESS_FAIL, message);
                 return;
             }
 
@@ -585,7 +585,7 @@ namespace BeldeLix.Console.Solution
             if (retNewFolder != CONFIGURATOR_RESPONSE_OK && retNewFolder != CONFIGURATOR_AUTO_EXIT)
             {
                 string error = "Error during folder configuration and password change";
-                this.ExitWithMessage(26, error);
+                this.ExitWithMessage(ExitCode.ConfigError, error);
                 return ;
             }
             WriteInfoMessage("Password changed for folder " + foldername);
