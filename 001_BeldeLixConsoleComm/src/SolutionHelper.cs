@@ -162,7 +162,7 @@ namespace BeldeLix.Console.Comm
       {
         List<string> defaultRuntimeInSettings = SolutionHelper.GetDefaultRuntimeInSettings(adxSolution.Name);
         if (defaultRuntimeInSettings?.Count > 0)
-          adxComponent = adxSolution.GetComponentRuntimeMain(defaultRuntimeInSettings[0], defaultRuntimeInSettings.Count > 1 ? defaultRuntimeInSettings[1] : (string) null) ?? adxSolution.DefaultMainRuntimeComponent;
+          adxComponent = adxSolution.GetComponentRuntimeMain(defaultRuntimeInSettings[0], defaultRuntimeInSettings.Count > 1 ? defaultRuntimeInSettings[1] : null) ?? adxSolution.DefaultMainRuntimeComponent;
       }
       return adxComponent;
     }
@@ -171,13 +171,13 @@ namespace BeldeLix.Console.Comm
     {
       Config instance = Config.GetConfig("solution");
       List<string> defaultRuntimeInSettings = new List<string>();
-      string str1 = (string) null;
+      string str1 = null;
       if (instance.ContainsKey(instance.GetModuleParameter(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME)))
         str1 = instance.GetValue(instance.GetModuleParameter(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME));
       if (str1?.IndexOf(";") > 0)
       {
         string str2 = ((IEnumerable<string>) str1.Split(';')).ToList<string>().FindLast((Predicate<string>) (p => p.StartsWith(solutionName + ":")));
-        str1 = !string.IsNullOrEmpty(str2) ? str2.Substring(str2.IndexOf(":") + 1) : (string) null;
+        str1 = !string.IsNullOrEmpty(str2) ? str2.Substring(str2.IndexOf(":") + 1) : null;
       }
       if (!string.IsNullOrEmpty(str1))
       {
@@ -211,11 +211,11 @@ namespace BeldeLix.Console.Comm
         if (!string.IsNullOrEmpty(str3))
           stringList.Remove(str3);
         stringList.Add(str1);
-        instance.SetValue(string.Format(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME, (object) "solution"), string.Join(";", (IEnumerable<string>) stringList));
+        instance.SetValue(string.Format(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME, "solution"), string.Join(";", (IEnumerable<string>) stringList));
         instance.SetValue(ConfigCST.CST_MODULE_ALL_DEFAULT_RUNTIME, str1);
       }
       else
-        instance.SetValue(string.Format(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME, (object) "solution"), str1 + ";");
+        instance.SetValue(string.Format(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME, "solution"), str1 + ";");
       instance.SaveConfig();
     }
 
@@ -418,7 +418,7 @@ namespace BeldeLix.Console.Comm
       if (this.cfgConfig != null && (this.IsUpdateMode(componentSolution) || this.IsIdleMode(componentSolution)))
         str = this.GetAdxInstallValue(paramName, componentSolution);
       if (string.IsNullOrEmpty(str))
-        str = (object) componentSolution != null ? componentSolution.GetStringValue(paramName) : (string) null;
+        str = (object) componentSolution != null ? componentSolution.GetStringValue(paramName) : null;
       return str;
     }
 
@@ -677,10 +677,10 @@ namespace BeldeLix.Console.Comm
         return;
       System.Version dbServerVersion = this.GetDataBaseServerVersion();
       if (dbServerVersion?.Major > 13)
-        traceHelper.Warning((object) string.Format("Be careful your Runtime version is '{0}' and Database server is V{1} (SQL Server {2}) : you cannot use MS SQLServer superior to V13 (MS SQLServer 2016) if your runtime is previous to R091.", (object) this.GetRuntimeVersion(), (object) dbServerVersion.Major, (object) RequirementHelper.GetPublicSQLVersion(dbServerVersion)));
+        traceHelper.Warning(string.Format("Be careful your Runtime version is '{0}' and Database server is V{1} (SQL Server {2}) : you cannot use MS SQLServer superior to V13 (MS SQLServer 2016) if your runtime is previous to R091.", this.GetRuntimeVersion(), (object) dbServerVersion.Major, (object) RequirementHelper.GetPublicSQLVersion(dbServerVersion)));
       if (this.GetSqlServerLogin().Equals("sa"))
         return;
-      traceHelper.Warning((object) string.Format("Be careful your Runtime version is '{0}' : you cannot use an other user than 'sa'  as sysadmin and a customized password, if your Runtime is previous to R091.", (object) this.GetRuntimeVersion()));
+      traceHelper.Warning(string.Format("Be careful your Runtime version is '{0}' : you cannot use an other user than 'sa'  as sysadmin and a customized password, if your Runtime is previous to R091.", this.GetRuntimeVersion()));
     }
 
     public string GetPostgreSQLToolsDirectory()
@@ -744,7 +744,7 @@ namespace BeldeLix.Console.Comm
 
     public string GetSqlCmdPath(XmlDocument configComponentDatabase)
     {
-      string str1 = (string) null;
+      string str1 = null;
       if (this.HasSqlCmd())
       {
         str1 = configComponentDatabase.SelectSingleNode("/module/database.software.sqlodbctools")?.InnerText.Trim();
@@ -775,7 +775,7 @@ namespace BeldeLix.Console.Comm
       bool flag = true;
       if (this.IsLinuxDbClientPlatform())
       {
-        traceHelper.Info((object) ("Check Odbc datasource " + dbSourceName + ", server " + this.SelectedRuntime.ServerName));
+        traceHelper.Info(("Check Odbc datasource " + dbSourceName + ", server " + this.SelectedRuntime.ServerName));
         flag = this.CheckLinuxOdbcDataSource(dbSourceName, traceHelper);
       }
       return flag;
@@ -817,7 +817,7 @@ namespace BeldeLix.Console.Comm
 
     public string GetLinuxOdbcDataSources(IMonitoredTrace traceHelper)
     {
-      string datasources = (string) null;
+      string datasources = null;
       string str1 = "/etc/odbc.ini";
       ISadFsq sadfsqClient = this.GetSadfsqClient();
       string resp1;
@@ -826,7 +826,7 @@ namespace BeldeLix.Console.Comm
         byte[] src;
         resp1 = sadfsqClient.GetFile(str1, out src);
         if (resp1 != AdxServer.CST_RESPONSE_OK)
-          traceHelper.Error((object) ("Error while getting file '" + str1 + "' : " + resp1 + ". (CreateSqlOdbcLinux)"));
+          traceHelper.Error(("Error while getting file '" + str1 + "' : " + resp1 + ". (CreateSqlOdbcLinux)"));
         datasources = Encoding.UTF8.GetString(src);
       }
       return datasources;
@@ -893,10 +893,10 @@ namespace BeldeLix.Console.Comm
           string str2 = str1 + "\\Binn\\bcp.exe";
           if (this.IsLinuxRuntimePlatform())
             str2 = str1 + "/bin/bcp";
-          traceHelper.Info((object) ("Bcp path built from key '" + parameterKey + "', runtime " + this.SelectedRuntime?.Name + ": " + str1));
+          traceHelper.Info(("Bcp path built from key '" + parameterKey + "', runtime " + this.SelectedRuntime?.Name + ": " + str1));
           return str2;
         }
-        traceHelper.Info((object) ("Key '" + parameterKey + "' is missing in configurations.xml"));
+        traceHelper.Info(("Key '" + parameterKey + "' is missing in configurations.xml"));
       }
       ISadFsq sadfsqClient = this.GetSadfsqClient();
       string stdOut1;
@@ -906,7 +906,7 @@ namespace BeldeLix.Console.Comm
         string str = new StringReader(stdOut1).ReadLine();
         if (!string.IsNullOrEmpty(str))
         {
-          traceHelper.Info((object) ("Bcp path built from system PATH variable : " + str));
+          traceHelper.Info(("Bcp path built from system PATH variable : " + str));
           return str;
         }
       }
@@ -930,18 +930,18 @@ namespace BeldeLix.Console.Comm
         str4 = str3 + "Client SDK\\ODBC\\170\\Tools\\Binn\\bcp.exe";
       else
         str4 = str1 + "\\Binn\\bcp.exe";
-      traceHelper.Info((object) string.Format("Bcp path : {0}   DbHome: {1}  DbVersion: {2}", (object) str4, (object) str1, (object) result));
+      traceHelper.Info(string.Format("Bcp path : {0}   DbHome: {1}  DbVersion: {2}", str4, str1, result));
       return str4;
     }
 
     public string CreateAdxFile(string folderName, string folderPwd, IMonitoredTrace traceHelper)
     {
       IText text = Resources.ResourceHelper.GetText(this.cfgConfig);
-      traceHelper.Info((object) text.GetText("msgBeginPwdAdx"));
+      traceHelper.Info(text.GetText("msgBeginPwdAdx"));
       string path = this.SelectedRuntime.Path;
-      string str1 = (string) null;
+      string str1 = null;
       string str2 = "";
-      string systemPwd = (string) null;
+      string systemPwd = null;
       string quotedPwd = this.IsLinuxRuntimePlatform() ? "'" + folderPwd?.Replace("'", "'\\''") + "'" : "\"" + folderPwd + "\"";
       switch (this.AdxSolution.ComponentDatabase.Type?.ToUpper())
       {
@@ -958,7 +958,7 @@ namespace BeldeLix.Console.Comm
             str1 = str1 + "sqlplus " + systemLogin + "/" + systemPwd + "  @%TMPDIR%\\" + folderName + ".sql\r\n";
           }
           string tableSpace = this.GetOracleTableSpace(folderName, traceHelper);
-          traceHelper.Debug((object) ("CreateAdxFile(folder: " + folderName + ", pwd : <hidden>)  Tablespace found : '" + tableSpace + "'. "));
+          traceHelper.Debug(("CreateAdxFile(folder: " + folderName + ", pwd : <hidden>)  Tablespace found : '" + tableSpace + "'. "));
           str2 = "adxora";
           str1 = str1 + "adxora -b " + this.AdxSolution.ComponentDatabase.GetStringValue("database.lornetro.orasid") + " -u " + folderName + " -p " + quotedPwd + (!string.IsNullOrEmpty(tableSpace) ? " -d " + tableSpace + " " : string.Empty) + " " + folderName;
           break;
@@ -995,13 +995,13 @@ namespace BeldeLix.Console.Comm
           str1 += folderName;
           break;
         default:
-          traceHelper.Error((object) ("Unknown database type  " + this.AdxSolution.ComponentDatabase.Type + ". (LibAdm.CreateAdxFile)"));
+          traceHelper.Error(("Unknown database type  " + this.AdxSolution.ComponentDatabase.Type + ". (LibAdm.CreateAdxFile)"));
           break;
       }
       string logCommand = str1?.Replace(quotedPwd, "<hidden>").Replace(folderPwd, "<hidden>");
       if (!string.IsNullOrEmpty(systemPwd))
         logCommand = logCommand?.Replace(systemPwd, "<hidden>");
-      traceHelper.Debug((object) ("Creating '" + str2 + "' file. Command: " + logCommand));
+      traceHelper.Debug(("Creating '" + str2 + "' file. Command: " + logCommand));
       string stdOut;
       string StdErr;
       string str4 = this.GetSadfsqClient().RunCmd(str1, out stdOut, out StdErr);
@@ -1009,16 +1009,16 @@ namespace BeldeLix.Console.Comm
       {
         if (this.IsLinuxRuntimePlatform() && StdErr.IndexOf("Unable to open") >= 0)
         {
-          traceHelper.Warning((object) ("Retrying as sudoer (" + this.GetSadfsqClient().GetExecutionUser() + ")..."));
+          traceHelper.Warning(("Retrying as sudoer (" + this.GetSadfsqClient().GetExecutionUser() + ")..."));
           str4 = this.GetSadfsqClient().RunUnixCmd(str1, true, out stdOut, out StdErr);
         }
         if (str4 != CST_RESPONSE_OK || !string.IsNullOrEmpty(StdErr))
         {
-          traceHelper.Error((object) (text.GetText("errExecSQL") + Config.LocalPlatformBr + str4 + Config.LocalPlatformBr + stdOut + Config.LocalPlatformBr + StdErr));
+          traceHelper.Error((text.GetText("errExecSQL") + Config.LocalPlatformBr + str4 + Config.LocalPlatformBr + stdOut + Config.LocalPlatformBr + StdErr));
           return AdxServer.CST_RESPONSE_NOK;
         }
       }
-      traceHelper.Info((object) text.GetText("msgEndPwdAdx"));
+      traceHelper.Info(text.GetText("msgEndPwdAdx"));
       return CST_RESPONSE_OK;
     }
 
@@ -1044,13 +1044,13 @@ namespace BeldeLix.Console.Comm
       string StdErr;
       if (this.GetSadfsqClient().RunCmd(str2, out stdOut, out StdErr) != CST_RESPONSE_OK || !string.IsNullOrEmpty(StdErr))
       {
-        traceHelper.Error((object) stdOut);
-        traceHelper.Error((object) ("Error in GetOracleDbBlockSize(). Message : " + StdErr));
+        traceHelper.Error(stdOut);
+        traceHelper.Error(("Error in GetOracleDbBlockSize(). Message : " + StdErr));
         return -1;
       }
       if (stdOut.IndexOf("ERROR", StringComparison.InvariantCultureIgnoreCase) >= 0)
       {
-        traceHelper.Error((object) ("Error in GetOracleDbBlockSize(). Message : " + stdOut));
+        traceHelper.Error(("Error in GetOracleDbBlockSize(). Message : " + stdOut));
         return -1;
       }
       string strDbSize = null;
@@ -1102,14 +1102,14 @@ namespace BeldeLix.Console.Comm
       string StdErr;
       if (this.GetSadfsqClient().RunCmd(str2, out stdOut, out StdErr) != CST_RESPONSE_OK || !string.IsNullOrEmpty(StdErr))
       {
-        traceHelper.Error((object) stdOut);
-        traceHelper.Error((object) ("Error in GetOracleTableSpace(). Message : " + StdErr));
-        return (string) null;
+        traceHelper.Error(stdOut);
+        traceHelper.Error(("Error in GetOracleTableSpace(). Message : " + StdErr));
+        return null;
       }
       if (stdOut.IndexOf("ERROR", StringComparison.InvariantCultureIgnoreCase) >= 0)
       {
-        traceHelper.Error((object) ("Error in GetOracleTableSpace(). Message : " + stdOut));
-        return (string) null;
+        traceHelper.Error(("Error in GetOracleTableSpace(). Message : " + stdOut));
+        return null;
       }
       string oracleTableSpace = null;
       using (StringReader stringReader = new StringReader(stdOut))
@@ -1178,7 +1178,7 @@ namespace BeldeLix.Console.Comm
     {
       if (!this.RuntimeSuperiorOrEqualsToR095())
         return false;
-      if (requirement.PowershellMinVersion == (System.Version) null)
+      if (requirement.PowershellMinVersion == null)
         return false;
       string parameterValue = GetParameterValue("runtime.powershell.path", SelectedRuntime);
       ISadFsq sadfsqClient = GetSadfsqClient();
@@ -1187,28 +1187,28 @@ namespace BeldeLix.Console.Comm
       string StdErr;
       string cmd = sadfsqClient.RunCmd("\"" + parameterValue + "\" -Version", out stdOut, out StdErr);
       System.Version powerShellVersion = this.GetPowerShellVersion();
-      if (powerShellVersion == (System.Version) null)
+      if (powerShellVersion == null)
       {
         StringReader stringReader = new StringReader(stdOut);
-        string str = (string) null;
+        string str = null;
         bool flag = false;
         while (!flag && (str = stringReader.ReadLine()) != null)
         {
           if (str.IndexOf("PowerShell", StringComparison.InvariantCultureIgnoreCase) >= 0)
             flag = true;
         }
-        powerShellVersion = !string.IsNullOrEmpty(str) ? ParseHelper.GetVersionFromString(str, (Regex) null) : (System.Version) null;
+        powerShellVersion = !string.IsNullOrEmpty(str) ? ParseHelper.GetVersionFromString(str, (Regex) null) : null;
       }
-      string pwshversion = (powerShellVersion != (System.Version) null ? powerShellVersion.ToString() : (string) null) ?? "Unknown";
-      string pwshMinVersion = ((object) requirement.PowershellMinVersion)?.ToString();
+      string pwshversion = (powerShellVersion != null ? powerShellVersion.ToString() : null) ?? "Unknown";
+      string pwshMinVersion = requirement.PowershellMinVersion?.ToString();
       System.Version pwshSqlModuleMinVersion = requirement.PowershellModulesMinVersion;
       messageTitle = "MS PowerShell Core";
       string pwshSqlModuleCurrentVersionStr = "Unknown";
       message = BuildWarningMessage(message, pwshversion, pwshMinVersion, pwshSqlModuleMinVersion, pwshSqlModuleCurrentVersionStr);
       if (cmd != "OK" || !string.IsNullOrEmpty(StdErr))
         return true;
-      sadfsqClient.PowerShellCoreVersion = (powerShellVersion != (System.Version) null ? powerShellVersion.ToString() : (string) null);
-      if (!(powerShellVersion != (System.Version) null) || !(requirement.PowershellMinVersion != (System.Version) null) || !(powerShellVersion >= requirement.PowershellMinVersion))
+      sadfsqClient.PowerShellCoreVersion = (powerShellVersion != null ? powerShellVersion.ToString() : null);
+      if (!(powerShellVersion != null) || !(requirement.PowershellMinVersion != null) || !(powerShellVersion >= requirement.PowershellMinVersion))
         return true;
       switch (AdxSolution.ComponentDatabase.Type?.ToUpper())
       {
@@ -1216,7 +1216,7 @@ namespace BeldeLix.Console.Comm
         case "SQLSERVER":
           cmd = sadfsqClient.RunCmd("\"" + parameterValue + "\" -command \"Get-InstalledModule\"", out stdOut, out StdErr);
           StringReader stringReader1 = new StringReader(stdOut);
-          string str1 = (string) null;
+          string str1 = null;
           bool flag1 = false;
           while (!flag1 && (str1 = stringReader1.ReadLine()) != null)
           {
@@ -1225,8 +1225,8 @@ namespace BeldeLix.Console.Comm
           }
           if (!flag1)
             return true;
-          System.Version version = !string.IsNullOrEmpty(str1) ? ParseHelper.GetVersionFromString(str1, (Regex) null) : (System.Version) null;
-          if (!(version != (System.Version) null) || !(pwshSqlModuleMinVersion != (System.Version) null) || !(version < pwshSqlModuleMinVersion))
+          System.Version version = !string.IsNullOrEmpty(str1) ? ParseHelper.GetVersionFromString(str1, (Regex) null) : null;
+          if (!(version != null) || !(pwshSqlModuleMinVersion != null) || !(version < pwshSqlModuleMinVersion))
             return false;
           pwshSqlModuleCurrentVersionStr = version.ToString();
           message = BuildWarningMessage(message, pwshversion, pwshMinVersion, pwshSqlModuleMinVersion, pwshSqlModuleCurrentVersionStr);
@@ -1234,7 +1234,7 @@ namespace BeldeLix.Console.Comm
         case "POSTGRESQL":
           cmd = sadfsqClient.RunCmd("\"" + parameterValue + "\" -command \"Get-InstalledModule\"", out stdOut, out StdErr);
           StringReader stringReader3 = new StringReader(stdOut);
-          string str3 = (string) null;
+          string str3 = null;
           bool flag3 = false;
           while (!flag3 && (str3 = stringReader3.ReadLine()) != null)
           {
@@ -1260,7 +1260,7 @@ namespace BeldeLix.Console.Comm
                                                                     currentPwshVersionStr, 
                                                                     pwshMinVersion, 
                                                                     "runtime.powershell.path=" + GetParameterValue("runtime.powershell.path", (IAdxComponent) SelectedRuntime), 
-                                                                    string.Format(" -MinimumVersion {0}", (object) pwshSqlModuleMinVersion), 
+                                                                    string.Format(" -MinimumVersion {0}", pwshSqlModuleMinVersion), 
                                                                     pwshSqlModuleCurrentVersionStr)
                                   .Trim();
           break;
@@ -1292,16 +1292,16 @@ namespace BeldeLix.Console.Comm
       if (!(Strings.UCase(this.AdxSolution.ComponentDatabase.Type) == "ORACLE") || this.IsRemoteDatabaseComponent())
         return false;
       System.Version dataBaseServerVersion = this.GetDataBaseServerVersion();
-      if (requirement == null || dataBaseServerVersion == (System.Version) null)
+      if (requirement == null || dataBaseServerVersion == null)
         return false;
       if (VersionExtensions.CompareTo(dataBaseServerVersion, requirement.OracleVersion, 2) >= 0 || Strings.UCase(this.SelectedRuntime.GetStringValue("runtime.odbc.forcedblink")) == "TRUE")
         return false;
-      string minVersion = ((object) requirement.OracleVersion)?.ToString();
-      string currentVersion = ((object) GetDataBaseServerVersion())?.ToString();
+      string minVersion = requirement.OracleVersion?.ToString();
+      string currentVersion = GetDataBaseServerVersion()?.ToString();
       IText text = ResourceHelper.GetText(cfgConfig);
       messageTitle = text.GetText("wngRuntimeOracleVersionMonoTiersTitle")?.Trim();
       message = text.GetText("wngRuntimeOracleVersionMonoTiers")?.Trim();
-      message = string.Format(message, (object) this.GetRuntimeVersion(), (object) minVersion, (object) currentVersion);
+      message = string.Format(message, this.GetRuntimeVersion(), minVersion, currentVersion);
       return true;
     }
 
@@ -1313,18 +1313,18 @@ namespace BeldeLix.Console.Comm
       if (!(Strings.UCase(this.AdxSolution.ComponentDatabase.Type) == "ORACLE") || !this.IsRemoteDatabaseComponent())
         return false;
       System.Version dataBaseServerVersion = this.GetDataBaseServerVersion();
-      if (requirement == null || dataBaseServerVersion == (System.Version) null)
+      if (requirement == null || dataBaseServerVersion == null)
         return false;
       if (VersionExtensions.CompareTo(dataBaseServerVersion, requirement.OracleVersion, 2) >= 0)
         return false;
       string detectedDbHome = this.GetParameterValue("runtime.odbc.dbhome", this.SelectedRuntime);
       if (string.IsNullOrEmpty(detectedDbHome))
         return false;
-      string minVersion = ((object) requirement.OracleVersion)?.ToString();
-      string currentVersion = ((object) this.GetDataBaseServerVersion())?.ToString();
+      string minVersion = requirement.OracleVersion?.ToString();
+      string currentVersion = this.GetDataBaseServerVersion()?.ToString();
       IText text = ResourceHelper.GetText(cfgConfig);
       message = text.GetText("wngRuntimeOracleVersionRemoteDb")?.Trim();
-      message = string.Format(message, (object) this.GetRuntimeVersion(), (object) minVersion, (object) currentVersion);
+      message = string.Format(message, this.GetRuntimeVersion(), minVersion, currentVersion);
       ISadFsq adxAdminSadfsq = this.GetSadfsqClient();
       string s = adxAdminSadfsq.Platform == "UNIX" ? ". " + this.SelectedRuntime.Path + "/.profile" + adxAdminSadfsq.PfBreakRow : "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat" + adxAdminSadfsq.PfBreakRow;
       string cmd = s + "\"" + detectedDbHome + adxAdminSadfsq.PfSeparator + "bin" + adxAdminSadfsq.PfSeparator + "sqlplus\" -Version";
@@ -1332,7 +1332,7 @@ namespace BeldeLix.Console.Comm
       string StdErr;
       if (adxAdminSadfsq.RunCmd(cmd, out stdOut, out StdErr) != "OK" || !string.IsNullOrEmpty(StdErr))
         return true;
-      System.Version OracleBinVersion = (System.Version) null;
+      System.Version OracleBinVersion = null;
       StringReader stringReader = new StringReader(stdOut);
       string str;
       while ((str = stringReader.ReadLine()) != null)
@@ -1340,7 +1340,7 @@ namespace BeldeLix.Console.Comm
         if (str.IndexOf("SQL*Plus", StringComparison.OrdinalIgnoreCase) >= 0)
         {
           OracleBinVersion = ParseHelper.GetVersionFromString(str?.Trim(), (Regex) null);
-          if (OracleBinVersion != (System.Version) null)
+          if (OracleBinVersion != null)
             break;
         }
       }
@@ -1388,7 +1388,7 @@ namespace BeldeLix.Console.Comm
 
     public static bool CheckTcpPortFromConsole(string address, string port, out string errorMessage)
     {
-      errorMessage = (string) null;
+      errorMessage = null;
       bool flag = true;
       try
       {
@@ -1684,13 +1684,13 @@ namespace BeldeLix.Console.Comm
           break;
       }
       SolutionHelper.OutPut(mesg, traceHelper);
-      traceHelper.Info((object) mesg);
+      traceHelper.Info(mesg);
       if (!string.IsNullOrEmpty(errorString) && errorCode == 99)
       {
         SolutionHelper.OutPut("Error code : " + errorString, traceHelper);
-        traceHelper.Error((object) ("Error code : " + errorString));
+        traceHelper.Error(("Error code : " + errorString));
       }
-      traceHelper.Error((object) "[Error]");
+      traceHelper.Error("[Error]");
       throw new ApplicationException(mesg);
     }
 
@@ -1793,10 +1793,10 @@ namespace BeldeLix.Console.Comm
     private static void OutPut(string txt, IMonitoredTrace traceHelper, string CR_LF = "")
     {
       if (CR_LF == "NOCR")
-        traceHelper.Info((object) txt);
+        traceHelper.Info(txt);
       if (!(CR_LF == ""))
         return;
-      traceHelper.Info((object) txt);
+      traceHelper.Info(txt);
     }
 
     public static string DecodePassword(SecureString securedPassword)
@@ -1806,7 +1806,7 @@ namespace BeldeLix.Console.Comm
 
     public static void ShowError(string frienlyMesg, string title, ITrace traceHelper)
     {
-      traceHelper.Error((object) frienlyMesg);
+      traceHelper.Error(frienlyMesg);
       switch (Trace.RunMode)
       {
         case Trace.RunningMode.CONSOLE:
