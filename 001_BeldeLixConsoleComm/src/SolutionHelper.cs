@@ -91,10 +91,10 @@ namespace BeldeLix.Console.Comm
       if (componentSolution == null)
         adxComponent = SelectedRuntime;
       string adxInstallValue = GetAdxInstallValue("component." + adxComponent.Family?.ToLower() + ".installstatus", adxComponent);
-      bool flag = false;
+      bool isUpdateMode = false;
       if (adxInstallValue != null)
-        flag = adxInstallValue.Equals("UPDATE", StringComparison.CurrentCultureIgnoreCase);
-      return flag;
+        isUpdateMode = adxInstallValue.Equals("UPDATE", StringComparison.CurrentCultureIgnoreCase);
+      return isUpdateMode;
     }
 
     public bool IsIdleMode(IAdxComponent componentSolution)
@@ -103,15 +103,15 @@ namespace BeldeLix.Console.Comm
       if (componentSolution == null)
         adxComponent = SelectedRuntime;
       string adxInstallValue = GetAdxInstallValue("component." + adxComponent.Family?.ToLower() + ".installstatus", adxComponent);
-      bool flag = false;
+      bool isIdleMode = false;
       if (adxInstallValue != null)
-        flag = adxInstallValue.Equals("IDLE", StringComparison.CurrentCultureIgnoreCase);
-      return flag;
+        isIdleMode = adxInstallValue.Equals("IDLE", StringComparison.CurrentCultureIgnoreCase);
+      return isIdleMode;
     }
 
     public static bool NeedKerberosMode(string login, Config config)
     {
-      bool flag = false;
+      bool needKerberos = false;
       if (login?.IndexOf("\\") > 0)
       {
         string parameterKey = config.GetModuleParameter(ConfigCST.CST_MODULE_ADXD_AUTHENTICATION_MODE);
@@ -119,28 +119,28 @@ namespace BeldeLix.Console.Comm
         {
           string value = config.GetValue(parameterKey);
           if (!string.IsNullOrEmpty(value) && value.Equals("kerberos", StringComparison.CurrentCultureIgnoreCase))
-            flag = true;
+            needKerberos = true;
         }
       }
-      return flag;
+      return needKerberos;
     }
 
     public static int DefaultMaxMultiThreads => 8;
 
     public bool CanExportMultiThreaded()
     {
-      bool flag = true;
+      bool canExportMultiThreaded = true;
       if (IsLinuxRuntimePlatform())
-        flag = this.RuntimeSuperiorOrEqualsToR095();
-      return flag;
+        canExportMultiThreaded = this.RuntimeSuperiorOrEqualsToR095();
+      return canExportMultiThreaded;
     }
 
     public bool CanImportMultiThreaded()
     {
-      bool flag = true;
+      bool canImportMultiThreaded = true;
       if (IsLinuxRuntimePlatform())
-        flag = this.RuntimeSuperiorOrEqualsToR095();
-      return flag;
+        canImportMultiThreaded = this.RuntimeSuperiorOrEqualsToR095();
+      return canImportMultiThreaded;
     }
 
     public static bool ValfilVerbose()
@@ -148,8 +148,8 @@ namespace BeldeLix.Console.Comm
       Config config = Config.GetConfig("solution");
       if (config.ContainsKey(config.GetModuleParameter(ConfigCST.CST_MODULE_VERBOSE_VALFIL)))
       {
-        string str = config.GetValue(config.GetModuleParameter(ConfigCST.CST_MODULE_VERBOSE_VALFIL));
-        if (!string.IsNullOrEmpty(str) && (str.Equals("true", StringComparison.InvariantCultureIgnoreCase) || str.Equals("yes", StringComparison.InvariantCultureIgnoreCase)))
+        string verboseValue = config.GetValue(config.GetModuleParameter(ConfigCST.CST_MODULE_VERBOSE_VALFIL));
+        if (!string.IsNullOrEmpty(verboseValue) && (verboseValue.Equals("true", StringComparison.InvariantCultureIgnoreCase) || verboseValue.Equals("yes", StringComparison.InvariantCultureIgnoreCase)))
           return true;
       }
       return false;
@@ -169,28 +169,25 @@ namespace BeldeLix.Console.Comm
 
     public static List<string> GetDefaultRuntimeInSettings(string solutionName)
     {
-      Config instance = Config.GetConfig("solution");
+      Config solutionConfig = Config.GetConfig("solution");
       List<string> defaultRuntimeInSettings = new List<string>();
-      string str1 = null;
-      if (instance.ContainsKey(instance.GetModuleParameter(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME)))
-        str1 = instance.GetValue(instance.GetModuleParameter(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME));
-      if (str1?.IndexOf(";") > 0)
+      string defaultRuntimeSetting = null;
+      if (solutionConfig.ContainsKey(solutionConfig.GetModuleParameter(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME)))
+        defaultRuntimeSetting = solutionConfig.GetValue(solutionConfig.GetModuleParameter(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME));
+      if (defaultRuntimeSetting?.IndexOf(";") > 0)
       {
-        string str2 = ((IEnumerable<string>) str1.Split(';')).ToList<string>().FindLast((Predicate<string>) (p => p.StartsWith(solutionName + ":")));
-        str1 = !string.IsNullOrEmpty(str2) ? str2.Substring(str2.IndexOf(":") + 1) : null;
+        string solutionEntry = defaultRuntimeSetting.Split(';').ToList().FindLast(p => p.StartsWith(solutionName + ":"));
+        defaultRuntimeSetting = !string.IsNullOrEmpty(solutionEntry) ? solutionEntry.Substring(solutionEntry.IndexOf(":") + 1) : null;
       }
-      if (!string.IsNullOrEmpty(str1))
+      if (!string.IsNullOrEmpty(defaultRuntimeSetting))
       {
-        if (str1.IndexOf(',') >= 0)
+        if (defaultRuntimeSetting.IndexOf(',') >= 0)
         {
-          foreach (string str3 in str1.Split(new char[1]
-          {
-            ','
-          }, StringSplitOptions.RemoveEmptyEntries))
-            defaultRuntimeInSettings.Add(str3);
+          foreach (string runtimeItem in defaultRuntimeSetting.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            defaultRuntimeInSettings.Add(runtimeItem);
         }
         else
-          defaultRuntimeInSettings.Add(str1.Trim());
+          defaultRuntimeInSettings.Add(defaultRuntimeSetting.Trim());
       }
       return defaultRuntimeInSettings;
     }
@@ -198,25 +195,22 @@ namespace BeldeLix.Console.Comm
     public static void SaveDefaultRuntimeInSettings(
       IAdxComponent selectedRuntime)
     {
-      Config instance = Config.GetConfig("solution");
-      string str1 = selectedRuntime.Solution.Name + ":" + selectedRuntime.Name + "," + selectedRuntime.ServerName;
-      string str2 = instance.GetValue(instance.GetModuleParameter(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME));
-      if (str2?.IndexOf(";") > 0)
+      Config solutionConfig = Config.GetConfig("solution");
+      string runtimeEntry = selectedRuntime.Solution.Name + ":" + selectedRuntime.Name + "," + selectedRuntime.ServerName;
+      string defaultRuntimeSetting = solutionConfig.GetValue(solutionConfig.GetModuleParameter(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME));
+      if (defaultRuntimeSetting?.IndexOf(";") > 0)
       {
-        List<string> stringList = new List<string>(((IEnumerable<string>) str2.Split(new char[1]
-        {
-          ';'
-        }, StringSplitOptions.RemoveEmptyEntries)).ToList<string>());
-        string str3 = ((IEnumerable<string>) stringList).ToList<string>().FindLast((Predicate<string>) (p => p.StartsWith(selectedRuntime.Solution.Name + ":")));
-        if (!string.IsNullOrEmpty(str3))
-          stringList.Remove(str3);
-        stringList.Add(str1);
-        instance.SetValue(string.Format(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME, "solution"), string.Join(";", (IEnumerable<string>) stringList));
-        instance.SetValue(ConfigCST.CST_MODULE_ALL_DEFAULT_RUNTIME, str1);
+        List<string> solutionEntries = new List<string>(defaultRuntimeSetting.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).ToList());
+        string previousEntry = solutionEntries.ToList().FindLast(p => p.StartsWith(selectedRuntime.Solution.Name + ":"));
+        if (!string.IsNullOrEmpty(previousEntry))
+          solutionEntries.Remove(previousEntry);
+        solutionEntries.Add(runtimeEntry);
+        solutionConfig.SetValue(string.Format(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME, "solution"), string.Join(";", solutionEntries));
+        solutionConfig.SetValue(ConfigCST.CST_MODULE_ALL_DEFAULT_RUNTIME, runtimeEntry);
       }
       else
-        instance.SetValue(string.Format(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME, "solution"), str1 + ";");
-      instance.SaveConfig();
+        solutionConfig.SetValue(string.Format(ConfigCST.CST_MODULE_ADXD_DEFAULT_RUNTIME, "solution"), runtimeEntry + ";");
+      solutionConfig.SaveConfig();
     }
 
     public bool HasSqlCmd()
@@ -267,7 +261,7 @@ namespace BeldeLix.Console.Comm
 
     public bool UseApache(IAdxComponent applicationComponant)
     {
-      string parameterValue = this.GetParameterValue("application.http.useapache", (IAdxComponent) applicationComponant);
+      string parameterValue = this.GetParameterValue("application.http.useapache", applicationComponant);
       if (string.IsNullOrEmpty(parameterValue) && applicationComponant.Status == CAdxComponentStatus.NOK)
         return false;
       return parameterValue != null && parameterValue.Equals("true", StringComparison.InvariantCultureIgnoreCase) || string.IsNullOrEmpty(parameterValue);
@@ -281,13 +275,13 @@ namespace BeldeLix.Console.Comm
 
     public System.Version ApplicationVersion(string folderId)
     {
-      string input = this.GetParameterValue("component.application.version", this.AdxSolution.ComponentApplication);
+      string versionText = this.GetParameterValue("component.application.version", this.AdxSolution.ComponentApplication);
       ISadFsq sadfsqClient = this.GetSadfsqClient();
       string xpath = "/INFOFOLDERS/ACTUAL/FOLDER[@ID='" + folderId + "']";
       XmlNode xmlNode = ConfigReadWriteHelper.ReadFoldersXml(this.AdxSolution.ComponentApplication.Path, sadfsqClient.GetHostName(), sadfsqClient, true)?.SelectSingleNode(xpath);
       if (xmlNode != null)
-        input = xmlNode.SelectSingleNode("./VERSION")?.InnerText;
-      return ParseHelper.ExtractVersion(input);
+        versionText = xmlNode.SelectSingleNode("./VERSION")?.InnerText;
+      return ParseHelper.ExtractVersion(versionText);
     }
 
     public string GetPSQLString()
@@ -313,10 +307,10 @@ namespace BeldeLix.Console.Comm
         sqlInstanceString = dbServerName + ("MSSQLSERVER".Equals(instanceName, StringComparison.CurrentCultureIgnoreCase) ? "" : "\\" + instanceName);
         if (!string.IsNullOrEmpty(this.GetDatabasePort(dbServerName)))
         {
-          string str = dbServerName.Substring(0, dbServerName.IndexOf(","))?.Trim();
+          string serverHost = dbServerName.Substring(0, dbServerName.IndexOf(","))?.Trim();
           string databasePort = this.GetDatabasePort(dbServerName);
           if (!"MSSQLSERVER".Equals(instanceName, StringComparison.CurrentCultureIgnoreCase))
-            sqlInstanceString = str + "\\" + instanceName + "," + databasePort;
+            sqlInstanceString = serverHost + "\\" + instanceName + "," + databasePort;
         }
       }
       return sqlInstanceString;
@@ -336,9 +330,9 @@ namespace BeldeLix.Console.Comm
     {
       if (!string.IsNullOrEmpty(this.GetDatabasePort(serverName)))
       {
-        string str = serverName.Substring(0, serverName.IndexOf(","))?.Trim();
+        string serverHost = serverName.Substring(0, serverName.IndexOf(","))?.Trim();
         this.GetDatabasePort(serverName);
-        return str;
+        return serverHost;
       }
       return serverName;
     }
@@ -414,12 +408,12 @@ namespace BeldeLix.Console.Comm
 
     public string GetParameterValue(string paramName, IAdxComponent componentSolution)
     {
-      string str = null;
+      string parameterValue = null;
       if (this.cfgConfig != null && (this.IsUpdateMode(componentSolution) || this.IsIdleMode(componentSolution)))
-        str = this.GetAdxInstallValue(paramName, componentSolution);
-      if (string.IsNullOrEmpty(str))
-        str = (object) componentSolution != null ? componentSolution.GetStringValue(paramName) : null;
-      return str;
+        parameterValue = this.GetAdxInstallValue(paramName, componentSolution);
+      if (string.IsNullOrEmpty(parameterValue))
+        parameterValue = componentSolution != null ? componentSolution.GetStringValue(paramName) : null;
+      return parameterValue;
     }
 
     private string GetAdxInstallValue(string paramName, IAdxComponent componentSolutions)
@@ -531,17 +525,17 @@ namespace BeldeLix.Console.Comm
 
     public string GetSqlServerDbFolderPwd()
     {
-      string str = AdxServer.DecryptPasswd(this.AdxSolution.ComponentDatabase.GetStringValue("database.software.sqlfolderpwd"));
-      if (!string.IsNullOrEmpty(str))
-        return str;
+      string folderPwd = AdxServer.DecryptPasswd(this.AdxSolution.ComponentDatabase.GetStringValue("database.software.sqlfolderpwd"));
+      if (!string.IsNullOrEmpty(folderPwd))
+        return folderPwd;
       return "tiger";
     }
 
     public string GetAuroraDbFolderPwd()
     {
-      string str = AdxServer.DecryptPasswd(this.AdxSolution.ComponentDatabase.GetStringValue("database.software.sqlfolderpwd"));
-      if (!string.IsNullOrEmpty(str))
-        return str;
+      string folderPwd = AdxServer.DecryptPasswd(this.AdxSolution.ComponentDatabase.GetStringValue("database.software.sqlfolderpwd"));
+      if (!string.IsNullOrEmpty(folderPwd))
+        return folderPwd;
       return "tiger";
     }
 
@@ -552,39 +546,39 @@ namespace BeldeLix.Console.Comm
 
     public System.Version GetRuntimeVersion()
     {
-      string input = this.GetParameterValue("component.runtime.version", this.SelectedRuntime);
-      return ParseHelper.ExtractVersion(input);
+      string versionText = this.GetParameterValue("component.runtime.version", this.SelectedRuntime);
+      return ParseHelper.ExtractVersion(versionText);
     }
 
     public string GetOdbcToolsDirectory()
     {
-      string str1 = null;
+      string odbcTools = null;
       if (this.HasSqlCmd())
       {
-        str1 = this.GetParameterValue("runtime.odbc.tools", this.SelectedRuntime)?.Trim();
-        if (string.IsNullOrEmpty(str1))
-          str1 = this.AdxSolution.ComponentDatabase.GetStringValue("database.software.sqlodbctools")?.Trim();
-        if (string.IsNullOrEmpty(str1))
+        odbcTools = this.GetParameterValue("runtime.odbc.tools", this.SelectedRuntime)?.Trim();
+        if (string.IsNullOrEmpty(odbcTools))
+          odbcTools = this.AdxSolution.ComponentDatabase.GetStringValue("database.software.sqlodbctools")?.Trim();
+        if (string.IsNullOrEmpty(odbcTools))
           throw new Exception(this.DiagnoticMSSqlServerOdbcToolsParameter());
       }
       string odbcToolsDirectory = this.GetParameterValue("runtime.odbc.dbhome", this.SelectedRuntime)?.Trim();
       if (string.IsNullOrEmpty(odbcToolsDirectory))
         odbcToolsDirectory = this.AdxSolution.ComponentDatabase.GetStringValue("database.software.dbhome")?.Trim();
-      string str2 = str1;
-      if (string.IsNullOrEmpty(str1))
-          str2 = odbcToolsDirectory;
-      return str2;
+      string toolsDirectory = odbcTools;
+      if (string.IsNullOrEmpty(odbcTools))
+          toolsDirectory = odbcToolsDirectory;
+      return toolsDirectory;
     }
 
     public string DiagnoticMSSqlServerOdbcToolsParameter()
     {
-      string str = this.CheckRuntimeODBCTools();
-      if (string.IsNullOrEmpty(str))
-        str = this.CheckDbComponentRemoteSQLServer();
-      if (string.IsNullOrEmpty(str))
-        str = this.CheckDbComponentSqlOdbcTools();
+      string diagnosticMesg = this.CheckRuntimeODBCTools();
+      if (string.IsNullOrEmpty(diagnosticMesg))
+        diagnosticMesg = this.CheckDbComponentRemoteSQLServer();
+      if (string.IsNullOrEmpty(diagnosticMesg))
+        diagnosticMesg = this.CheckDbComponentSqlOdbcTools();
       string text = Resources.ResourceHelper.GetText(this.cfgConfig).GetText("errSqlODBCToolsRequired");
-      string mesgsql = text + str;
+      string mesgsql = text + diagnosticMesg;
       return mesgsql;
     }
 
@@ -599,13 +593,13 @@ namespace BeldeLix.Console.Comm
       string paramName,
       IAdxComponent component)
     {
-      string str = string.Empty;
+      string friendlyMesg = string.Empty;
       if (string.IsNullOrEmpty(this.GetParameterValue(paramName, component)))
       {
-        string usedComponentLabel = (object) component == (object) SelectedRuntime ? "Runtime" : ((object) component == (object) (IAdxComponent)this.AdxSolution.ComponentApplication ? "Application" : "Database");
-        str = str + Config.LocalPlatformBr + "Parameter '" + paramName + "' is missing or empty, " + usedComponentLabel + " component.";
+        string usedComponentLabel = component == SelectedRuntime ? "Runtime" : (component == this.AdxSolution.ComponentApplication ? "Application" : "Database");
+        friendlyMesg = friendlyMesg + Config.LocalPlatformBr + "Parameter '" + paramName + "' is missing or empty, " + usedComponentLabel + " component.";
       }
-      return str;
+      return friendlyMesg;
     }
 
     public string CheckMandatoryParametersSQLServer()
@@ -617,7 +611,7 @@ namespace BeldeLix.Console.Comm
         if (this.IsRemoteDatabaseComponent())
           mesg += this.CheckParamValueFriendlyMesg("runtime.odbc.tools", this.SelectedRuntime);
         else
-          mesg += this.CheckParamValueFriendlyMesg("database.software.sqlodbctools", (IAdxComponent)this.AdxSolution.ComponentDatabase);
+          mesg += this.CheckParamValueFriendlyMesg("database.software.sqlodbctools", this.AdxSolution.ComponentDatabase);
       }
       if (!string.IsNullOrEmpty(mesg))
         mesg = mesg + "\nYou can switch to 'Expert mode' with the treeview mode, or edit file solution.xml with menu 'Solutions / Edit file solution.xml'" + Config.LocalPlatformBr;
@@ -657,7 +651,7 @@ namespace BeldeLix.Console.Comm
     private string CheckDbComponentRemoteSQLServer()
     {
       string dbComponentOdbcWarningMesg = string.Empty;
-      if (this.IsDisconnectedDatabase() && string.IsNullOrEmpty(this.GetParameterValue("database.software.sqlodbctools", (IAdxComponent) this.AdxSolution.ComponentDatabase)))
+      if (this.IsDisconnectedDatabase() && string.IsNullOrEmpty(this.GetParameterValue("database.software.sqlodbctools", this.AdxSolution.ComponentDatabase)))
         dbComponentOdbcWarningMesg = Config.LocalPlatformBr + "Please  enter a value for parameter 'database.software.sqlodbctools'. You can also edit the file solution.xml with menu 'Solutions / Edit file solution.xml'. " + Config.LocalPlatformBr;
       return dbComponentOdbcWarningMesg;
     }
@@ -665,19 +659,19 @@ namespace BeldeLix.Console.Comm
     private string CheckDbComponentSqlOdbcTools()
     {
       string dbComponentOdbcWarningMesg = string.Empty;
-      if (string.IsNullOrEmpty(this.GetParameterValue("database.software.sqlodbctools", (IAdxComponent) this.AdxSolution.ComponentDatabase)))
+      if (string.IsNullOrEmpty(this.GetParameterValue("database.software.sqlodbctools", this.AdxSolution.ComponentDatabase)))
         dbComponentOdbcWarningMesg = Config.LocalPlatformBr + "Please  enter a value for parameter 'database.software.sqlodbctools'. ";
       return dbComponentOdbcWarningMesg;
     }
 
     public void DiagnoseErrorCompliancy(IMonitoredTrace traceHelper)
     {
-      string upper = this.AdxSolution.ComponentDatabase.Type?.ToUpper();
-      if (!(upper == "SQLSERVER") || this.HasLoginPasswordVariables())
+      string databaseType = this.AdxSolution.ComponentDatabase.Type?.ToUpper();
+      if (!(databaseType == "SQLSERVER") || this.HasLoginPasswordVariables())
         return;
       System.Version dbServerVersion = this.GetDataBaseServerVersion();
       if (dbServerVersion?.Major > 13)
-        traceHelper.Warning(string.Format("Be careful your Runtime version is '{0}' and Database server is V{1} (SQL Server {2}) : you cannot use MS SQLServer superior to V13 (MS SQLServer 2016) if your runtime is previous to R091.", this.GetRuntimeVersion(), (object) dbServerVersion.Major, (object) RequirementHelper.GetPublicSQLVersion(dbServerVersion)));
+        traceHelper.Warning(string.Format("Be careful your Runtime version is '{0}' and Database server is V{1} (SQL Server {2}) : you cannot use MS SQLServer superior to V13 (MS SQLServer 2016) if your runtime is previous to R091.", this.GetRuntimeVersion(), dbServerVersion.Major, RequirementHelper.GetPublicSQLVersion(dbServerVersion)));
       if (this.GetSqlServerLogin().Equals("sa"))
         return;
       traceHelper.Warning(string.Format("Be careful your Runtime version is '{0}' : you cannot use an other user than 'sa'  as sysadmin and a customized password, if your Runtime is previous to R091.", this.GetRuntimeVersion()));
@@ -691,22 +685,22 @@ namespace BeldeLix.Console.Comm
       string postgreSqlToolsDirectory = this.GetParameterValue("runtime.odbc.dbhome", this.SelectedRuntime)?.Trim();
       if (string.IsNullOrEmpty(postgreSqlToolsDirectory))
         postgreSqlToolsDirectory = this.AdxSolution.ComponentDatabase.GetStringValue("database.software.dbhome")?.Trim();
-      string str = parameterValue;
+      string toolsDirectory = parameterValue;
       if (string.IsNullOrEmpty(parameterValue))
-        str = postgreSqlToolsDirectory;
-      return str;
+        toolsDirectory = postgreSqlToolsDirectory;
+      return toolsDirectory;
     }
 
     public string GetPSQLCmd(XmlDocument configComponentDatabase)
     {
-      string str = configComponentDatabase.SelectSingleNode("/module/database.software.sqlodbctools")?.InnerText.Trim();
-      if (string.IsNullOrEmpty(str))
-        str = this.SelectedRuntime?.GetStringValue("runtime.odbc.tools")?.Trim();
+      string odbcTools = configComponentDatabase.SelectSingleNode("/module/database.software.sqlodbctools")?.InnerText.Trim();
+      if (string.IsNullOrEmpty(odbcTools))
+        odbcTools = this.SelectedRuntime?.GetStringValue("runtime.odbc.tools")?.Trim();
       string pfSeparator = this.IsLinuxRuntimePlatform() ? "/" : "\\";
       string separator = this.IsLinuxDbClientPlatform() ? "/" : "\\";
-      if (separator != pfSeparator && !string.IsNullOrEmpty(str) && str.IndexOf(separator) >= 0)
+      if (separator != pfSeparator && !string.IsNullOrEmpty(odbcTools) && odbcTools.IndexOf(separator) >= 0)
         pfSeparator = separator;
-      string psqlCmd = str;
+      string psqlCmd = odbcTools;
       if (!string.IsNullOrEmpty(psqlCmd))
       {
         if (!psqlCmd.EndsWith(pfSeparator))
@@ -744,23 +738,23 @@ namespace BeldeLix.Console.Comm
 
     public string GetSqlCmdPath(XmlDocument configComponentDatabase)
     {
-      string str1 = null;
+      string odbcTools = null;
       if (this.HasSqlCmd())
       {
-        str1 = configComponentDatabase.SelectSingleNode("/module/database.software.sqlodbctools")?.InnerText.Trim();
-        if (string.IsNullOrEmpty(str1))
-          str1 = this.SelectedRuntime?.GetStringValue("runtime.odbc.tools")?.Trim();
+        odbcTools = configComponentDatabase.SelectSingleNode("/module/database.software.sqlodbctools")?.InnerText.Trim();
+        if (string.IsNullOrEmpty(odbcTools))
+          odbcTools = this.SelectedRuntime?.GetStringValue("runtime.odbc.tools")?.Trim();
       }
-      string str2 = configComponentDatabase.SelectSingleNode("/module/database.software.dbhome")?.InnerText.Trim();
-      if (string.IsNullOrEmpty(str2))
-        str2 = this.SelectedRuntime?.GetStringValue("runtime.odbc.dbhome")?.Trim();
+      string dbHome = configComponentDatabase.SelectSingleNode("/module/database.software.dbhome")?.InnerText.Trim();
+      if (string.IsNullOrEmpty(dbHome))
+        dbHome = this.SelectedRuntime?.GetStringValue("runtime.odbc.dbhome")?.Trim();
       string pfSeparator = this.IsLinuxRuntimePlatform() ? "/" : "\\";
       string separator = this.IsLinuxDbClientPlatform() ? "/" : "\\";
-      if (separator != pfSeparator && !string.IsNullOrEmpty(str1) && str1.IndexOf(separator) >= 0)
+      if (separator != pfSeparator && !string.IsNullOrEmpty(odbcTools) && odbcTools.IndexOf(separator) >= 0)
         pfSeparator = separator;
-      string sqlCmdPath = str1;
-      if (string.IsNullOrEmpty(str1) && !string.IsNullOrEmpty(str2))
-        sqlCmdPath = str2;
+      string sqlCmdPath = odbcTools;
+      if (string.IsNullOrEmpty(odbcTools) && !string.IsNullOrEmpty(dbHome))
+        sqlCmdPath = dbHome;
       if (!string.IsNullOrEmpty(sqlCmdPath))
       {
         if (!sqlCmdPath.EndsWith(pfSeparator))
@@ -772,22 +766,22 @@ namespace BeldeLix.Console.Comm
 
     public bool CheckOdbcDatasource(string dbSourceName, IMonitoredTrace traceHelper)
     {
-      bool flag = true;
+      bool dataSourceExists = true;
       if (this.IsLinuxDbClientPlatform())
       {
-        traceHelper.Info(("Check Odbc datasource " + dbSourceName + ", server " + this.SelectedRuntime.ServerName));
-        flag = this.CheckLinuxOdbcDataSource(dbSourceName, traceHelper);
+        traceHelper.Info("Check Odbc datasource " + dbSourceName + ", server " + this.SelectedRuntime.ServerName);
+        dataSourceExists = this.CheckLinuxOdbcDataSource(dbSourceName, traceHelper);
       }
-      return flag;
+      return dataSourceExists;
     }
 
     private bool CheckLinuxOdbcDataSource(string dbSourceName, IMonitoredTrace traceHelper)
     {
-      bool flag = false;
+      bool dataSourceFound = false;
       string dataSources = this.GetLinuxOdbcDataSources(traceHelper);
       if (!string.IsNullOrEmpty(dataSources) && dataSources.IndexOf("[" + dbSourceName + "]", StringComparison.InvariantCultureIgnoreCase) >= 0)
-        flag = true;
-      return flag;
+        dataSourceFound = true;
+      return dataSourceFound;
     }
 
     public string DbLinkODBCName()
@@ -818,16 +812,16 @@ namespace BeldeLix.Console.Comm
     public string GetLinuxOdbcDataSources(IMonitoredTrace traceHelper)
     {
       string datasources = null;
-      string str1 = "/etc/odbc.ini";
+      string odbcIniPath = "/etc/odbc.ini";
       ISadFsq sadfsqClient = this.GetSadfsqClient();
-      string resp1;
-      if ((resp1 = sadfsqClient.IsFileExistUnix(str1)) == AdxServer.CST_RESPONSE_OK)
+      string response;
+      if ((response = sadfsqClient.IsFileExistUnix(odbcIniPath)) == AdxServer.CST_RESPONSE_OK)
       {
-        byte[] src;
-        resp1 = sadfsqClient.GetFile(str1, out src);
-        if (resp1 != AdxServer.CST_RESPONSE_OK)
-          traceHelper.Error(("Error while getting file '" + str1 + "' : " + resp1 + ". (CreateSqlOdbcLinux)"));
-        datasources = Encoding.UTF8.GetString(src);
+        byte[] odbcIniContent;
+        response = sadfsqClient.GetFile(odbcIniPath, out odbcIniContent);
+        if (response != AdxServer.CST_RESPONSE_OK)
+          traceHelper.Error("Error while getting file '" + odbcIniPath + "' : " + response + ". (CreateSqlOdbcLinux)");
+        datasources = Encoding.UTF8.GetString(odbcIniContent);
       }
       return datasources;
     }
@@ -836,7 +830,7 @@ namespace BeldeLix.Console.Comm
     {
       using (MemoryStream memoryStream = new MemoryStream(bytes))
       {
-        using (StreamReader streamReader = new StreamReader((Stream) memoryStream))
+        using (StreamReader streamReader = new StreamReader(memoryStream))
           return streamReader.ReadToEnd();
       }
     }
@@ -849,8 +843,8 @@ namespace BeldeLix.Console.Comm
 
     public System.Version GetDataBaseServerVersion()
     {
-      string input = this.GetParameterValue("database.software.dbver", (IAdxComponent) this.AdxSolution.ComponentDatabase);
-      return ParseHelper.ExtractVersion(input);
+      string versionText = this.GetParameterValue("database.software.dbver", this.AdxSolution.ComponentDatabase);
+      return ParseHelper.ExtractVersion(versionText);
     }
 
     public string GetSqlCmdOrOSqlVAR()
@@ -882,32 +876,32 @@ namespace BeldeLix.Console.Comm
       if (this.HasSqlCmd())
       {
         string parameterKey = "runtime.odbc.tools";
-        string str1 = this.SelectedRuntime.GetStringValue(parameterKey)?.Trim();
-        if (string.IsNullOrEmpty(str1))
+        string odbcTools = this.SelectedRuntime.GetStringValue(parameterKey)?.Trim();
+        if (string.IsNullOrEmpty(odbcTools))
         {
           parameterKey = "database.software.sqlodbctools";
-          str1 = this.AdxSolution.ComponentDatabase.GetStringValue(parameterKey)?.Trim();
+          odbcTools = this.AdxSolution.ComponentDatabase.GetStringValue(parameterKey)?.Trim();
         }
-        if (!string.IsNullOrEmpty(str1))
+        if (!string.IsNullOrEmpty(odbcTools))
         {
-          string str2 = str1 + "\\Binn\\bcp.exe";
+          string bcpPath = odbcTools + "\\Binn\\bcp.exe";
           if (this.IsLinuxRuntimePlatform())
-            str2 = str1 + "/bin/bcp";
-          traceHelper.Info(("Bcp path built from key '" + parameterKey + "', runtime " + this.SelectedRuntime?.Name + ": " + str1));
-          return str2;
+            bcpPath = odbcTools + "/bin/bcp";
+          traceHelper.Info("Bcp path built from key '" + parameterKey + "', runtime " + this.SelectedRuntime?.Name + ": " + odbcTools);
+          return bcpPath;
         }
-        traceHelper.Info(("Key '" + parameterKey + "' is missing in configurations.xml"));
+        traceHelper.Info("Key '" + parameterKey + "' is missing in configurations.xml");
       }
       ISadFsq sadfsqClient = this.GetSadfsqClient();
-      string stdOut1;
-      string StdErr1;
-      if (sadfsqClient != null && sadfsqClient.RunCmd("where bcp", out stdOut1, out StdErr1) == AdxServer.CST_RESPONSE_OK && !string.IsNullOrEmpty(stdOut1) && string.IsNullOrEmpty(StdErr1))
+      string stdOut;
+      string StdErr;
+      if (sadfsqClient != null && sadfsqClient.RunCmd("where bcp", out stdOut, out StdErr) == AdxServer.CST_RESPONSE_OK && !string.IsNullOrEmpty(stdOut) && string.IsNullOrEmpty(StdErr))
       {
-        string str = new StringReader(stdOut1).ReadLine();
-        if (!string.IsNullOrEmpty(str))
+        string bcpPath = new StringReader(stdOut).ReadLine();
+        if (!string.IsNullOrEmpty(bcpPath))
         {
-          traceHelper.Info(("Bcp path built from system PATH variable : " + str));
-          return str;
+          traceHelper.Info("Bcp path built from system PATH variable : " + bcpPath);
+          return bcpPath;
         }
       }
       return this.GetBcpPathLegacy(traceHelper);
@@ -915,23 +909,23 @@ namespace BeldeLix.Console.Comm
 
     private string GetBcpPathLegacy(IMonitoredTrace traceHelper)
     {
-      string str1 = this.SelectedRuntime.GetStringValue("runtime.odbc.dbhome")?.Trim();
-      if (string.IsNullOrEmpty(str1))
-        str1 = this.AdxSolution.ComponentDatabase.GetStringValue("database.software.dbhome");
-      int result;
-      if (!int.TryParse(this.AdxSolution.ComponentDatabase.GetStringValue("database.software.dbver"), out result))
-        result = 14;
-      string str2 = str1.Substring(0, str1.Length - 9) ?? "";
-      string str3 = str2 + (str2.EndsWith("\\") ? string.Empty : "\\");
-      string str4;
-      if (result == 13 || result == 14)
-        str4 = str3 + "Client SDK\\ODBC\\130\\Tools\\Binn\\bcp.exe";
-      else if (result == 16 || result == 17 || result == 15)
-        str4 = str3 + "Client SDK\\ODBC\\170\\Tools\\Binn\\bcp.exe";
+      string dbHome = this.SelectedRuntime.GetStringValue("runtime.odbc.dbhome")?.Trim();
+      if (string.IsNullOrEmpty(dbHome))
+        dbHome = this.AdxSolution.ComponentDatabase.GetStringValue("database.software.dbhome");
+      int dbVersion;
+      if (!int.TryParse(this.AdxSolution.ComponentDatabase.GetStringValue("database.software.dbver"), out dbVersion))
+        dbVersion = 14;
+      string sqlServerRoot = dbHome.Substring(0, dbHome.Length - 9) ?? "";
+      string sqlServerRootDir = sqlServerRoot + (sqlServerRoot.EndsWith("\\") ? string.Empty : "\\");
+      string bcpPath;
+      if (dbVersion == 13 || dbVersion == 14)
+        bcpPath = sqlServerRootDir + "Client SDK\\ODBC\\130\\Tools\\Binn\\bcp.exe";
+      else if (dbVersion == 16 || dbVersion == 17 || dbVersion == 15)
+        bcpPath = sqlServerRootDir + "Client SDK\\ODBC\\170\\Tools\\Binn\\bcp.exe";
       else
-        str4 = str1 + "\\Binn\\bcp.exe";
-      traceHelper.Info(string.Format("Bcp path : {0}   DbHome: {1}  DbVersion: {2}", str4, str1, result));
-      return str4;
+        bcpPath = dbHome + "\\Binn\\bcp.exe";
+      traceHelper.Info(string.Format("Bcp path : {0}   DbHome: {1}  DbVersion: {2}", bcpPath, dbHome, dbVersion));
+      return bcpPath;
     }
 
     public string CreateAdxFile(string folderName, string folderPwd, IMonitoredTrace traceHelper)
@@ -939,8 +933,8 @@ namespace BeldeLix.Console.Comm
       IText text = Resources.ResourceHelper.GetText(this.cfgConfig);
       traceHelper.Info(text.GetText("msgBeginPwdAdx"));
       string path = this.SelectedRuntime.Path;
-      string str1 = null;
-      string str2 = "";
+      string command = null;
+      string adxTool = "";
       string systemPwd = null;
       string quotedPwd = this.IsLinuxRuntimePlatform() ? "'" + folderPwd?.Replace("'", "'\\''") + "'" : "\"" + folderPwd + "\"";
       switch (this.AdxSolution.ComponentDatabase.Type?.ToUpper())
@@ -948,73 +942,73 @@ namespace BeldeLix.Console.Comm
         case "ORACLE":
           if (this.IsLinuxRuntimePlatform())
           {
-            str1 = ". " + path + "/.profile\n";
+            command = ". " + path + "/.profile\n";
           }
           else
           {
             string systemLogin = this.GetOracleSystemLogin();
             systemPwd = this.GetOracleSystemPwd();
-            str1 = "Call " + path + "\\bin\\env.bat\r\n";
-            str1 = str1 + "sqlplus " + systemLogin + "/" + systemPwd + "  @%TMPDIR%\\" + folderName + ".sql\r\n";
+            command = "Call " + path + "\\bin\\env.bat\r\n";
+            command = command + "sqlplus " + systemLogin + "/" + systemPwd + "  @%TMPDIR%\\" + folderName + ".sql\r\n";
           }
           string tableSpace = this.GetOracleTableSpace(folderName, traceHelper);
-          traceHelper.Debug(("CreateAdxFile(folder: " + folderName + ", pwd : <hidden>)  Tablespace found : '" + tableSpace + "'. "));
-          str2 = "adxora";
-          str1 = str1 + "adxora -b " + this.AdxSolution.ComponentDatabase.GetStringValue("database.lornetro.orasid") + " -u " + folderName + " -p " + quotedPwd + (!string.IsNullOrEmpty(tableSpace) ? " -d " + tableSpace + " " : string.Empty) + " " + folderName;
+          traceHelper.Debug("CreateAdxFile(folder: " + folderName + ", pwd : <hidden>)  Tablespace found : '" + tableSpace + "'. ");
+          adxTool = "adxora";
+          command = command + "adxora -b " + this.AdxSolution.ComponentDatabase.GetStringValue("database.lornetro.orasid") + " -u " + folderName + " -p " + quotedPwd + (!string.IsNullOrEmpty(tableSpace) ? " -d " + tableSpace + " " : string.Empty) + " " + folderName;
           break;
         case "AZUREPOOL":
         case "SQLSERVER":
-          str2 = "adxodbc";
+          adxTool = "adxodbc";
           if (this.IsLinuxRuntimePlatform())
           {
-            str1 = ". " + path + "/.profile\n";
-            str1 = str1 + "adxodbc -b ${SQLS7_SID} -u " + folderName + " -p " + quotedPwd + " -d ${DATASOURCE} " + folderName;
+            command = ". " + path + "/.profile\n";
+            command = command + "adxodbc -b ${SQLS7_SID} -u " + folderName + " -p " + quotedPwd + " -d ${DATASOURCE} " + folderName;
             break;
           }
-          str1 = "Call " + path + "\\bin\\env.bat\r\n";
-          str1 = str1 + "adxodbc -b %SQLS7_SID% -u " + folderName + " -p " + quotedPwd + " -d %DATASOURCE% " + folderName;
+          command = "Call " + path + "\\bin\\env.bat\r\n";
+          command = command + "adxodbc -b %SQLS7_SID% -u " + folderName + " -p " + quotedPwd + " -d %DATASOURCE% " + folderName;
           break;
         case "POSTGRESQL":
-          str2 = "adxpgs";
-          string str3 = "Require";
+          adxTool = "adxpgs";
+          string sslMode = "Require";
           if (!string.IsNullOrEmpty(this.AdxSolution.ComponentDatabase.GetStringValue("database.lornetro.sslmode")))
-            str3 = this.AdxSolution.ComponentDatabase.GetStringValue("database.lornetro.sslmode");
+            sslMode = this.AdxSolution.ComponentDatabase.GetStringValue("database.lornetro.sslmode");
           if (this.IsLinuxRuntimePlatform())
           {
-            str1 = ". " + path + "/.profile\n";
-            str1 = str1 + "adxpgs -h ${DB_SERVERNAME}  -n ${DB_PORT} -b ${PGSQL_SID} -u " + folderName.ToLower() + " -p " + quotedPwd + " ";
-            if (str3.Equals("Require", StringComparison.InvariantCultureIgnoreCase))
-              str1 += " -m require ";
-            str1 += folderName;
+            command = ". " + path + "/.profile\n";
+            command = command + "adxpgs -h ${DB_SERVERNAME}  -n ${DB_PORT} -b ${PGSQL_SID} -u " + folderName.ToLower() + " -p " + quotedPwd + " ";
+            if (sslMode.Equals("Require", StringComparison.InvariantCultureIgnoreCase))
+              command += " -m require ";
+            command += folderName;
             break;
           }
-          str1 = "Call " + path + "\\bin\\env.bat\r\n";
-          str1 = str1 + "adxpgs -h %DB_SERVERNAME%  -n %DB_PORT% -b %PGSQL_SID% -u " + folderName.ToLower() + " -p " + quotedPwd + " ";
-          if (str3.Equals("Require", StringComparison.InvariantCultureIgnoreCase))
-            str1 += " -m require ";
-          str1 += folderName;
+          command = "Call " + path + "\\bin\\env.bat\r\n";
+          command = command + "adxpgs -h %DB_SERVERNAME%  -n %DB_PORT% -b %PGSQL_SID% -u " + folderName.ToLower() + " -p " + quotedPwd + " ";
+          if (sslMode.Equals("Require", StringComparison.InvariantCultureIgnoreCase))
+            command += " -m require ";
+          command += folderName;
           break;
         default:
-          traceHelper.Error(("Unknown database type  " + this.AdxSolution.ComponentDatabase.Type + ". (LibAdm.CreateAdxFile)"));
+          traceHelper.Error("Unknown database type  " + this.AdxSolution.ComponentDatabase.Type + ". (LibAdm.CreateAdxFile)");
           break;
       }
-      string logCommand = str1?.Replace(quotedPwd, "<hidden>").Replace(folderPwd, "<hidden>");
+      string logCommand = command?.Replace(quotedPwd, "<hidden>").Replace(folderPwd, "<hidden>");
       if (!string.IsNullOrEmpty(systemPwd))
         logCommand = logCommand?.Replace(systemPwd, "<hidden>");
-      traceHelper.Debug(("Creating '" + str2 + "' file. Command: " + logCommand));
+      traceHelper.Debug("Creating '" + adxTool + "' file. Command: " + logCommand);
       string stdOut;
       string StdErr;
-      string str4 = this.GetSadfsqClient().RunCmd(str1, out stdOut, out StdErr);
-      if (str4 != CST_RESPONSE_OK || !string.IsNullOrEmpty(StdErr))
+      string response = this.GetSadfsqClient().RunCmd(command, out stdOut, out StdErr);
+      if (response != CST_RESPONSE_OK || !string.IsNullOrEmpty(StdErr))
       {
         if (this.IsLinuxRuntimePlatform() && StdErr.IndexOf("Unable to open") >= 0)
         {
-          traceHelper.Warning(("Retrying as sudoer (" + this.GetSadfsqClient().GetExecutionUser() + ")..."));
-          str4 = this.GetSadfsqClient().RunUnixCmd(str1, true, out stdOut, out StdErr);
+          traceHelper.Warning("Retrying as sudoer (" + this.GetSadfsqClient().GetExecutionUser() + ")...");
+          response = this.GetSadfsqClient().RunUnixCmd(command, true, out stdOut, out StdErr);
         }
-        if (str4 != CST_RESPONSE_OK || !string.IsNullOrEmpty(StdErr))
+        if (response != CST_RESPONSE_OK || !string.IsNullOrEmpty(StdErr))
         {
-          traceHelper.Error((text.GetText("errExecSQL") + Config.LocalPlatformBr + str4 + Config.LocalPlatformBr + stdOut + Config.LocalPlatformBr + StdErr));
+          traceHelper.Error(text.GetText("errExecSQL") + Config.LocalPlatformBr + response + Config.LocalPlatformBr + stdOut + Config.LocalPlatformBr + StdErr);
           return AdxServer.CST_RESPONSE_NOK;
         }
       }
@@ -1025,100 +1019,96 @@ namespace BeldeLix.Console.Comm
     public int GetOracleDbBlockSize(ITrace traceHelper, out int maxTableSpaceMb)
     {
       maxTableSpaceMb = -1;
-      string str1 = "show parameter db_block_size";
-      string str2 = string.Empty;
+      string sqlQuery = "show parameter db_block_size";
+      string command = string.Empty;
       string path = this.SelectedRuntime.Path;
       if (this.IsLinuxRuntimePlatform())
       {
-        str2 = str2 + ". " + path + "/.profile\n";
-        str2 += "cd  ${TMPDIR}\n";
-        str2 = str2 + "echo " + str1 + " \\; | sqlplus -S -L " + this.GetOracleSystemLogin() + "/" + this.GetOracleSystemPwd() + "\n";
+        command = command + ". " + path + "/.profile\n";
+        command += "cd  ${TMPDIR}\n";
+        command = command + "echo " + sqlQuery + " \\; | sqlplus -S -L " + this.GetOracleSystemLogin() + "/" + this.GetOracleSystemPwd() + "\n";
       }
       else
       {
-        str2 = str2 + "call " + path + "\\bin\\env.bat\r\n";
-        str2 += "cd /d  %TMPDIR%\r\n";
-        str2 = str2 + "echo " + str1 + "; | %EXE_SQL% -S -L " + this.GetOracleSystemLogin() + "/" + this.GetOracleSystemPwd() + "\r\n";
+        command = command + "call " + path + "\\bin\\env.bat\r\n";
+        command += "cd /d  %TMPDIR%\r\n";
+        command = command + "echo " + sqlQuery + "; | %EXE_SQL% -S -L " + this.GetOracleSystemLogin() + "/" + this.GetOracleSystemPwd() + "\r\n";
       }
       string stdOut;
       string StdErr;
-      if (this.GetSadfsqClient().RunCmd(str2, out stdOut, out StdErr) != CST_RESPONSE_OK || !string.IsNullOrEmpty(StdErr))
+      if (this.GetSadfsqClient().RunCmd(command, out stdOut, out StdErr) != CST_RESPONSE_OK || !string.IsNullOrEmpty(StdErr))
       {
         traceHelper.Error(stdOut);
-        traceHelper.Error(("Error in GetOracleDbBlockSize(). Message : " + StdErr));
+        traceHelper.Error("Error in GetOracleDbBlockSize(). Message : " + StdErr);
         return -1;
       }
       if (stdOut.IndexOf("ERROR", StringComparison.InvariantCultureIgnoreCase) >= 0)
       {
-        traceHelper.Error(("Error in GetOracleDbBlockSize(). Message : " + stdOut));
+        traceHelper.Error("Error in GetOracleDbBlockSize(). Message : " + stdOut);
         return -1;
       }
       string strDbSize = null;
       using (StringReader stringReader = new StringReader(stdOut))
       {
-        string str3;
-        while ((str3 = stringReader.ReadLine()) != null)
+        string line;
+        while ((line = stringReader.ReadLine()) != null)
         {
-          if (!string.IsNullOrEmpty(str3) && str3.StartsWith("db_block_size"))
-            strDbSize = str3;
+          if (!string.IsNullOrEmpty(line) && line.StartsWith("db_block_size"))
+            strDbSize = line;
         }
       }
       int dbBlockSize = -2;
-      foreach (string input in (strDbSize ?? string.Empty).Split(new char[2]
+      foreach (string token in (strDbSize ?? string.Empty).Split(new[] { '\t', ' ' }, StringSplitOptions.RemoveEmptyEntries))
       {
-        '\t',
-        ' '
-      }, StringSplitOptions.RemoveEmptyEntries))
-      {
-        if (Regex.IsMatch(input, "^\\d+$") && int.TryParse(input, out dbBlockSize))
+        if (Regex.IsMatch(token, "^\\d+$") && int.TryParse(token, out dbBlockSize))
           break;
       }
       if (dbBlockSize > 0)
       {
-        double num = 4194.303;
-        maxTableSpaceMb = (int) (num * (double) dbBlockSize) / 1024;
+        double maxDataFileKiloBlocks = 4194.303;
+        maxTableSpaceMb = (int) (maxDataFileKiloBlocks * (double) dbBlockSize) / 1024;
       }
       return dbBlockSize;
     }
 
     public string GetOracleTableSpace(string foldername, IMonitoredTrace traceHelper)
     {
-      string str1 = "select DEFAULT_TABLESPACE from dba_users where USERNAME=" + (this.IsLinuxRuntimePlatform() ? "\\" : string.Empty) + "'" + foldername + (this.IsLinuxRuntimePlatform() ? "\\" : string.Empty) + "'";
-      string str2 = string.Empty;
+      string sqlQuery = "select DEFAULT_TABLESPACE from dba_users where USERNAME=" + (this.IsLinuxRuntimePlatform() ? "\\" : string.Empty) + "'" + foldername + (this.IsLinuxRuntimePlatform() ? "\\" : string.Empty) + "'";
+      string command = string.Empty;
       string path = this.SelectedRuntime.Path;
       if (this.IsLinuxRuntimePlatform())
       {
-        str2 = str2 + ". " + path + "/.profile\n";
-        str2 += "cd ${TMPDIR}\n";
-        str2 = str2 + "echo " + str1 + " \\; | sqlplus -S -L " + this.GetOracleSystemLogin() + "/" + this.GetOracleSystemPwd() + "\n";
+        command = command + ". " + path + "/.profile\n";
+        command += "cd ${TMPDIR}\n";
+        command = command + "echo " + sqlQuery + " \\; | sqlplus -S -L " + this.GetOracleSystemLogin() + "/" + this.GetOracleSystemPwd() + "\n";
       }
       else
       {
-        str2 = str2 + "call " + path + "\\bin\\env.bat\r\n";
-        str2 += "cd /d %TMPDIR%\r\n";
-        str2 = str2 + "echo " + str1 + "; | %EXE_SQL% -S -L " + this.GetOracleSystemLogin() + "/" + this.GetOracleSystemPwd() + "\r\n";
+        command = command + "call " + path + "\\bin\\env.bat\r\n";
+        command += "cd /d %TMPDIR%\r\n";
+        command = command + "echo " + sqlQuery + "; | %EXE_SQL% -S -L " + this.GetOracleSystemLogin() + "/" + this.GetOracleSystemPwd() + "\r\n";
       }
       string stdOut;
       string StdErr;
-      if (this.GetSadfsqClient().RunCmd(str2, out stdOut, out StdErr) != CST_RESPONSE_OK || !string.IsNullOrEmpty(StdErr))
+      if (this.GetSadfsqClient().RunCmd(command, out stdOut, out StdErr) != CST_RESPONSE_OK || !string.IsNullOrEmpty(StdErr))
       {
         traceHelper.Error(stdOut);
-        traceHelper.Error(("Error in GetOracleTableSpace(). Message : " + StdErr));
+        traceHelper.Error("Error in GetOracleTableSpace(). Message : " + StdErr);
         return null;
       }
       if (stdOut.IndexOf("ERROR", StringComparison.InvariantCultureIgnoreCase) >= 0)
       {
-        traceHelper.Error(("Error in GetOracleTableSpace(). Message : " + stdOut));
+        traceHelper.Error("Error in GetOracleTableSpace(). Message : " + stdOut);
         return null;
       }
       string oracleTableSpace = null;
       using (StringReader stringReader = new StringReader(stdOut))
       {
-        string str3;
-        while ((str3 = stringReader.ReadLine()) != null)
+        string line;
+        while ((line = stringReader.ReadLine()) != null)
         {
-          if (!string.IsNullOrEmpty(str3) && !str3.StartsWith("DEFAULT_TABLESPACE") && !str3.StartsWith("----"))
-            oracleTableSpace = str3;
+          if (!string.IsNullOrEmpty(line) && !line.StartsWith("DEFAULT_TABLESPACE") && !line.StartsWith("----"))
+            oracleTableSpace = line;
         }
       }
       return oracleTableSpace;
@@ -1130,45 +1120,45 @@ namespace BeldeLix.Console.Comm
       out string strOut,
       out string strErr)
     {
-      string str1 = string.Empty;
+      string command = string.Empty;
       string quotedPassword = "'" + folderPassword?.Replace("'", "'\\''") + "'";
       switch (this.AdxSolution.ComponentDatabase.Type?.ToUpper())
       {
         case "ORACLE":
           if (this.IsLinuxRuntimePlatform())
           {
-            str1 = ". " + this.SelectedRuntime.Path + "/.profile\n";
-            str1 = str1 + "echo exit | sqlplus -S -L " + folderNameUserName + "/" + quotedPassword + "\n";
+            command = ". " + this.SelectedRuntime.Path + "/.profile\n";
+            command = command + "echo exit | sqlplus -S -L " + folderNameUserName + "/" + quotedPassword + "\n";
             break;
           }
-          str1 = "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat\r\n";
-          str1 = str1 + "echo exit | %EXE_SQL% -S -L \"" + folderNameUserName + "/" + folderPassword + "\"\r\n";
+          command = "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat\r\n";
+          command = command + "echo exit | %EXE_SQL% -S -L \"" + folderNameUserName + "/" + folderPassword + "\"\r\n";
           break;
         case "AZUREPOOL":
         case "SQLSERVER":
           if (this.IsLinuxRuntimePlatform())
           {
-            str1 = ". " + this.SelectedRuntime.Path + "/.profile\n";
-            str1 = str1 + this.GetSqlCmdOrOSqlVAR() + " -U " + folderNameUserName + " -S ${DB_NAM} -d ${SQLS7_SID} -Q \"exit\" -P " + quotedPassword + "\n";
+            command = ". " + this.SelectedRuntime.Path + "/.profile\n";
+            command = command + this.GetSqlCmdOrOSqlVAR() + " -U " + folderNameUserName + " -S ${DB_NAM} -d ${SQLS7_SID} -Q \"exit\" -P " + quotedPassword + "\n";
             break;
           }
-          str1 = "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat\r\n";
-          str1 = str1 + this.GetSqlCmdOrOSqlVAR() + " -U " + folderNameUserName + " -S %DB_NAM% -d %SQLS7_SID% -Q \"exit\" -P \"" + folderPassword + "\"\r\n";
+          command = "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat\r\n";
+          command = command + this.GetSqlCmdOrOSqlVAR() + " -U " + folderNameUserName + " -S %DB_NAM% -d %SQLS7_SID% -Q \"exit\" -P \"" + folderPassword + "\"\r\n";
           break;
         case "POSTGRESQL":
           if (this.IsLinuxRuntimePlatform())
           {
-            str1 = ". " + this.SelectedRuntime.Path + "/.profile\n";
-            str1 = str1 + "PGPASSWORD=" + quotedPassword + " " + this.GetPGSqlVar() + " -h ${DB_SERVERNAME} -p ${DB_PORT} -d ${PGSQL_SID} -U " + folderNameUserName?.ToLower() + " -c \"\\q\"\n";
+            command = ". " + this.SelectedRuntime.Path + "/.profile\n";
+            command = command + "PGPASSWORD=" + quotedPassword + " " + this.GetPGSqlVar() + " -h ${DB_SERVERNAME} -p ${DB_PORT} -d ${PGSQL_SID} -U " + folderNameUserName?.ToLower() + " -c \"\\q\"\n";
             break;
           }
-          str1 = "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat\r\n";
-          str1 = str1 + "set \"PGPASSWORD=" + folderPassword + "\"\r\n" + this.GetPGSqlVar() + " -h %DB_SERVERNAME% -p %DB_PORT% -d %PGSQL_SID% -U " + folderNameUserName?.ToLower() + " -c \"\\q\"\r\n";
+          command = "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat\r\n";
+          command = command + "set \"PGPASSWORD=" + folderPassword + "\"\r\n" + this.GetPGSqlVar() + " -h %DB_SERVERNAME% -p %DB_PORT% -d %PGSQL_SID% -U " + folderNameUserName?.ToLower() + " -c \"\\q\"\r\n";
           break;
       }
       if (adxAdminHelper == null)
         adxAdminHelper = new AdxAdminHelper(AdxSolution, SelectedRuntime?.ToXml(), cfgConfig);
-      string msgResponse = GetSadfsqClient().RunCmd(str1, out strOut, out strErr);
+      string msgResponse = GetSadfsqClient().RunCmd(command, out strOut, out strErr);
       if (msgResponse == "OK" && strOut.IndexOf("ERROR") >= 0 && string.IsNullOrEmpty(strErr))
         strErr = strOut;
       return msgResponse;
@@ -1190,14 +1180,14 @@ namespace BeldeLix.Console.Comm
       if (powerShellVersion == null)
       {
         StringReader stringReader = new StringReader(stdOut);
-        string str = null;
-        bool flag = false;
-        while (!flag && (str = stringReader.ReadLine()) != null)
+        string line = null;
+        bool powerShellFound = false;
+        while (!powerShellFound && (line = stringReader.ReadLine()) != null)
         {
-          if (str.IndexOf("PowerShell", StringComparison.InvariantCultureIgnoreCase) >= 0)
-            flag = true;
+          if (line.IndexOf("PowerShell", StringComparison.InvariantCultureIgnoreCase) >= 0)
+            powerShellFound = true;
         }
-        powerShellVersion = !string.IsNullOrEmpty(str) ? ParseHelper.GetVersionFromString(str, (Regex) null) : null;
+        powerShellVersion = !string.IsNullOrEmpty(line) ? ParseHelper.GetVersionFromString(line, null) : null;
       }
       string pwshversion = (powerShellVersion != null ? powerShellVersion.ToString() : null) ?? "Unknown";
       string pwshMinVersion = requirement.PowershellMinVersion?.ToString();
@@ -1215,35 +1205,35 @@ namespace BeldeLix.Console.Comm
         case "AZUREPOOL":
         case "SQLSERVER":
           cmd = sadfsqClient.RunCmd("\"" + parameterValue + "\" -command \"Get-InstalledModule\"", out stdOut, out StdErr);
-          StringReader stringReader1 = new StringReader(stdOut);
-          string str1 = null;
-          bool flag1 = false;
-          while (!flag1 && (str1 = stringReader1.ReadLine()) != null)
+          StringReader modulesReader = new StringReader(stdOut);
+          string moduleLine = null;
+          bool sqlModuleFound = false;
+          while (!sqlModuleFound && (moduleLine = modulesReader.ReadLine()) != null)
           {
-            if (str1.IndexOf(requirement.PowershellModules, StringComparison.InvariantCultureIgnoreCase) >= 0)
-              flag1 = true;
+            if (moduleLine.IndexOf(requirement.PowershellModules, StringComparison.InvariantCultureIgnoreCase) >= 0)
+              sqlModuleFound = true;
           }
-          if (!flag1)
+          if (!sqlModuleFound)
             return true;
-          System.Version version = !string.IsNullOrEmpty(str1) ? ParseHelper.GetVersionFromString(str1, (Regex) null) : null;
-          if (!(version != null) || !(pwshSqlModuleMinVersion != null) || !(version < pwshSqlModuleMinVersion))
+          System.Version sqlModuleVersion = !string.IsNullOrEmpty(moduleLine) ? ParseHelper.GetVersionFromString(moduleLine, null) : null;
+          if (!(sqlModuleVersion != null) || !(pwshSqlModuleMinVersion != null) || !(sqlModuleVersion < pwshSqlModuleMinVersion))
             return false;
-          pwshSqlModuleCurrentVersionStr = version.ToString();
+          pwshSqlModuleCurrentVersionStr = sqlModuleVersion.ToString();
           message = BuildWarningMessage(message, pwshversion, pwshMinVersion, pwshSqlModuleMinVersion, pwshSqlModuleCurrentVersionStr);
           return true;
         case "POSTGRESQL":
           cmd = sadfsqClient.RunCmd("\"" + parameterValue + "\" -command \"Get-InstalledModule\"", out stdOut, out StdErr);
-          StringReader stringReader3 = new StringReader(stdOut);
-          string str3 = null;
-          bool flag3 = false;
-          while (!flag3 && (str3 = stringReader3.ReadLine()) != null)
+          StringReader simplySqlReader = new StringReader(stdOut);
+          string simplySqlLine = null;
+          bool simplySqlFound = false;
+          while (!simplySqlFound && (simplySqlLine = simplySqlReader.ReadLine()) != null)
           {
-            if (str3.IndexOf("SimplySql", StringComparison.InvariantCultureIgnoreCase) >= 0)
-              flag3 = true;
+            if (simplySqlLine.IndexOf("SimplySql", StringComparison.InvariantCultureIgnoreCase) >= 0)
+              simplySqlFound = true;
           }
-          if (!flag3)
+          if (!simplySqlFound)
             message = "SimplySql pwsh module not found.\r\n Launch this command to install it: sudo pwsh -command \"Install-module SimplySql -Scope AllUsers\"\r\n";
-          return !flag3;
+          return !simplySqlFound;
       }
       return false;
     }
@@ -1259,7 +1249,7 @@ namespace BeldeLix.Console.Comm
                                                                     SelectedRuntime.ServerName, 
                                                                     currentPwshVersionStr, 
                                                                     pwshMinVersion, 
-                                                                    "runtime.powershell.path=" + GetParameterValue("runtime.powershell.path", (IAdxComponent) SelectedRuntime), 
+                                                                    "runtime.powershell.path=" + GetParameterValue("runtime.powershell.path", SelectedRuntime), 
                                                                     string.Format(" -MinimumVersion {0}", pwshSqlModuleMinVersion), 
                                                                     pwshSqlModuleCurrentVersionStr)
                                   .Trim();
@@ -1277,7 +1267,7 @@ namespace BeldeLix.Console.Comm
                                                                    SelectedRuntime.ServerName, 
                                                                    currentPwshVersionStr, 
                                                                    pwshMinVersion, 
-                                                                  "runtime.powershell.path=" + GetParameterValue("runtime.powershell.path", (IAdxComponent) SelectedRuntime))
+                                                                  "runtime.powershell.path=" + GetParameterValue("runtime.powershell.path", SelectedRuntime))
                                  .Trim();
           break;
       }
@@ -1326,45 +1316,45 @@ namespace BeldeLix.Console.Comm
       message = text.GetText("wngRuntimeOracleVersionRemoteDb")?.Trim();
       message = string.Format(message, this.GetRuntimeVersion(), minVersion, currentVersion);
       ISadFsq adxAdminSadfsq = this.GetSadfsqClient();
-      string s = adxAdminSadfsq.Platform == "UNIX" ? ". " + this.SelectedRuntime.Path + "/.profile" + adxAdminSadfsq.PfBreakRow : "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat" + adxAdminSadfsq.PfBreakRow;
-      string cmd = s + "\"" + detectedDbHome + adxAdminSadfsq.PfSeparator + "bin" + adxAdminSadfsq.PfSeparator + "sqlplus\" -Version";
+      string envCommand = adxAdminSadfsq.Platform == "UNIX" ? ". " + this.SelectedRuntime.Path + "/.profile" + adxAdminSadfsq.PfBreakRow : "Call " + this.SelectedRuntime.Path + "\\bin\\env.bat" + adxAdminSadfsq.PfBreakRow;
+      string cmd = envCommand + "\"" + detectedDbHome + adxAdminSadfsq.PfSeparator + "bin" + adxAdminSadfsq.PfSeparator + "sqlplus\" -Version";
       string stdOut;
       string StdErr;
       if (adxAdminSadfsq.RunCmd(cmd, out stdOut, out StdErr) != "OK" || !string.IsNullOrEmpty(StdErr))
         return true;
       System.Version OracleBinVersion = null;
       StringReader stringReader = new StringReader(stdOut);
-      string str;
-      while ((str = stringReader.ReadLine()) != null)
+      string line;
+      while ((line = stringReader.ReadLine()) != null)
       {
-        if (str.IndexOf("SQL*Plus", StringComparison.OrdinalIgnoreCase) >= 0)
+        if (line.IndexOf("SQL*Plus", StringComparison.OrdinalIgnoreCase) >= 0)
         {
-          OracleBinVersion = ParseHelper.GetVersionFromString(str?.Trim(), (Regex) null);
+          OracleBinVersion = ParseHelper.GetVersionFromString(line?.Trim(), null);
           if (OracleBinVersion != null)
             break;
         }
       }
-      System.Version local1 = OracleBinVersion;
-      int? nullable2 = local1 != null ? new int?(local1.Major) : new int?();
-      System.Version oracleVersion1 = requirement.OracleVersion;
-      int? nullable3 = oracleVersion1 != null ? new int?(oracleVersion1.Major) : new int?();
-      if (nullable2.GetValueOrDefault() >= nullable3.GetValueOrDefault() & nullable2.HasValue & nullable3.HasValue)
+      System.Version binVersion = OracleBinVersion;
+      int? binMajorVersion = binVersion != null ? new int?(binVersion.Major) : new int?();
+      System.Version requiredOracleVersion = requirement.OracleVersion;
+      int? requiredMajorVersion = requiredOracleVersion != null ? new int?(requiredOracleVersion.Major) : new int?();
+      if (binMajorVersion.GetValueOrDefault() >= requiredMajorVersion.GetValueOrDefault() & binMajorVersion.HasValue & requiredMajorVersion.HasValue)
         return false;
       return true;
     }
 
     public static string IsItSymbolicLinkPath(string applicationPath, ISadFsq sadfsqCli, out string stdOut)
     {
-      string str = "OK";
+      string response = "OK";
       stdOut = string.Empty;
       if (sadfsqCli.Platform != "UNIX")
       {
         string cmd = "@echo off\r\n" + "set file_to_test=" + applicationPath + "\r\n" + "for %%i in (\"%file_to_test%\") do set attribute=%%~ai\r\n" + "set attribute=%attribute:~8,1%\r\n" + "if \"%attribute%\" == \"l\" (\r\n" + "    echo itssymlink\r\n" + ") else (\r\n" + "    echo notsymlink\r\n" + ")\r\n";
         string StdErr;
-        str = sadfsqCli.RunCmd(cmd, out stdOut, out StdErr);
+        response = sadfsqCli.RunCmd(cmd, out stdOut, out StdErr);
         stdOut = stdOut?.Trim();
       }
-      return str;
+      return response;
     }
 
     public static string GetSymbolicLink(
@@ -1372,36 +1362,36 @@ namespace BeldeLix.Console.Comm
       ISadFsq sadfsqCli,
       out string stdOut)
     {
-      string str = "OK";
+      string response = "OK";
       stdOut = string.Empty;
       if (sadfsqCli.Platform != "UNIX" && applicationPath.LastIndexOf("\\") >= 0)
       {
-        string input1 = applicationPath.Substring(0, applicationPath.LastIndexOf("\\"));
-        string input2 = applicationPath.Substring(applicationPath.LastIndexOf("\\") + 1);
-        string cmd = "@echo off\r\n" + "for /f \"tokens=2 delims=[]\" %%H in  ('dir /al " + input1 + " ^| findstr /i /c:\"" + input2 + "\"') do (  echo %%H );";
+        string parentDirectory = applicationPath.Substring(0, applicationPath.LastIndexOf("\\"));
+        string linkName = applicationPath.Substring(applicationPath.LastIndexOf("\\") + 1);
+        string cmd = "@echo off\r\n" + "for /f \"tokens=2 delims=[]\" %%H in  ('dir /al " + parentDirectory + " ^| findstr /i /c:\"" + linkName + "\"') do (  echo %%H );";
         string StdErr;
-        str = sadfsqCli.RunCmd(cmd, out stdOut, out StdErr);
+        response = sadfsqCli.RunCmd(cmd, out stdOut, out StdErr);
         stdOut = stdOut?.Trim();
       }
-      return str;
+      return response;
     }
 
     public static bool CheckTcpPortFromConsole(string address, string port, out string errorMessage)
     {
       errorMessage = null;
-      bool flag = true;
+      bool isPortOpen = true;
       try
       {
-        int num = int.Parse(port);
-        using (TcpClient tcpClient = new TcpClient(address, num))
-          new StreamWriter((Stream) tcpClient.GetStream()).AutoFlush = true;
+        int portNumber = int.Parse(port);
+        using (TcpClient tcpClient = new TcpClient(address, portNumber))
+          new StreamWriter(tcpClient.GetStream()).AutoFlush = true;
       }
       catch (Exception ex)
       {
         errorMessage = ex.Message;
-        flag = false;
+        isPortOpen = false;
       }
-      return flag;
+      return isPortOpen;
     }
 
     public static string GetTnsNameContent(
@@ -1424,34 +1414,34 @@ namespace BeldeLix.Console.Comm
     {
       if (adxComponentRuntimes == null || adxComponentRuntimes.Count == 0)
         return;
-      bool flag = SolutionHelper.IsConsoleRunningOnWindows();
-      string str1 = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + Config.LocalPlatformSep + "LauncherSolution.exe";
-      string str2 = !flag ? "mono " : "";
-      string str3 = !flag ? "#" : "REM";
-      string str4 = "ENTER_THE_ACCOUNT_PASSWORD";
+      bool isWindows = SolutionHelper.IsConsoleRunningOnWindows();
+      string launcherPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + Config.LocalPlatformSep + "LauncherSolution.exe";
+      string monoPrefix = !isWindows ? "mono " : "";
+      string commentPrefix = !isWindows ? "#" : "REM";
+      string passwordPlaceholder = "ENTER_THE_ACCOUNT_PASSWORD";
       IAdxAdmin adminClient = ClientBuilder.NewAdxAdmin(ServerProvider.GetServer(this.AdxSolution?.Server, this.cfgConfig), this.cfgConfig);
-      string str5 = string.Empty + str3 + " Configure " + adxComponentRuntimes[0].Family + " '" + string.Join(", ", (IEnumerable<string>) ((IEnumerable<IAdxComponent>) adxComponentRuntimes).Select<IAdxComponent, string>((Func<IAdxComponent, string>) (item => item.Name)).ToList<string>()) + "', ";
-      string str6 = str5 + "server(s) " + string.Join(", ", (IEnumerable<string>) ((IEnumerable<IAdxComponent>) adxComponentRuntimes).Select<IAdxComponent, string>((Func<IAdxComponent, string>) (item => item.ServerName)).ToList<string>()) + " " + Config.LocalPlatformBr;
-      string str7 = str6 + str3 + " Please, replace the value '" + str4 + "' by the '" + adminClient.GetUser() + "' password." + Config.LocalPlatformBr;
-      string str8 = str7 + str3 + " " + Config.LocalPlatformBr;
-      string str9 = str8 + str3 + " To crypt your password, please enter the command: " + Config.LocalPlatformBr;
-      string str10 = str9 + str3 + " " + str2 + "\"" + str1 + "\" -cryptpassphrase:" + str4 + " -quiet  -logfile:'encrypt.tra'" + Config.LocalPlatformBr;
-      string str11 = str10 + str3 + " " + Config.LocalPlatformBr;
-      string str12 = str11 + str3 + " " + str2 + "\"" + str1 + "\" ";
-      string str13 = str12 + "-target:'" + targetFileName + "' ";
+      string batchHeader = string.Empty + commentPrefix + " Configure " + adxComponentRuntimes[0].Family + " '" + string.Join(", ", adxComponentRuntimes.Select(item => item.Name).ToList()) + "', ";
+      string batchWithServers = batchHeader + "server(s) " + string.Join(", ", adxComponentRuntimes.Select(item => item.ServerName).ToList()) + " " + Config.LocalPlatformBr;
+      string batchWithPasswordHint = batchWithServers + commentPrefix + " Please, replace the value '" + passwordPlaceholder + "' by the '" + adminClient.GetUser() + "' password." + Config.LocalPlatformBr;
+      string batchWithBlankLine = batchWithPasswordHint + commentPrefix + " " + Config.LocalPlatformBr;
+      string batchWithCryptHint = batchWithBlankLine + commentPrefix + " To crypt your password, please enter the command: " + Config.LocalPlatformBr;
+      string batchWithCryptCommand = batchWithCryptHint + commentPrefix + " " + monoPrefix + "\"" + launcherPath + "\" -cryptpassphrase:" + passwordPlaceholder + " -quiet  -logfile:'encrypt.tra'" + Config.LocalPlatformBr;
+      string batchWithSecondBlankLine = batchWithCryptCommand + commentPrefix + " " + Config.LocalPlatformBr;
+      string batchWithLauncher = batchWithSecondBlankLine + commentPrefix + " " + monoPrefix + "\"" + launcherPath + "\" ";
+      string batchWithTarget = batchWithLauncher + "-target:'" + targetFileName + "' ";
       if (adxComponentRuntimes[0].Family.Equals("RUNTIME", StringComparison.InvariantCultureIgnoreCase) && adxComponentRuntimes[0].Type.Equals("MAIN", StringComparison.InvariantCultureIgnoreCase))
-        str13 += "/main ";
-      string str14 = str13 + "-account:'";
-      string empty = string.Empty;
+        batchWithTarget += "/main ";
+      string batchWithAccount = batchWithTarget + "-account:'";
+      string previousServerName = string.Empty;
       foreach (IAdxComponent adxComponentRuntime in adxComponentRuntimes)
       {
-        if (!adxComponentRuntime.ServerName.Equals(empty, StringComparison.InvariantCultureIgnoreCase))
-          str14 = str14 + "host=" + adxComponentRuntime.ServerName + ";";
-        empty = adxComponentRuntime.ServerName;
+        if (!adxComponentRuntime.ServerName.Equals(previousServerName, StringComparison.InvariantCultureIgnoreCase))
+          batchWithAccount = batchWithAccount + "host=" + adxComponentRuntime.ServerName + ";";
+        previousServerName = adxComponentRuntime.ServerName;
       }
-      string str15 = str14 + "user=" + adminClient.GetUser() + ";pass=" + str4 + ";port=" + adminClient.GetPort() + ";' ";
-      string str16 = str15 + "-logfile:'" + logbatch + "'";
-      System.IO.File.WriteAllText(Path.Combine(destDir, batbatchFilename), str16);
+      string batchWithCredentials = batchWithAccount + "user=" + adminClient.GetUser() + ";pass=" + passwordPlaceholder + ";port=" + adminClient.GetPort() + ";' ";
+      string batchContent = batchWithCredentials + "-logfile:'" + logbatch + "'";
+      System.IO.File.WriteAllText(Path.Combine(destDir, batbatchFilename), batchContent);
     }
 
     public void SaveBatch(
@@ -1461,36 +1451,36 @@ namespace BeldeLix.Console.Comm
       string batbatchFilename,
       string logbatch)
     {
-      bool flag = SolutionHelper.IsConsoleRunningOnWindows();
-      string str1 = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + Config.LocalPlatformSep + "LauncherSolution.exe";
-      string str2 = !flag ? "mono " : "";
-      string str3 = !flag ? "#" : "REM";
-      string str4 = !flag ? "\\" : "^";
-      string str5 = "ENTER_THE_ACCOUNT_PASSWORD";
+      bool isWindows = SolutionHelper.IsConsoleRunningOnWindows();
+      string launcherPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + Config.LocalPlatformSep + "LauncherSolution.exe";
+      string monoPrefix = !isWindows ? "mono " : "";
+      string commentPrefix = !isWindows ? "#" : "REM";
+      string lineContinuation = !isWindows ? "\\" : "^";
+      string passwordPlaceholder = "ENTER_THE_ACCOUNT_PASSWORD";
       IAdxAdmin adminClient = ClientBuilder.NewAdxAdmin(ServerProvider.GetServer(this.AdxSolution?.Server, this.cfgConfig), this.cfgConfig);
-      string str6 = string.Empty + str3 + " Configure " + adxComponent.Family + " '" + adxComponent.Name + "', server " + adxComponent.ServerName + " " + Config.LocalPlatformBr;
-      string str7 = str6 + str3 + " Please, replace the value '" + str5 + "' by the '" + adminClient.GetUser() + "' password." + Config.LocalPlatformBr;
-      string str8 = str7 + str3 + " " + Config.LocalPlatformBr;
-      string str9 = str8 + str3 + " To crypt your password, please enter the command: " + Config.LocalPlatformBr;
-      string str10 = str9 + str3 + " " + str2 + "\"" + str1 + "\" -cryptpassphrase:" + str5 + " -quiet  -logfile:'encrypt.tra'" + Config.LocalPlatformBr;
-      string str11 = str10 + str3 + " " + Config.LocalPlatformBr;
-      string str12 = str11 + str3 + " " + str2 + "\"" + str1 + "\" ";
-      string str13 = str12 + "-target:'" + Path.Combine(destDir, targetFileName) + "' ";
+      string batchHeader = string.Empty + commentPrefix + " Configure " + adxComponent.Family + " '" + adxComponent.Name + "', server " + adxComponent.ServerName + " " + Config.LocalPlatformBr;
+      string batchWithPasswordHint = batchHeader + commentPrefix + " Please, replace the value '" + passwordPlaceholder + "' by the '" + adminClient.GetUser() + "' password." + Config.LocalPlatformBr;
+      string batchWithBlankLine = batchWithPasswordHint + commentPrefix + " " + Config.LocalPlatformBr;
+      string batchWithCryptHint = batchWithBlankLine + commentPrefix + " To crypt your password, please enter the command: " + Config.LocalPlatformBr;
+      string batchWithCryptCommand = batchWithCryptHint + commentPrefix + " " + monoPrefix + "\"" + launcherPath + "\" -cryptpassphrase:" + passwordPlaceholder + " -quiet  -logfile:'encrypt.tra'" + Config.LocalPlatformBr;
+      string batchWithSecondBlankLine = batchWithCryptCommand + commentPrefix + " " + Config.LocalPlatformBr;
+      string batchWithLauncher = batchWithSecondBlankLine + commentPrefix + " " + monoPrefix + "\"" + launcherPath + "\" ";
+      string batchWithTarget = batchWithLauncher + "-target:'" + Path.Combine(destDir, targetFileName) + "' ";
       if (adxComponent.Family.Equals("RUNTIME", StringComparison.InvariantCultureIgnoreCase))
       {
         if (adxComponent.Type.Equals("MAIN", StringComparison.InvariantCultureIgnoreCase))
-          str13 += "-main ";
+          batchWithTarget += "-main ";
         if (adxComponent.Type.Equals("FULL", StringComparison.InvariantCultureIgnoreCase))
-          str13 += "-full ";
+          batchWithTarget += "-full ";
       }
       else if (adxComponent.Family.Equals("APPLICATION", StringComparison.InvariantCultureIgnoreCase))
-        str13 += "-application ";
+        batchWithTarget += "-application ";
       else if (adxComponent.Family.Equals("DATABASE", StringComparison.InvariantCultureIgnoreCase))
-        str13 += "-database:3 ";
-      string str14 = str13 + str4 + Config.LocalPlatformBr;
-      string str15 = str14 + str3 + " -account:'host=" + adminClient.GetHostName() + ";user=" + adminClient.GetUser() + ";pass=" + str5 + ";port=" + adminClient.GetPort() + ";' ";
-      string str16 = str15 + "-logfile:'" + logbatch + "'";
-      System.IO.File.WriteAllText(Path.Combine(destDir, batbatchFilename), str16);
+        batchWithTarget += "-database:3 ";
+      string batchWithContinuation = batchWithTarget + lineContinuation + Config.LocalPlatformBr;
+      string batchWithAccount = batchWithContinuation + commentPrefix + " -account:'host=" + adminClient.GetHostName() + ";user=" + adminClient.GetUser() + ";pass=" + passwordPlaceholder + ";port=" + adminClient.GetPort() + ";' ";
+      string batchContent = batchWithAccount + "-logfile:'" + logbatch + "'";
+      System.IO.File.WriteAllText(Path.Combine(destDir, batbatchFilename), batchContent);
     }
 
     public void SaveSolutionXml(string destDir, List<IAdxComponent> adxComponentRuntimes, string targetName)
@@ -1504,13 +1494,13 @@ namespace BeldeLix.Console.Comm
         element.SetAttribute("name", adxComponentRuntime.Name);
         element.SetAttribute("family", adxComponentRuntime.Family);
         element.SetAttribute("type", adxComponentRuntime.Type);
-        solutionElementXml.AppendChild((XmlNode) element);
-        foreach (string str1 in adxComponentRuntime.Keys())
+        solutionElementXml.AppendChild(element);
+        foreach (string key in adxComponentRuntime.Keys())
         {
-          string str2 = adxComponentRuntime.GetStringValue(str1);
-          XmlElement xmlElement = newxmlComp.CreateElement(str1);
-          xmlElement.InnerText = str2;
-          element.AppendChild((XmlNode) xmlElement);
+          string value = adxComponentRuntime.GetStringValue(key);
+          XmlElement xmlElement = newxmlComp.CreateElement(key);
+          xmlElement.InnerText = value;
+          element.AppendChild(xmlElement);
         }
       }
       newxmlComp.Save(Path.Combine(destDir, targetName));
@@ -1521,7 +1511,7 @@ namespace BeldeLix.Console.Comm
       XmlDocument newxmlComp;
       XmlElement solutionElementXml;
       this.GenerateSolutionXmlHeader(out newxmlComp, out solutionElementXml);
-      List<string> stringList = new List<string>()
+      List<string> excludedKeys = new List<string>()
       {
         "component.runtime.installstatus",
         "component.runtime.version"
@@ -1534,15 +1524,15 @@ namespace BeldeLix.Console.Comm
           element.SetAttribute("name", component.Name);
           element.SetAttribute("family", component.Family);
           element.SetAttribute("type", component.Type);
-          solutionElementXml.AppendChild((XmlNode) element);
-          foreach (string str1 in component.Keys())
+          solutionElementXml.AppendChild(element);
+          foreach (string key in component.Keys())
           {
-            if (!stringList.Contains(str1))
+            if (!excludedKeys.Contains(key))
             {
-              string str2 = component.GetStringValue(str1);
-              XmlElement xmlElement = newxmlComp.CreateElement(str1);
-              xmlElement.InnerText = str2;
-              element.AppendChild((XmlNode) xmlElement);
+              string value = component.GetStringValue(key);
+              XmlElement xmlElement = newxmlComp.CreateElement(key);
+              xmlElement.InnerText = value;
+              element.AppendChild(xmlElement);
             }
           }
         }
@@ -1558,19 +1548,19 @@ namespace BeldeLix.Console.Comm
       solutionElementXml = newxmlComp.CreateElement("solution");
       solutionElementXml.SetAttribute("name", this.AdxSolution.Name);
       solutionElementXml.SetAttribute("type", this.AdxSolution.Type);
-      newxmlComp.AppendChild((XmlNode) solutionElementXml);
-      XmlElement element1 = newxmlComp.CreateElement("label");
-      element1.InnerText = this.AdxSolution.Label;
-      solutionElementXml.AppendChild((XmlNode) element1);
-      XmlElement element2 = newxmlComp.CreateElement("comment");
-      element2.InnerText = this.AdxSolution.Comment;
-      solutionElementXml.AppendChild((XmlNode) element2);
-      XmlElement element3 = newxmlComp.CreateElement("servername");
-      element3.InnerText = this.AdxSolution.Server;
-      solutionElementXml.AppendChild((XmlNode) element3);
-      XmlElement element4 = newxmlComp.CreateElement("configpath");
-      element4.InnerText = this.AdxSolution.ConfigPath;
-      solutionElementXml.AppendChild((XmlNode) element4);
+      newxmlComp.AppendChild(solutionElementXml);
+      XmlElement labelElement = newxmlComp.CreateElement("label");
+      labelElement.InnerText = this.AdxSolution.Label;
+      solutionElementXml.AppendChild(labelElement);
+      XmlElement commentElement = newxmlComp.CreateElement("comment");
+      commentElement.InnerText = this.AdxSolution.Comment;
+      solutionElementXml.AppendChild(commentElement);
+      XmlElement serverNameElement = newxmlComp.CreateElement("servername");
+      serverNameElement.InnerText = this.AdxSolution.Server;
+      solutionElementXml.AppendChild(serverNameElement);
+      XmlElement configPathElement = newxmlComp.CreateElement("configpath");
+      configPathElement.InnerText = this.AdxSolution.ConfigPath;
+      solutionElementXml.AppendChild(configPathElement);
     }
 
     public static string LogErrorAndExit(
@@ -1688,7 +1678,7 @@ namespace BeldeLix.Console.Comm
       if (!string.IsNullOrEmpty(errorString) && errorCode == 99)
       {
         SolutionHelper.OutPut("Error code : " + errorString, traceHelper);
-        traceHelper.Error(("Error code : " + errorString));
+        traceHelper.Error("Error code : " + errorString);
       }
       traceHelper.Error("[Error]");
       throw new ApplicationException(mesg);
@@ -1813,7 +1803,7 @@ namespace BeldeLix.Console.Comm
         case Trace.RunningMode.HIDDEN:
           break;
         default:
-          int num = (int) MessageBox.Show(frienlyMesg, title, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+          MessageBox.Show(frienlyMesg, title, MessageBoxButtons.OK, MessageBoxIcon.Hand);
           break;
       }
     }
