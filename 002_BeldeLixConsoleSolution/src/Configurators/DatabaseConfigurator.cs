@@ -1109,14 +1109,14 @@ public class DatabaseConfigurator : IAdxConfigurator
                                    BeldeLix.Console.Resources.Configuration.ConfigCST.CST_UNIX
             ? BeldeLix.Console.Resources.Configuration.ConfigCST.CST_UNIX_SEP
             : BeldeLix.Console.Resources.Configuration.ConfigCST.CST_WIN32_SEP;
-        string str = (string)null;
+        string szDir = null;
         switch (_adxSolution.ComponentDatabase.Type?.ToUpper())
         {
             case "ORACLE":
                 XmlNode oraScriptDirNode =
                     _xmlComposantdatabase.SelectSingleNode("/module/database.lornetro.oradirscr");
                 string oraDir;
-                switch (oraScriptDirNode == null ? (string)null : oraScriptDirNode.InnerText)
+                switch (oraScriptDirNode?.InnerText)
                 {
                     case null:
                         oraDir = null;
@@ -1126,7 +1126,7 @@ public class DatabaseConfigurator : IAdxConfigurator
                         break;
                 }
 
-                str = oraDir;
+                szDir = oraDir;
                 break;
 
             case "AZUREPOOL":
@@ -1145,14 +1145,13 @@ public class DatabaseConfigurator : IAdxConfigurator
                         break;
                 }
 
-                str = sqlDir;
+                szDir = sqlDir;
                 break;
 
             default:
                 break;
         }
 
-        string szDir = str;
         string response;
         if ((response = ConnectDbAdxAdmin()) != "ok")
             return response;
