@@ -24,6 +24,7 @@ namespace BeldeLix.Console.Solution
         public const string CST_MODULE_DICTIONARY_RUNTIME_MAIN_KEY = "config.{0}.solution.dictionary.runtime.main";
         public const string CST_MODULE_DICTIONARY_RUNTIME_FULL_KEY = "config.{0}.solution.dictionary.runtime.full";
         public const string CST_MODULE_DICTIONARY_RUNTIME_TEST_KEY = "config.{0}.solution.dictionary.runtime.test";
+        public const string CST_MODULE_DICTIONARY_ORACLE_KEY = "config.{0}.solution.dictionary.database.oracle";
         public const string CST_MODULE_DICTIONARY_SQLSERVER_KEY = "config.{0}.solution.dictionary.database.sqlserver";
         public const string CST_MODULE_DICTIONARY_SQLSERVER_AZURE_KEY = "config.{0}.solution.dictionary.database.azurepool";
         public const string CST_MODULE_DICTIONARY_POSTGRESQL_KEY = "config.{0}.solution.dictionary.database.postgresql";

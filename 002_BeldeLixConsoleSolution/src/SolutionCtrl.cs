@@ -1584,7 +1584,7 @@ namespace BeldeLix.Console.Solution
             {
                 // ORACLE
                 case "ORACLE":
-                    dictFileName = _cfgConfig.GetValue(_cfgConfig.GetModuleParameter(SolutionCST.CST_MODULE_DICTIONARY_SQLSERVER_KEY));
+                    dictFileName = _cfgConfig.GetValue(_cfgConfig.GetModuleParameter(SolutionCST.CST_MODULE_DICTIONARY_ORACLE_KEY));
                     if (dictFileName == null)
                     {
                         dictFileName = SolutionCST.CST_DEFAULT_DICTIONARY_ORACLE_FILE;
