@@ -178,6 +178,8 @@ namespace BeldeLix.Console.Tests
 
             Run(0, SolutionInfo, "-VerifPort:1802", Account);
             Assert.Contains("1801", Run(26, SolutionInfo, "-VerifPort:1801", Account));
+            // The host's services file names its ports with their protocol: "ftp<TAB><TAB>21/tcp".
+            Assert.Contains("The port 21 is already used", Run(26, SolutionInfo, "-VerifPort:21", Account));
         }
 
         [Fact]

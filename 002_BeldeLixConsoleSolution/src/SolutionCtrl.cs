@@ -2955,15 +2955,15 @@ namespace BeldeLix.Console.Solution
                     while ((strLigne = srfile.ReadLine()) != null)
                     {
                         strLigne = strLigne.Trim();
-                        string[] t = strLigne.Split();
+                        string[] t = strLigne.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 
-                        if (t.Length <= 1 || t[1].Trim() != pstrPort + "/")
+                        if (t.Length <= 1 || !t[1].Trim().StartsWith(pstrPort + "/"))
                         {
                             continue;
                         } 
                         else
                         {
-                            if (t[1].Trim() == pstrPort + "/" && t[0].Trim() == nameRuntime)
+                            if (t[1].Trim().StartsWith(pstrPort + "/") && t[0].Trim() == nameRuntime)
                             {
                                 continue;
                             }
