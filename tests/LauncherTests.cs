@@ -136,7 +136,10 @@ namespace BeldeLix.Console.Tests
             WriteAdxInstalls("idle", "x3db");
             string strHostList = Path.Combine(_strRoot, "home", "inst", "ListSolutions.xml");
 
-            Run(0, WriteTarget(NewSolution("idle")), "-create", Account);
+            // After an installation the manual-configuration key of a component may be there with no value.
+            CAdxSolution solution = NewSolution("idle");
+            solution.ComponentDatabase.Set("component.database.manualconf", "");
+            Run(0, WriteTarget(solution), "-create", Account);
             Assert.Contains("<solution name=\"SOL1\"", File.ReadAllText(strHostList));
 
             // Once configured, its components are active; the files to clean are not there, so the steps end with warnings,

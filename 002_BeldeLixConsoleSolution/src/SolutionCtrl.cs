@@ -3040,7 +3040,7 @@ namespace BeldeLix.Console.Solution
                 //si manualconf de la database = false, je recopie la solution donnée car manque surement beaucoup de paramètres
                 // incohérents avec une solution console qui aurait le manualconf a true
                 if (!compInsFromSource.ContainsKey(SolutionCST.CST_COMPONENT_DATABASE_MANUALCONF_KEY)
-                    || !bool.Parse(compInsFromSource.GetStringValue(SolutionCST.CST_COMPONENT_DATABASE_MANUALCONF_KEY)))
+                    || !compInsFromSource.GetBoolValue(SolutionCST.CST_COMPONENT_DATABASE_MANUALCONF_KEY))
                 {
                     // on se connecte au serveur pour verifier que l'adonixserver est lancé
                     String hostname = NullOrValue(compInsFromSource.ServerName);
