@@ -246,6 +246,10 @@ namespace BeldeLix.Console.Tests
                 Assert.Equal("2", Psql("SELECT count(*) FROM x3.tabcur", strName));
                 string strSolutionInfo = "-solutioninfo:'name=SOL1;configpath=" + _strRoot + "/app;servername=localhost'";
                 Assert.Contains("DB_STATUS_ACTIVE", Run(0, strSolutionInfo, "-checkDatabaseStatus", Account));
+                // The mother folder may be written with a trailing separator: the schema is still its last name.
+                string strSolutionXml = _strRoot + "/app/solution.xml";
+                File.WriteAllText(strSolutionXml, File.ReadAllText(strSolutionXml).Replace("/app/X3<", "/app/X3/<"));
+                Assert.Contains("DB_STATUS_ACTIVE", Run(0, strSolutionInfo, "-checkDatabaseStatus", Account));
 
                 Assert.Contains("Solution SOL1 unpublished", Run(0, strSolutionInfo, "-unpublish", Account));
                 Assert.False(File.Exists(_strRoot + "/app/FOLDERS.xml"));

@@ -547,8 +547,9 @@ namespace BeldeLix.Console.Solution {
                 return null;
             }
 
-            // Derive schema name from mother folder path (last folder segment, lowercase)
-            string schemaName = motherFolder.Substring(motherFolder.LastIndexOf(sadFsq.PfSeparator) + 1).ToLower();
+            // Derive schema name from mother folder path (last folder segment, lowercase, a trailing separator aside)
+            string schemaName = motherFolder.TrimEnd(sadFsq.PfSeparator.ToCharArray());
+            schemaName = schemaName.Substring(schemaName.LastIndexOf(sadFsq.PfSeparator) + 1).ToLower();
             WriteInfoMessage("  Mother folder path  : " + motherFolder);
             WriteInfoMessage("  Schema name         : " + schemaName);
 
