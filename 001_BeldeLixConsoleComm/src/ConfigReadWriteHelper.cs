@@ -763,7 +763,7 @@ namespace BeldeLix.Console.Comm
           sol.Adxcnx = new AdxEditionServerSolutionsXml.Adxcnx
           {
             Host = firstConnexion.Host?.Id,
-            Port = firstConnexion.Port.Id,
+            Port = firstConnexion.Port?.Id,
             Usr = firstConnexion.User,
             Psswd = firstConnexion.Pass
           };
