@@ -296,7 +296,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 else // Valfil V11 6.4
                 {
                     strParse = CheckValFilTrace(tableTraceFilename);
-                    if (strParse == AdxServer.CST_RESPONSE_OK && strParse.StartsWith("ERR_"))
+                    if (strParse != AdxServer.CST_RESPONSE_OK && strParse.StartsWith("ERR_"))
                         result = SolutionHelper.ErrorLevel.WARNING;
                 }
             }
