@@ -1289,10 +1289,12 @@ public class DatabaseConfigurator : IAdxConfigurator
             case "ORACLE":
                 input = _xmlComposantdatabase.SelectSingleNode("/module/database.software.orainternalpwd").InnerText;
                 string str = _xmlComposantdatabase.SelectSingleNode("/module/database.software.sqlsystempwd").InnerText;
-                _xmlComposantdatabase.SelectSingleNode("/module/database.software.orainternalpwd").InnerText =
-                    AdxServer.CryptPasswd(input);
-                _xmlComposantdatabase.SelectSingleNode("/module/database.software.sqlsystempwd").InnerText =
-                    AdxServer.CryptPasswd(str);
+                if (!input.StartsWith("CRYPT:"))
+                    _xmlComposantdatabase.SelectSingleNode("/module/database.software.orainternalpwd").InnerText =
+                        AdxServer.CryptPasswd(input);
+                if (!str.StartsWith("CRYPT:"))
+                    _xmlComposantdatabase.SelectSingleNode("/module/database.software.sqlsystempwd").InnerText =
+                        AdxServer.CryptPasswd(str);
                 break;
 
             case "AZUREPOOL":
@@ -1301,7 +1303,8 @@ public class DatabaseConfigurator : IAdxConfigurator
                     null)
                 {
                     string input2 = xmlNode.InnerText;
-                    xmlNode.InnerText = AdxServer.CryptPasswd(input2);
+                    if (!input2.StartsWith("CRYPT:"))
+                        xmlNode.InnerText = AdxServer.CryptPasswd(input2);
                 }
 
                 break;
