@@ -415,10 +415,7 @@ namespace BeldeLix.Console.Solution.Configurators
                 {
                     // the regfile already exists in the temporary folder, but it may not be complete, let's override it
                     string tmpRegfilePath = AdxAdmAdxInstall.AdxSadfsqCli.AdxDirTmp + @"\regfileEnv.reg";
-                    if (AdxAdmAdxInstall.AdxSadfsqCli.IsFileExist(tmpRegfilePath) != ApiConst.CST_RESPONSE_OK)
-                    {
-                        AdxAdmAdxInstall.AdxSadfsqCli.PutFile(tmpRegfilePath, ftxt.ToString(), ApiConst.ENCODING_UTF_8);
-                    }
+                    AdxAdmAdxInstall.AdxSadfsqCli.PutFile(tmpRegfilePath, ftxt.ToString(), ApiConst.ENCODING_UTF_8);
                     TraceHelper.Warning("RestrictedMode: ignore error");
                     TraceHelper.Warning("WARNING: Please launch manually this command to import entries in your registry:" + Config.LocalPlatformBr + "reg import " + tmpRegfilePath + Config.LocalPlatformBr);
                     return ApiConst.CST_RESPONSE_OK;
