@@ -572,7 +572,7 @@ namespace BeldeLix.Console.Solution.Configurators
                             if (wRtn != ApiConst.CST_RESPONSE_OK)
                             {
                                 string createParentStdout, createParentStderr;
-                                wRtn = AdxAdmAdxInstall.AdxSadfsqCli.RunCmd("mkdir "+ parentPath, out createParentStdout, out createParentStderr);
+                                wRtn = AdxAdmAdxInstall.AdxSadfsqCli.RunCmd("mkdir \"" + parentPath + "\"", out createParentStdout, out createParentStderr);
                                 if (wRtn == ApiConst.CST_RESPONSE_OK && string.IsNullOrEmpty(createParentStderr))
                                 {
                                     TraceHelper.Info($"Subdirectory  {parentPath} created");
@@ -580,7 +580,7 @@ namespace BeldeLix.Console.Solution.Configurators
                             }
                         }
 
-                        string wCmd = "mklink /D " + wAppliPath + "  " + wUncPath;
+                        string wCmd = "mklink /D \"" + wAppliPath + "\" \"" + wUncPath + "\"";
                         string wOutput;
                         wRtn = AdxAdmAdxInstall.AdxSadfsqCli.RunCmd(wCmd, out wOutput, out string wError);
                         TraceHelper.Debug(wOutput);
