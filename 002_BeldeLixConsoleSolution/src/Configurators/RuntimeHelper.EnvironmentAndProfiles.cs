@@ -224,9 +224,9 @@ namespace BeldeLix.Console.Solution.Configurators
 
                         // Port number
                         file.WriteLine("SET DB_PORT=" + this.AdxSolution.ComponentDatabase.GetStringValue("database.lornetro.sqlport"));
-                        file.WriteLine("SET X3_DEBUG_MODE=true   REM Temporary");
-                        file.WriteLine("SET SSL_MODE=\"Require\" REM Temporary");
-                        file.WriteLine("SET SADPGS_TRACE=648  REM Temporary");
+                        file.WriteLine("REM SET X3_DEBUG_MODE=true   REM Temporary");
+                        file.WriteLine("SET SSL_MODE=Require");
+                        file.WriteLine("REM SET SADPGS_TRACE=648  REM Temporary");
                         break;
                 }
 
