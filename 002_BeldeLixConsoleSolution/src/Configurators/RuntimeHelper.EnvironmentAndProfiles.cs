@@ -601,7 +601,7 @@ namespace BeldeLix.Console.Solution.Configurators
 
                 file.Write("# Aurora PostgreSQL on Linux\n");
                 string connectstring = "export CONNECTSTR=" + solutionHelper.GetPostgreSQLDb(this.DbServer) + "#" + this.SqlBase;
-                file.WriteLine(connectstring);
+                file.Write(connectstring + "\n");
                 file.Write("export PGSQL_SID=" + this.SqlBase + "\n");
                 file.Write("export DATASOURCE=" + this.SqlBase + " # DATASOURCE is used by Adcrap pwsh scripts\n");
                 file.Write("export EXE_PSQL=" + solutionHelper.GetPSQLCmd() + "\n");
