@@ -770,7 +770,7 @@ namespace BeldeLix.Console.Solution.ResultPanes
 
             IAdxConfigurator folderConfigurator2 = new ApplicationConfigurator(this._adxSolution,
                                                                                this._adxSolution.ComponentApplication.ToXml(),
-                                                                               SelectedRuntime.ToXml(),
+                                                                               process.ToXml(),
                                                                                startStringParameter2.ToArray(),
                                                                                this._solutionCtrl, this._cfgConfig);
             pFrmConf = new(new IAdxConfigurator[3] { copyFolderConfigurator, folderConfigurator, folderConfigurator2 }, this._cfgConfig);
